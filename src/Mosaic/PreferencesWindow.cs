@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Mosaic
+{
+	public partial class PreferencesWindow : Window
+	{
+		public PreferencesWindow()
+		{
+			InitializeComponent();
+			bool flag = PersistentStore.GetBool("");
+			showAtStartupCheckBox.IsChecked = !flag;
+			clearedMessage.Visibility = Visibility.Hidden;
+		}
+
+		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
+		{
+			bool flag = showAtStartupCheckBox.IsChecked != true;
+			PersistentStore.SetBool("", flag);
+		}
+
+		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
+		{
+			PersistentStore.RemoveValue("com.talletro.custom_sizes");
+			clearedMessage.Visibility = Visibility.Visible;
+		}
+	}
+}

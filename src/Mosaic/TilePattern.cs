@@ -1,0 +1,192 @@
+using Newtonsoft.Json;
+using System;
+using System.Windows;
+using System.Collections.Generic;
+using System.Collections;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime;
+using Xceed.Wpf.Toolkit;
+using System.Windows.Media;
+using System.Windows.Controls;
+using Microsoft.Win32;
+namespace Mosaic{
+internal class TilePattern:PageSettings{public TilePattern(){}
+public TilePattern(string path):base(path){}
+/// <summary>
+/// Axis-aligned bounds of the tile outline. For Hexagon2 this is the square, whose bounds also
+/// frame the circle drawn for it.
+/// </summary>
+public static Rect GetBounds(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+return GeometryHelpers.GetBoundingRect(GetVertices(size,width,height,rowCount,columnCount,row,column,shape));
+}
+/// <summary>
+/// Each branch places the tile's first vertex, then adds half the gap between width and the
+/// MosaicGenerator.GetRowOffset value (height and GetColumnOffset for y), so every tile shifts by
+/// one shared margin. A shape matching no branch keeps x and y at 0 and gets an empty list.
+/// </summary>
+public static ArrayList GetVertices(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+double gridHeight=MosaicGenerator.GetColumnOffset(rowCount,size,shape);
+double gridWidth=MosaicGenerator.GetRowOffset(columnCount,size,shape);
+double x=0;
+double y=0;
+if(shape==TileShape.Triangle){
+// Columns step 1.5·size and rows step √3/2·size; with size 10, column 2 sits at x = 35 before the
+// margin.
+x=size*(0.5+1.5*column)+(width-gridWidth)/2;
+y=(Math.Sqrt(3)*row*size*0.5)+(height-gridHeight)/2;
+}else if(shape==TileShape.Hexagon1){
+// Columns step half of √3·size and rows step 1.5·size; size 10, column 1 gives x ≈ 17.32.
+x=(0.5*column+0.5)*Math.Sqrt(3)*size+(width-gridWidth)/2;
+y=(row*size*1.5)+(height-gridHeight)/2;
+}else if(shape==TileShape.Hexagon2){
+x=size*(0.5+1.5*column)+(width-gridWidth)/2;
+y=(Math.Sqrt(3)*row*size*0.5)+(height-gridHeight)/2;
+}else if(shape==TileShape.Rhombus){
+// Columns and rows both step half the diagonal √2·size, so size 10 gives steps of about 7.07.
+x=(0.5*column+0.5)*Math.Sqrt(2)*size+(width-gridWidth)/2;
+y=(row*size*(1/Math.Sqrt(2)))+(height-gridHeight)/2;
+}else if(shape==TileShape.Penrose){
+throw new Exception("Needs implementation");
+}
+return BuildVertices(size,x,y,shape);
+}
+public static ArrayList BuildVertices(double size,double x,double y,TileShape shape){
+ArrayList arrayList=new ArrayList();
+// Six vertices with a flat top of length size and a height of √3·size.
+if(shape==TileShape.Triangle){
+System.Windows.Point point=new System.Windows.Point(x,y);
+System.Windows.Point point2=new System.Windows.Point(x+size,y);
+System.Windows.Point point3=new System.Windows.Point(x+1.5*size,y+0.5*Math.Sqrt(3)*size);
+System.Windows.Point point4=new System.Windows.Point(x+size,y+Math.Sqrt(3)*size);
+System.Windows.Point point5=new System.Windows.Point(x,y+Math.Sqrt(3)*size);
+System.Windows.Point point6=new System.Windows.Point(x-0.5*size,y+0.5*Math.Sqrt(3)*size);
+arrayList.Add(point);
+arrayList.Add(point2);
+arrayList.Add(point3);
+arrayList.Add(point4);
+arrayList.Add(point5);
+arrayList.Add(point6);
+}else if(shape==TileShape.Hexagon1){
+System.Windows.Point point7=new System.Windows.Point(x,y);
+System.Windows.Point point8=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+0.5*size);
+System.Windows.Point point9=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+1.5*size);
+System.Windows.Point point10=new System.Windows.Point(x,y+2*size);
+System.Windows.Point point11=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+1.5*size);
+System.Windows.Point point12=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+0.5*size);
+arrayList.Add(point7);
+arrayList.Add(point8);
+arrayList.Add(point9);
+arrayList.Add(point10);
+arrayList.Add(point11);
+arrayList.Add(point12);
+}else if(shape==TileShape.Hexagon2){
+// A square of side √3·size, moved left by (side − size)/2 so its centre and height match the
+// six-point outline the Triangle branch builds at the same x,y. Size 10 gives side 17.32, shifted
+// 3.66.
+double side=Math.Sqrt(3)*size;
+x-=(side-size)/2;
+System.Windows.Point point13=new System.Windows.Point(x,y);
+System.Windows.Point point14=new System.Windows.Point(x+side,y);
+System.Windows.Point point15=new System.Windows.Point(x+side,y+side);
+System.Windows.Point point16=new System.Windows.Point(x,y+side);
+arrayList.Add(point13);
+arrayList.Add(point14);
+arrayList.Add(point15);
+arrayList.Add(point16);
+}else if(shape==TileShape.Rhombus){
+// A diamond starting from the top point, with both diagonals √2·size, so each side is size.
+System.Windows.Point point17=new System.Windows.Point(x,y);
+System.Windows.Point point18=new System.Windows.Point(x+size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
+System.Windows.Point point19=new System.Windows.Point(x,y+size*Math.Sqrt(2));
+System.Windows.Point point20=new System.Windows.Point(x-size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
+arrayList.Add(point17);
+arrayList.Add(point18);
+arrayList.Add(point19);
+arrayList.Add(point20);
+}else if(shape==TileShape.Penrose){
+throw new Exception("Needs implementation");
+}
+return arrayList;
+}
+public static ArrayList GetOffsetVertices(double offset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+return InsetVertices(offset,arrayList);
+}
+public static ArrayList GetInsetVertices(double firstInset,double secondInset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+return InsetVertices(secondInset,InsetVertices(firstInset,arrayList));
+}
+/// <summary>
+/// Moves every vertex along its corner bisector by distance/sin(half the corner angle), which puts
+/// each edge distance away. A 90° corner inset by 2 moves about 2.83; a 120° corner moves about
+/// 2.31. Positive distance shrinks the convex outlines built here and negative grows them.
+/// Consecutive vertices must not coincide or lie in one line, since a zero length or a zero
+/// bisector divides by zero. An empty list gives an empty list.
+/// </summary>
+public static ArrayList InsetVertices(double distance,ArrayList vertices){
+ArrayList arrayList=new ArrayList();
+for(int i=0;i<vertices.Count;i++){
+// Adding Count before the modulo keeps the index at i = 0 from going negative.
+System.Windows.Point point=(System.Windows.Point)vertices[(i-1+vertices.Count)%vertices.Count];
+System.Windows.Point point2=(System.Windows.Point)vertices[i%vertices.Count];
+System.Windows.Point point3=(System.Windows.Point)vertices[(i+1)%vertices.Count];
+double previousLength=GeometryHelpers.Distance(point,point2);
+double nextLength=GeometryHelpers.Distance(point2,point3);
+double spanLength=GeometryHelpers.Distance(point,point3);
+double halfAngle=Math.Acos(((previousLength*previousLength)+(nextLength*nextLength)-(spanLength*spanLength))/(2*previousLength*nextLength))/2;
+double directionX=(point.X-point2.X)/previousLength;
+double directionY=(point.Y-point2.Y)/previousLength;
+double nextDirectionX=(point3.X-point2.X)/nextLength;
+double nextDirectionY=(point3.Y-point2.Y)/nextLength;
+// The sum of the two unit vectors toward the neighbours points along the bisector.
+directionX+=nextDirectionX;
+directionY+=nextDirectionY;
+double directionLength=Math.Sqrt((directionX*directionX)+(directionY*directionY));
+directionX=directionX/directionLength*(distance/Math.Sin(halfAngle));
+directionY=directionY/directionLength*(distance/Math.Sin(halfAngle));
+arrayList.Add(new System.Windows.Point(point2.X+directionX,point2.Y+directionY));
+}
+return arrayList;
+}
+public static Geometry CreateShapeGeometry(double firstInset,double secondInset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
+// Hexagon2 is drawn as the ellipse filling the inset square's bounds, which is a circle, so the
+// corner radius does not apply.
+if(shape==TileShape.Hexagon2){
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+}
+// Passes cornerRadius minus secondInset; 6 and 2 pass 4. Nothing here keeps this value from going
+// below zero.
+return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius-secondInset);
+}
+public static Geometry CreateOffsetGeometry(double offset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetOffsetVertices(offset,size,width,height,rowCount,columnCount,row,column,shape);
+if(shape==TileShape.Hexagon2){
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+}
+return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius);
+}
+public static Geometry CreateGeometry(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+if(shape==TileShape.Hexagon2){
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+}
+return GeometryHelpers.CreatePolygonGeometry(arrayList,0);
+}
+public static Rect GetInsetBounds(double firstInset,double secondInset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
+ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
+return GeometryHelpers.GetBoundingRect(arrayList);
+}
+/// <summary>
+/// Adds no keys of its own; all saved data comes from PageSettings.
+/// </summary>
+public override Dictionary<object,object> WriteToDictionary(Dictionary<object,object> dictionary){
+base.WriteToDictionary(dictionary);
+return dictionary;
+}
+public override void ReadFromDictionary(Dictionary<object,object> dictionary){
+base.ReadFromDictionary(dictionary);
+}
+}
+}
