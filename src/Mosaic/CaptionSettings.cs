@@ -383,8 +383,8 @@ namespace Mosaic
         return DragMode.const_4;
       Point point3 = new Point(x2, num);
       if (new Rect(point3.X - 6.0, point3.Y - 6.0, 12.0, 12.0).Contains(point1))
-        return DragMode.const_3;
-      return DragMode.const_14;
+        return DragMode.ScaleLeft;
+      return DragMode.None;
     }
 
     /// <summary>

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Runtime;
-using Xceed.Wpf.Toolkit;
 using System.Windows.Controls;
 using Microsoft.Win32;
 namespace Mosaic{

@@ -1013,14 +1013,14 @@ namespace Mosaic {
                                 if ((this.collage.LayoutType.Equals("hexagon") == false)) {
                                     this.MarkDocumentDirty(true, false, "changeCollageType");
                                     MosaicGenerator hexagonCollage = new MosaicGenerator();
-                                    hexagonCollage.Shape = TileShape.Square;
+                                    hexagonCollage.Shape = TileShape.Diamond;
                                     newCollage = hexagonCollage;
                                 }
                                 else {
-                                    if ((((MosaicGenerator)(this.collage)).Shape != TileShape.Square)) {
+                                    if ((((MosaicGenerator)(this.collage)).Shape != TileShape.Diamond)) {
                                         this.MarkDocumentDirty(true, false, "changeCollageType");
                                         MosaicGenerator hexagonCollage = new MosaicGenerator();
-                                        hexagonCollage.Shape = TileShape.Square;
+                                        hexagonCollage.Shape = TileShape.Diamond;
                                         newCollage = hexagonCollage;
                                     }
                                 }
@@ -1372,7 +1372,7 @@ namespace Mosaic {
             }
             else {
                 if ((this.backgroundTypeCombo.SelectedIndex == 1)) {
-                    this.collage.BackgroundMode = BackgroundKind.MainPicture;
+                    this.collage.BackgroundMode = BackgroundKind.Image;
                 }
                 else {
                     if ((this.backgroundTypeCombo.SelectedIndex == 2)) {
@@ -1698,7 +1698,7 @@ namespace Mosaic {
                 if ((((MosaicGenerator)(this.collage)).Shape == TileShape.Circle)) {
                     return 3;
                 }
-                if ((((MosaicGenerator)(this.collage)).Shape == TileShape.Square)) {
+                if ((((MosaicGenerator)(this.collage)).Shape == TileShape.Diamond)) {
                     return 4;
                 }
             }

@@ -738,7 +738,7 @@ namespace Mosaic
                                         // Tint opacity grows with the tile's first score component
                                         // and is capped at ThumbnailRatio. The colour is the
                                         // cell's average from the main picture.
-                                        double overlay = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / this.ScaleConstant);
+                                        double overlay = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / ScaleConstant);
                                         if (overlay > ThumbnailRatio)
                                         {
                                             overlay = ThumbnailRatio;
@@ -775,7 +775,7 @@ namespace Mosaic
                 TilePattern tile = (TilePattern)this.MosaicCells[this.SelectedCellIndex];
                 // While dragging, a copy of the picture at 0.7 opacity follows the mouse by its
                 // offset from the press point.
-                if (this.IsDragging && this.ActiveDragMode != DragMode.Panning && this.ActiveDragMode != DragMode.Zooming && !tile.HasNoPath())
+                if (this.IsDragging && this.ActiveDragMode != DragMode.MoveImage && this.ActiveDragMode != DragMode.ResizeImage && !tile.HasNoPath())
                 {
                     Rect dragRect = new Rect(selectedRect.X + (this.CurrentMousePoint.X - this.MouseDownPoint.X), selectedRect.Y + (this.CurrentMousePoint.Y - this.MouseDownPoint.Y), selectedRect.Width, selectedRect.Height);
                     ImageCropRegion crop = null;
@@ -2003,7 +2003,7 @@ namespace Mosaic
         public override void OnMouseDown(PrimaryCanvas canvas, Point point, double width, double height, MouseButtonEventArgs e)
         {
             this.ActiveDragMode = DragMode.None;
-            if (this.ActiveDragMode != DragMode.Panning && this.ActiveDragMode != DragMode.Zooming)
+            if (this.ActiveDragMode != DragMode.MoveImage && this.ActiveDragMode != DragMode.ResizeImage)
             {
                 int key = this.HitTest(point, width, height);
                 if (key < 0)
@@ -2045,7 +2045,7 @@ namespace Mosaic
             if (this.SelectedCellIndex >= 0)
             {
                 canvas.Cursor = Cursors.Arrow;
-                if (this.ActiveDragMode != DragMode.Panning && this.ActiveDragMode != DragMode.Zooming)
+                if (this.ActiveDragMode != DragMode.MoveImage && this.ActiveDragMode != DragMode.ResizeImage)
                 {
                     int key = this.HitTest(point, width, height);
                     // Dropping on another tile swaps the two tiles and rescores both, and the

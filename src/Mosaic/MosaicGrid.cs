@@ -47,7 +47,7 @@ namespace Mosaic
 			}
 			else if (preset == 2)
 			{
-				this.AspectRatio = this.ThumbnailRatio;
+				this.AspectRatio = ThumbnailRatio;
 			}
 			else if (preset == 3)
 			{
@@ -276,10 +276,10 @@ namespace Mosaic
 														// Tint strength grows with score component 0 and
 														// ColorZoomLevel and is capped at ThumbnailRatio.
 														// The tint colour is the cell's target colour.
-														double overlayAlpha = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / this.ScaleConstant);
-														if (overlayAlpha > this.ThumbnailRatio)
+														double overlayAlpha = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / ScaleConstant);
+														if (overlayAlpha > ThumbnailRatio)
 														{
-															overlayAlpha = this.ThumbnailRatio;
+															overlayAlpha = ThumbnailRatio;
 														}
 														drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb((byte)(255.0 * overlayAlpha), (byte)(255.0 * target.Red), (byte)(255.0 * target.Green), (byte)(255.0 * target.Blue))), null, tileRect);
 													}
@@ -1451,7 +1451,7 @@ namespace Mosaic
 			{
 				return 1;
 			}
-			if (Math.Abs(this.AspectRatio - this.ThumbnailRatio) < 1E-06)
+			if (Math.Abs(this.AspectRatio - ThumbnailRatio) < 1E-06)
 			{
 				return 2;
 			}

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime;
-using Xceed.Wpf.Toolkit;
 using System.Windows.Media;
 using System.Windows.Controls;
 using Microsoft.Win32;
@@ -14,7 +13,7 @@ namespace Mosaic{
 internal class TilePattern:PageSettings{public TilePattern(){}
 public TilePattern(string path):base(path){}
 /// <summary>
-/// Axis-aligned bounds of the tile outline. For Hexagon2 this is the square, whose bounds also
+/// Axis-aligned bounds of the tile outline. For Circle this is the square, whose bounds also
 /// frame the circle drawn for it.
 /// </summary>
 public static Rect GetBounds(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
@@ -30,23 +29,23 @@ double gridHeight=MosaicGenerator.GetColumnOffset(rowCount,size,shape);
 double gridWidth=MosaicGenerator.GetRowOffset(columnCount,size,shape);
 double x=0;
 double y=0;
-if(shape==TileShape.Triangle){
+if(shape==TileShape.Hexagon){
 // Columns step 1.5·size and rows step √3/2·size; with size 10, column 2 sits at x = 35 before the
 // margin.
 x=size*(0.5+1.5*column)+(width-gridWidth)/2;
 y=(Math.Sqrt(3)*row*size*0.5)+(height-gridHeight)/2;
-}else if(shape==TileShape.Hexagon1){
+}else if(shape==TileShape.RotatedHexagon){
 // Columns step half of √3·size and rows step 1.5·size; size 10, column 1 gives x ≈ 17.32.
 x=(0.5*column+0.5)*Math.Sqrt(3)*size+(width-gridWidth)/2;
 y=(row*size*1.5)+(height-gridHeight)/2;
-}else if(shape==TileShape.Hexagon2){
+}else if(shape==TileShape.Circle){
 x=size*(0.5+1.5*column)+(width-gridWidth)/2;
 y=(Math.Sqrt(3)*row*size*0.5)+(height-gridHeight)/2;
-}else if(shape==TileShape.Rhombus){
+}else if(shape==TileShape.Diamond){
 // Columns and rows both step half the diagonal √2·size, so size 10 gives steps of about 7.07.
 x=(0.5*column+0.5)*Math.Sqrt(2)*size+(width-gridWidth)/2;
 y=(row*size*(1/Math.Sqrt(2)))+(height-gridHeight)/2;
-}else if(shape==TileShape.Penrose){
+}else if(shape==TileShape.CircledHexagon){
 throw new Exception("Needs implementation");
 }
 return BuildVertices(size,x,y,shape);
@@ -54,7 +53,7 @@ return BuildVertices(size,x,y,shape);
 public static ArrayList BuildVertices(double size,double x,double y,TileShape shape){
 ArrayList arrayList=new ArrayList();
 // Six vertices with a flat top of length size and a height of √3·size.
-if(shape==TileShape.Triangle){
+if(shape==TileShape.Hexagon){
 System.Windows.Point point=new System.Windows.Point(x,y);
 System.Windows.Point point2=new System.Windows.Point(x+size,y);
 System.Windows.Point point3=new System.Windows.Point(x+1.5*size,y+0.5*Math.Sqrt(3)*size);
@@ -67,7 +66,7 @@ arrayList.Add(point3);
 arrayList.Add(point4);
 arrayList.Add(point5);
 arrayList.Add(point6);
-}else if(shape==TileShape.Hexagon1){
+}else if(shape==TileShape.RotatedHexagon){
 System.Windows.Point point7=new System.Windows.Point(x,y);
 System.Windows.Point point8=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+0.5*size);
 System.Windows.Point point9=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+1.5*size);
@@ -80,9 +79,9 @@ arrayList.Add(point9);
 arrayList.Add(point10);
 arrayList.Add(point11);
 arrayList.Add(point12);
-}else if(shape==TileShape.Hexagon2){
+}else if(shape==TileShape.Circle){
 // A square of side √3·size, moved left by (side − size)/2 so its centre and height match the
-// six-point outline the Triangle branch builds at the same x,y. Size 10 gives side 17.32, shifted
+// six-point outline the Hexagon branch builds at the same x,y. Size 10 gives side 17.32, shifted
 // 3.66.
 double side=Math.Sqrt(3)*size;
 x-=(side-size)/2;
@@ -94,7 +93,7 @@ arrayList.Add(point13);
 arrayList.Add(point14);
 arrayList.Add(point15);
 arrayList.Add(point16);
-}else if(shape==TileShape.Rhombus){
+}else if(shape==TileShape.Diamond){
 // A diamond starting from the top point, with both diagonals √2·size, so each side is size.
 System.Windows.Point point17=new System.Windows.Point(x,y);
 System.Windows.Point point18=new System.Windows.Point(x+size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
@@ -104,7 +103,7 @@ arrayList.Add(point17);
 arrayList.Add(point18);
 arrayList.Add(point19);
 arrayList.Add(point20);
-}else if(shape==TileShape.Penrose){
+}else if(shape==TileShape.CircledHexagon){
 throw new Exception("Needs implementation");
 }
 return arrayList;
@@ -151,9 +150,9 @@ return arrayList;
 }
 public static Geometry CreateShapeGeometry(double firstInset,double secondInset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
 ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
-// Hexagon2 is drawn as the ellipse filling the inset square's bounds, which is a circle, so the
+// Circle is drawn as the ellipse filling the inset square's bounds, which is a circle, so the
 // corner radius does not apply.
-if(shape==TileShape.Hexagon2){
+if(shape==TileShape.Circle){
 return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
 }
 // Passes cornerRadius minus secondInset; 6 and 2 pass 4. Nothing here keeps this value from going
@@ -162,14 +161,14 @@ return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius-secondInset)
 }
 public static Geometry CreateOffsetGeometry(double offset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
 ArrayList arrayList=GetOffsetVertices(offset,size,width,height,rowCount,columnCount,row,column,shape);
-if(shape==TileShape.Hexagon2){
+if(shape==TileShape.Circle){
 return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
 }
 return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius);
 }
 public static Geometry CreateGeometry(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
 ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
-if(shape==TileShape.Hexagon2){
+if(shape==TileShape.Circle){
 return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
 }
 return GeometryHelpers.CreatePolygonGeometry(arrayList,0);

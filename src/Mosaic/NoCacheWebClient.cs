@@ -2,9 +2,9 @@ using System;
 using System.Net;
 using System.Net.Cache;
 
-namespace App.Imaging
+namespace Mosaic
 {
-    class CachingWebClient : WebClient
+    class NoCacheWebClient : WebClient
     {
         public const int RetryLimit = 5;
 

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
-namespace App.Imaging
+namespace Mosaic
 {
-    class ImageContext
+    class ImageState
     {
         /// <summary>
         /// Fields have no initializers, so ImageCache starts null until assigned.
         /// </summary>
-        public string FilePath;
+        public string SourceKey;
         public Dictionary<string, BitmapImage> ImageCache;
         public BitmapImage CurrentImage;
     }
