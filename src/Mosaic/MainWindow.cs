@@ -2388,7 +2388,7 @@ namespace Mosaic {
                 this.purchaseButton.Visibility = System.Windows.Visibility.Collapsed;
             }
             LicenseChecker.CheckPiracy();
-            if ((PersistentStore.GetBool("") == false)) {
+            if ((PersistentStore.GetBool(AppConstants.GettingStartedHiddenKey) == false)) {
                 GettingStartedWindow gettingStartedWindow = new GettingStartedWindow();
                 gettingStartedWindow.Owner = this;
                 gettingStartedWindow.ShowDialog();

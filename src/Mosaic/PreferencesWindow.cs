@@ -8,7 +8,7 @@ namespace Mosaic
 		public PreferencesWindow()
 		{
 			InitializeComponent();
-			bool flag = PersistentStore.GetBool("");
+			bool flag = PersistentStore.GetBool(AppConstants.GettingStartedHiddenKey);
 			showAtStartupCheckBox.IsChecked = !flag;
 			clearedMessage.Visibility = Visibility.Hidden;
 		}
@@ -16,12 +16,12 @@ namespace Mosaic
 		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
 		{
 			bool flag = showAtStartupCheckBox.IsChecked != true;
-			PersistentStore.SetBool("", flag);
+			PersistentStore.SetBool(AppConstants.GettingStartedHiddenKey, flag);
 		}
 
 		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
 		{
-			PersistentStore.RemoveValue("com.talletro.custom_sizes");
+			PersistentStore.RemoveValue(AppConstants.CustomSizesKey);
 			clearedMessage.Visibility = Visibility.Visible;
 		}
 	}
