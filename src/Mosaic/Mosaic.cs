@@ -161,17 +161,8 @@ namespace Mosaic
 	
 	using System.Windows.Media;
 	
-	public class FontDialogWindow : Window, System.Windows.Markup.IComponentConnector
+	public partial class FontDialogWindow : Window
 	{
-		internal System.Windows.Controls.TextBox FontFamilyTextBox;
-		internal System.Windows.Controls.ListBox FontFamilyListBox;
-		internal System.Windows.Controls.TextBox FontStyleTextBox;
-		internal System.Windows.Controls.ListBox FontStyleListBox;
-		internal System.Windows.Controls.TextBox FontWeightTextBox;
-		internal System.Windows.Controls.ListBox FontWeightListBox;
-		internal System.Windows.Controls.Button OkButton;
-		internal System.Windows.Controls.Button CancelButton;
-		private bool contentLoaded;
 		public new FontFamily FontFamily
 		{
 			get
@@ -245,55 +236,6 @@ namespace Mosaic
 				this.FontWeight = FontCatalog.ParseFontWeight(this.FontWeightTextBox.Text);
 			}
 		}
-		[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this.contentLoaded)
-			{
-				return;
-			}
-			this.contentLoaded = true;
-			System.Uri resourceLocator = new System.Uri("/TurboMosaic;component/fontdialogbox.xaml", UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0"), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			default:
-				this.contentLoaded = true;
-				return;
-			case 1:
-				this.FontFamilyTextBox = (System.Windows.Controls.TextBox)target;
-				this.FontFamilyTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.fontFamilyTextBox_TextChanged);
-				return;
-			case 2:
-				this.FontFamilyListBox = (System.Windows.Controls.ListBox)target;
-				return;
-			case 3:
-				this.FontStyleTextBox = (System.Windows.Controls.TextBox)target;
-				this.FontStyleTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.fontStyleTextBox_TextChanged);
-				return;
-			case 4:
-				this.FontStyleListBox = (System.Windows.Controls.ListBox)target;
-				return;
-			case 5:
-				this.FontWeightTextBox = (System.Windows.Controls.TextBox)target;
-				this.FontWeightTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.fontWeightTextBox_TextChanged);
-				return;
-			case 6:
-				this.FontWeightListBox = (System.Windows.Controls.ListBox)target;
-				return;
-			case 7:
-				this.OkButton = (System.Windows.Controls.Button)target;
-				this.OkButton.Click += new System.Windows.RoutedEventHandler(this.okButton_Click);
-				return;
-			case 8:
-				this.CancelButton = (System.Windows.Controls.Button)target;
-				return;
-			}
-		}
 	}
 }
 
@@ -316,10 +258,8 @@ namespace Mosaic {
 	
 	using System.Windows.Media;
 	
-	public class CompressionQualityWindow : Window, System.Windows.Markup.IComponentConnector 
+	public partial class CompressionQualityWindow : Window
 	{
-		internal System.Windows.Controls.Slider CompressionSlider;
-		private bool contentLoaded;
         public double Compression = 0.95;
 		public CompressionQualityWindow()
 		{
@@ -328,17 +268,6 @@ namespace Mosaic {
 			// Setting the slider fires changeCompression, which writes the same 0.95 back into
 			// Compression.
 			this.CompressionSlider.Value = 0.95;
-		}
-		[global::System.Diagnostics.DebuggerNonUserCode, global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this.contentLoaded)
-			{
-				return;
-			}
-			this.contentLoaded = true;
-			var resourceLocater = new System.Uri("/TurboMosaic;component/compressionqualitywindow.xaml", System.UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocater);
 		}
 		private void changeCompression(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
 		{
@@ -355,26 +284,6 @@ namespace Mosaic {
 		{
 			base.DialogResult = new bool?(false);
 			base.Close();
-		}
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0"), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				this.CompressionSlider = ((Slider)(target));
-				this.CompressionSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.changeCompression);
-				return;
-			case 2:
-				((Button)(target)).Click += new RoutedEventHandler(this.Cancel_Click);
-				return;
-			case 3:
-				((Button)(target)).Click += new RoutedEventHandler(this.Button_Click);
-				return;
-			default:
-				this.contentLoaded = true;
-				break;
-			}
 		}
 	}
 }
@@ -404,7 +313,7 @@ namespace Mosaic {
 	
 	using System.Windows.Media.Imaging;
 	
-	public class CropWindow : Window, System.Windows.Markup.IComponentConnector
+	public partial class CropWindow : Window
 	{
 		public const double HandleSize = 4.0;
 		public BitmapImage SourceImage;
@@ -420,10 +329,6 @@ namespace Mosaic {
 		public Point DragOrigin;
 		public Point CurrentPoint;
 		public Point PreviousPoint;
-		internal ArrangementHost PreviewView;
-		internal Button RemoveCropButton;
-		internal Label RatioLabel;
-		private bool contentLoaded;
 		public CropWindow()
 		{
 			this.InitializeComponent();
@@ -778,46 +683,9 @@ namespace Mosaic {
 			this.RatioLabel.Content = this.FormatRatioText();
 		}
 		[global::System.Diagnostics.DebuggerNonUserCode, global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this.contentLoaded)
-			{
-				return;
-			}
-			this.contentLoaded = true;
-			System.Uri resourceLocator = new System.Uri("/TurboMosaic;component/cropwindow.xaml", System.UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-		[global::System.Diagnostics.DebuggerNonUserCode, global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		internal System.Delegate CreateHandler(global::System.Type delegateType, string handler)
 		{
 			return Delegate.CreateDelegate(delegateType, this, handler);
-		}
-		[global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), global::System.Diagnostics.DebuggerNonUserCode(), global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				this.PreviewView = ((ArrangementHost)(target));
-				return;
-			case 2:
-				this.RemoveCropButton = ((Button)(target));
-				this.RemoveCropButton.Click += new RoutedEventHandler(this.RemoveCrop_Click);
-				return;
-			case 3:
-				this.RatioLabel = ((Label)(target));
-				return;
-			case 4:
-				((Button)(target)).Click += new RoutedEventHandler(this.Cancel_Click);
-				return;
-			case 5:
-				((Button)(target)).Click += new RoutedEventHandler(this.Crop_Click);
-				return;
-			default:
-				this.contentLoaded = true;
-				return;
-			}
 		}
 	}
 }
