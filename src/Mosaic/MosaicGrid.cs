@@ -237,7 +237,7 @@ namespace Mosaic
 											Rect tileRect = default(Rect);
 											if (!tile.HasNoPath())
 											{
-												if ((this.SelectedCellIndex != row * this.ColumnCount + column || (this.ActiveDragMode != DragMode.MoveImage && this.ActiveDragMode != DragMode.ResizeImage)) || forExport)
+												if ((this.SelectedCellIndex != key || (this.ActiveDragMode != DragMode.MoveImage && this.ActiveDragMode != DragMode.ResizeImage)) || forExport)
 												{
 													tileRect = GeometryHelpers.InsetRect(bounds, inset, inset);
 													TransformGroup transformGroup = new TransformGroup();
