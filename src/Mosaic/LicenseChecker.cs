@@ -160,6 +160,22 @@ namespace Mosaic
             }
         }
 
+        static internal bool ValidateRegCode(String code)
+        {
+            String block = extractAndValidateCode(code);
+            if (block == null)
+            {
+                return false;
+            }
+            String body = block.Substring(REG_CODE_BEGIN_MARKER.Length, block.Length - (REG_CODE_BEGIN_MARKER.Length + REG_CODE_END_MARKER.Length));
+            String decrypted = decryptRegCode(body);
+            return decrypted != null
+                && (decrypted.StartsWith(REG_CODE_PREFIX_PrP, StringComparison.Ordinal)
+                    || decrypted.StartsWith(REG_CODE_PREFIX_Pr, StringComparison.Ordinal)
+                    || decrypted.StartsWith(REG_CODE_PREFIX_Ad, StringComparison.Ordinal)
+                    || decrypted.StartsWith(REG_CODE_PREFIX_Ho, StringComparison.Ordinal));
+        }
+
         static public bool IsTrialExpired()
         {
             if (GetTrialDaysRemaining() <= 0)

@@ -1,11 +1,11 @@
 using System;
 using System.Windows;
 
-namespace App.Imaging
+namespace Mosaic
 {
-    public partial class UpdateAvailableWindow : System.Windows.Window
+    public partial class UpdateWindow : System.Windows.Window
     {
-        public UpdateAvailableWindow(string ver,string ver2,string donAImg)
+        public UpdateWindow(string ver,string ver2,string donAImg)
         {
 
             InitializeComponent();
@@ -26,16 +26,16 @@ namespace App.Imaging
 
         }
 
-        public UpdateAvailableWindow()
+        public UpdateWindow()
         {
             InitializeComponent();
         }
 
         void installUpdate(object sender, RoutedEventArgs e)
         {
-            // Owner must be a MainWindow2, or the cast throws after hiding.
+            // Owner must be a MainWindow, or the cast throws after hiding.
             Hide();
-            ((MainWindow2)Owner).StartSetupDownload();
+            ((MainWindow)Owner).DownloadUpdate();
         }
 
         void remindMeLater(object sender, RoutedEventArgs e)
