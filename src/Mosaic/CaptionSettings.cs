@@ -172,7 +172,7 @@ namespace Mosaic
       FontStretchConverter fontStretchConverter = new FontStretchConverter();
       dictionary.Add("tfstr", fontStretchConverter.ConvertToInvariantString(this.FontStretch));
       dictionary.Add("to", this.Opacity);
-      dictionary.Add("tco", GeometryHelpers.smethod_2(this.TextColor));
+      dictionary.Add("tco", GeometryHelpers.ColorToDictionary(this.TextColor));
       // Any alignment not listed is saved as "left".
       string str = "left";
       if (this.Alignment == TextAlignment.Left)
@@ -189,7 +189,7 @@ namespace Mosaic
       dictionary.Add("tsy", this.ShadowOffsetY);
       dictionary.Add("tsb", this.ShadowBlur);
       dictionary.Add("tbaop", this.BackgroundOpacity);
-      dictionary.Add("tbaco", GeometryHelpers.smethod_2(this.ShadowColor));
+      dictionary.Add("tbaco", GeometryHelpers.ColorToDictionary(this.ShadowColor));
       return dictionary;
     }
 
@@ -248,7 +248,7 @@ namespace Mosaic
       if (this.Opacity > this.GetMaxOpacity())
         this.Opacity = this.GetMaxOpacity();
       if (dictionary.ContainsKey("tco"))
-        this.TextColor = GeometryHelpers.smethod_6(((JObject) dictionary["tco"]).ToObject<Dictionary<object, object>>());
+        this.TextColor = GeometryHelpers.ColorFromDictionary(((JObject) dictionary["tco"]).ToObject<Dictionary<object, object>>());
       // An unknown or missing alignment leaves Alignment unchanged.
       var obj = dictionary.ContainsKey("tal") ? (string) dictionary["tal"] : string.Empty;
       if (obj.Equals("left"))
@@ -278,7 +278,7 @@ namespace Mosaic
         this.BackgroundOpacity = this.GetMaxBackgroundOpacity();
       if (!dictionary.ContainsKey("tbaco"))
         return;
-      this.ShadowColor = GeometryHelpers.smethod_6(((JObject) dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
+      this.ShadowColor = GeometryHelpers.ColorFromDictionary(((JObject) dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
     }
 
     /// <summary>
@@ -361,7 +361,7 @@ namespace Mosaic
     /// </summary>
     public Rect GetPaddedBounds(Rect bounds)
     {
-      return GeometryHelpers.smethod_39(bounds, -8.0, -8.0);
+      return GeometryHelpers.InsetRect(bounds, -8.0, -8.0);
     }
 
     /// <summary>

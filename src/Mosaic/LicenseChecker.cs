@@ -100,7 +100,7 @@ namespace Mosaic
             }
             catch (Exception ex)
             {
-                GeometryHelpers.log("Exception in getStoredRegCode:" + ex.ToString());
+                GeometryHelpers.Log("Exception in getStoredRegCode:" + ex.ToString());
             }
             return null;
         }
@@ -137,7 +137,7 @@ namespace Mosaic
         {
             try
             {
-                byte[] regCode = GeometryHelpers.getBytesFromString(byteString);
+                byte[] regCode = GeometryHelpers.ToBytes(byteString);
                 byte[] pubKeyBytes = Convert.FromBase64String(RSA_KEY);
                 AsymmetricKeyParameter asymmetricKeyParameter = PublicKeyFactory.CreateKey(pubKeyBytes);
                 RsaEngine rsaEngine = new RsaEngine();
@@ -197,8 +197,8 @@ namespace Mosaic
             {
                 regCode = regCode.Trim();
                 String cid = HardwareFingerprint.GetFingerprint();
-                String url = "https://license-meta.example/v?acmh=" + GeometryHelpers.getHexString(GeometryHelpers.md5(Encoding.UTF8.GetBytes(regCode))) + "&cid=" + cid;
-                GeometryHelpers.log("Online check url:" + url.Split('?')[0]);
+                String url = "https://license-meta.example/v?acmh=" + GeometryHelpers.getHexString(GeometryHelpers.ComputeHash(Encoding.UTF8.GetBytes(regCode))) + "&cid=" + cid;
+                GeometryHelpers.Log("Online check url:" + url.Split('?')[0]);
                 Byte[] response = null;
                 try
                 {
@@ -207,7 +207,7 @@ namespace Mosaic
                 }
                 catch (Exception ex)
                 {
-                    GeometryHelpers.log("Exception in checkOnline" + ex.ToString());
+                    GeometryHelpers.Log("Exception in checkOnline" + ex.ToString());
                 }
                 String result = "1";
                 if (response != null && response.Length > 0)
@@ -215,7 +215,7 @@ namespace Mosaic
                     String responseStr = "0";
                     responseStr = Encoding.UTF8.GetString(response);
                     responseStr = responseStr.Trim();
-                    GeometryHelpers.log("responseStr=" + responseStr);
+                    GeometryHelpers.Log("responseStr=" + responseStr);
                     if ("0".Equals(responseStr) || "1".Equals(responseStr) || "2".Equals(responseStr) || "3".Equals(responseStr))
                     {
                         result = responseStr;
@@ -223,7 +223,7 @@ namespace Mosaic
                 }
                 else
                 {
-                    GeometryHelpers.log("Http error getting:" + url.Split('?')[0]);
+                    GeometryHelpers.Log("Http error getting:" + url.Split('?')[0]);
                     result = "4";
 
                     Dictionary<String, String> checkADPerSessionObj = PersistentStore.GetStringDictionary(OnlineCheckCacheKey);
@@ -237,7 +237,7 @@ namespace Mosaic
                         }
                     }
                 }
-                GeometryHelpers.log("Online check result=" + result);
+                GeometryHelpers.Log("Online check result=" + result);
                 Dictionary<String, String> checkADResult = new Dictionary<String, String>();
                 checkADResult[regCode] = result;
                 PersistentStore.SetStringDictionary(OnlineCheckCacheKey, checkADResult);
@@ -250,27 +250,27 @@ namespace Mosaic
         static public String CheckPiracy()
         {
             String version = GeometryHelpers.getAppVer();
-            GeometryHelpers.log("Version:" + version);
+            GeometryHelpers.Log("Version:" + version);
             String verChkAndTimeKey = "b732241c6d5647c5a400197456580d15" + version;
             if (!PersistentStore.HasKey(verChkAndTimeKey))
             {
                 PersistentStore.SetDate(verChkAndTimeKey, DateTime.Now);
-                GeometryHelpers.log("Piracy check for the first time, returning valid");
+                GeometryHelpers.Log("Piracy check for the first time, returning valid");
                 return "1";
             }
             DateTime verChkTimeLastChkResult = PersistentStore.GetDate(verChkAndTimeKey);
             DateTime now = DateTime.Now;
             if (now.Subtract(verChkTimeLastChkResult).CompareTo(new TimeSpan(0, 0, 259200)) <= 0)
             {
-                GeometryHelpers.log("Piracy check within first few days, returning valid");
+                GeometryHelpers.Log("Piracy check within first few days, returning valid");
                 return "1";
             }
             String deviceId = "df9d79314abc43c8bea202f2fbba6561";
             long appExeSize = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).Length;
-            GeometryHelpers.log("Executable file size:" + appExeSize);
+            GeometryHelpers.Log("Executable file size:" + appExeSize);
             byte[] exeBytes = File.ReadAllBytes(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            String appExeMD5 = GeometryHelpers.getHexString(GeometryHelpers.md5(exeBytes));
-            GeometryHelpers.log("Executable md5:" + appExeMD5);
+            String appExeMD5 = GeometryHelpers.getHexString(GeometryHelpers.ComputeHash(exeBytes));
+            GeometryHelpers.Log("Executable md5:" + appExeMD5);
             String url = "app=" + "YOUR_APP_ID" + "&psz=" + appExeSize + "&psh=" + appExeMD5 + "&vr=" + GeometryHelpers.getAppVer() + "&d=" + deviceId;
             String result = "1";
             Boolean callServer = true;
@@ -307,12 +307,12 @@ namespace Mosaic
                 }
                 if (!callServer)
                 {
-                    GeometryHelpers.log("Returning previous check result:" + afterFirstChkResult);
+                    GeometryHelpers.Log("Returning previous check result:" + afterFirstChkResult);
                     return afterFirstChkResult;
                 }
             }
             String requestUrl = "https://license-meta.example/p?" + url;
-            GeometryHelpers.log("Online piracy check url:" + requestUrl);
+            GeometryHelpers.Log("Online piracy check url:" + requestUrl);
             Byte[] response = null;
             try
             {
@@ -321,14 +321,14 @@ namespace Mosaic
             }
             catch (Exception ex)
             {
-                GeometryHelpers.log("Exception in checkPirated" + ex.ToString());
+                GeometryHelpers.Log("Exception in checkPirated" + ex.ToString());
             }
             if (response != null && response.Length > 0)
             {
                 String responseStr = "0";
                 responseStr = Encoding.UTF8.GetString(response);
                 responseStr = responseStr.Trim();
-                GeometryHelpers.log("responseStr=" + responseStr);
+                GeometryHelpers.Log("responseStr=" + responseStr);
                 if ("1".Equals(responseStr) || "0".Equals(responseStr))
                 {
                     result = responseStr;
@@ -336,7 +336,7 @@ namespace Mosaic
             }
             else
             {
-                GeometryHelpers.log("Http error getting:" + requestUrl);
+                GeometryHelpers.Log("Http error getting:" + requestUrl);
                 result = "1";
                 Dictionary<String, String> checkPiracyPerSessionObj = PersistentStore.GetStringDictionary(PiracyCheckCacheKey);
                 if (checkPiracyPerSessionObj != null && checkPiracyPerSessionObj.ContainsKey(url))
@@ -348,7 +348,7 @@ namespace Mosaic
                     }
                 }
             }
-            GeometryHelpers.log("Online piracy check result=" + result);
+            GeometryHelpers.Log("Online piracy check result=" + result);
             Dictionary<String, String> piracyCheckResult = new Dictionary<String, String>();
             piracyCheckResult[url] = result;
             PersistentStore.SetStringDictionary(PiracyCheckCacheKey, piracyCheckResult);

@@ -2593,7 +2593,7 @@ namespace Mosaic {
             this.zoomPreviousPoint = screenPoint;
             this.zoomCurrentPoint = screenPoint;
             Rect onscreenFocusedRect = new System.Windows.Rect((this.zoomViewRect.Width * this.zoomFocusRect.X), (this.zoomViewRect.Height * this.zoomFocusRect.Y), (this.zoomViewRect.Width * this.zoomFocusRect.Width), (this.zoomViewRect.Height * this.zoomFocusRect.Height));
-            if (GeometryHelpers.InflateRect(onscreenFocusedRect, 4, 4).Contains(screenPoint)) {
+            if (GeometryHelpers.InsetRect(onscreenFocusedRect, 4, 4).Contains(screenPoint)) {
                 this.zoomDragState = ToggleState.On;
                 this.zoomView.Cursor = System.Windows.Input.Cursors.Hand;
             }

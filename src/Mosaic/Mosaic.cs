@@ -521,7 +521,7 @@ namespace Mosaic {
 			// user's CropRect.
 			if (Rect.Equals(this.ImageBounds, new Rect(0.0, 0.0, 0.0, 0.0)))
 			{
-				Rect area = GeometryHelpers.smethod_39(bounds, 3.0, 3.0);
+				Rect area = GeometryHelpers.InsetRect(bounds, 3.0, 3.0);
 				Rect rect;
 				// This fits the image inside the area without distortion. A wider image fills the
 				// width and is centred vertically. Example: an 800x400 image in a 600x600 area
@@ -662,7 +662,7 @@ namespace Mosaic {
 			Point point = this.GetLocalPosition(args);
 			// This mirrors the hit tests in onScreenDrawingView_MouseLeftButtonDown; keep the two
 			// in step.
-			if (GeometryHelpers.smethod_39(this.CropRect, 4.0, 4.0).Contains(point))
+			if (GeometryHelpers.InsetRect(this.CropRect, 4.0, 4.0).Contains(point))
 			{
 				this.PreviewView.Cursor = Cursors.Hand;
 			}
@@ -697,7 +697,7 @@ namespace Mosaic {
 			// The interior test comes first, so a point matching both it and an edge test starts a
 			// move. This order and the 4.0 tolerance must match UpdateCursor, so the cursor always
 			// shows what a press will do.
-			if (GeometryHelpers.smethod_39(this.CropRect, 4.0, 4.0).Contains(point))
+			if (GeometryHelpers.InsetRect(this.CropRect, 4.0, 4.0).Contains(point))
 			{
 				this.ActiveHandle = LayoutMode.Mode5;
 				this.PreviewView.Cursor = Cursors.Hand;
@@ -750,7 +750,7 @@ namespace Mosaic {
 		}
 		public bool IsValidCrop(Rect candidate)
 		{
-			Rect rect = GeometryHelpers.smethod_39(this.ImageBounds, -1E-08, -1E-08);
+			Rect rect = GeometryHelpers.InsetRect(this.ImageBounds, -1E-08, -1E-08);
 			// The candidate passes only if its four corners lie in the tested image rect and both
 			// sides are above 20.
 			return rect.Contains(new Point(candidate.X, candidate.Y)) && rect.Contains(new Point(candidate.X + candidate.Width, candidate.Y)) && rect.Contains(new Point(candidate.X, candidate.Y + candidate.Height)) && rect.Contains(new Point(candidate.X + candidate.Width, candidate.Y + candidate.Height)) && candidate.Width > 20.0 && candidate.Height > 20.0;

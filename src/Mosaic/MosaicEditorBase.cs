@@ -1648,9 +1648,9 @@ namespace Mosaic
                 CaptionSettings item = (CaptionSettings)this.OverlayItems[i];
                 System.Windows.Rect rect = item.GetBounds(width, this.MosaicWidth, this.MosaicHeight, forExport);
                 System.Windows.Media.TransformGroup transform = item.CreateTransform(width, height);
-                // The box is shrunk on every side by 5% of the mean of its width and height.
-                // Example: 400 by 100 bounds shrink by 12.5 on each side.
-                System.Windows.Rect rect2 = GeometryHelpers.InflateRect(rect, -(rect.Width + rect.Height) * 0.5 * 0.05, -(rect.Width + rect.Height) * 0.5 * 0.05);
+                // The box is grown on every side by 5% of the mean of its width and height.
+                // Example: 400 by 100 bounds grow by 12.5 on each side.
+                System.Windows.Rect rect2 = GeometryHelpers.InsetRect(rect, -(rect.Width + rect.Height) * 0.5 * 0.05, -(rect.Width + rect.Height) * 0.5 * 0.05);
                 System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
                 System.Windows.Media.DrawingVisual drawingVisual2 = new System.Windows.Media.DrawingVisual();
                 using (System.Windows.Media.DrawingContext drawingContext = drawingVisual2.RenderOpen()) {

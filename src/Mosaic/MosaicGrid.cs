@@ -293,7 +293,7 @@ namespace Mosaic
 					}
 					if (forExport)
 					{
-						GeometryHelpers.ReleaseMemory();
+						GeometryHelpers.ReleaseRenderResources();
 					}
 					container.Children.Add(drawingVisual);
 					if (this.SelectedCellIndex >= 0 && !forExport)

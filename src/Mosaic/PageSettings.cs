@@ -43,7 +43,7 @@ namespace Mosaic
       if (!this.HasNoPath())
         dictionary.Add("pppath", this.PagePath);
       if (this.CropRegion != null)
-        dictionary.Add("panz", GeometryHelpers.smethod_5(this.CropRegion));
+        dictionary.Add("panz", GeometryHelpers.CropRegionToDictionary(this.CropRegion));
       else
         dictionary.Remove("panz");
       dictionary.Add("cepmi", this.CenterMultiImage);
@@ -68,7 +68,7 @@ namespace Mosaic
       else
         this.PagePath = null;
       if (dictionary.ContainsKey("panz"))
-        this.CropRegion = GeometryHelpers.smethod_9(((Newtonsoft.Json.Linq.JObject) dictionary["panz"]).ToObject<Dictionary<object, object>>());
+        this.CropRegion = GeometryHelpers.CropRegionFromDictionary(((Newtonsoft.Json.Linq.JObject) dictionary["panz"]).ToObject<Dictionary<object, object>>());
       else
         this.CropRegion = null;
       if (dictionary.ContainsKey("cepmi"))

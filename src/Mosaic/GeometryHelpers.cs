@@ -1,17 +1,13 @@
-namespace App.Imaging
+namespace Mosaic
 {
 using System;
 
-internal class DrawingHelper
+internal static class GeometryHelpers
 {
 	private const int OrientationPropertyId = 274;
 
 	private static System.Random random = new System.Random();
 	private static System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> imageCache = new System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage>();
-
-	public DrawingHelper()
-	{
-	}
 
 	public static double Distance(System.Windows.Point first, System.Windows.Point second)
 	{
@@ -59,22 +55,22 @@ internal class DrawingHelper
 		return new System.Windows.Rect(minX, minY, maxX - minX, maxY - minY);
 	}
 
-	public static System.Collections.Generic.Dictionary<object, object> ColorToMap(System.Windows.Media.Color color)
+	public static System.Collections.Generic.Dictionary<object, object> ColorToDictionary(System.Windows.Media.Color color)
 	{
 		var map = new System.Collections.Generic.Dictionary<object, object>();
 		// Channels are stored as fractions of 255, so 255 becomes 1.0 and 0 becomes 0.0.
-		map["A"] = color.A / 255.0;
-		map["R"] = color.R / 255.0;
-		map["G"] = color.G / 255.0;
-		map["B"] = color.B / 255.0;
+		map["a"] = color.A / 255.0;
+		map["r"] = color.R / 255.0;
+		map["g"] = color.G / 255.0;
+		map["b"] = color.B / 255.0;
 		return map;
 	}
 
-	public static System.Collections.Generic.Dictionary<object, object> PointToMap(System.Windows.Point point)
+	public static System.Collections.Generic.Dictionary<object, object> smethod_3(System.Windows.Point point)
 	{
 		var map = new System.Collections.Generic.Dictionary<object, object>();
-		map["X"] = point.X;
-		map["Y"] = point.Y;
+		map["pox"] = point.X;
+		map["poy"] = point.Y;
 		return map;
 	}
 
@@ -88,34 +84,33 @@ internal class DrawingHelper
 		return map;
 	}
 
-	public static System.Collections.Generic.Dictionary<object, object> Point3DToMap(Viewport viewport)
+	public static System.Collections.Generic.Dictionary<object, object> CropRegionToDictionary(ImageCropRegion region)
 	{
 		var map = new System.Collections.Generic.Dictionary<object, object>();
-		// The viewport is stored under the colour keys R, G and B. MapToPoint3D reads the same
-		// keys, so both must change together.
-		map["R"] = viewport.OffsetX;
-		map["G"] = viewport.OffsetY;
-		map["B"] = viewport.Scale;
+		// CropRegionFromDictionary reads the same keys, so both must change together.
+		map["panzcx"] = region.CenterX;
+		map["panzcy"] = region.CenterY;
+		map["panzl"] = region.Scale;
 		return map;
 	}
 
-	public static System.Windows.Media.Color MapToColor(System.Collections.Generic.Dictionary<object, object> map)
+	public static System.Windows.Media.Color ColorFromDictionary(System.Collections.Generic.Dictionary<object, object> map)
 	{
 		if (map != null)
 		{
 			// Channels are scaled back from 0–1 and truncated by the byte cast. A missing key
 			// throws, and a null map gives opaque black.
-			return System.Windows.Media.Color.FromArgb((byte)(System.Convert.ToDouble(map["A"]) * 255.0), (byte)(System.Convert.ToDouble(map["R"]) * 255.0), (byte)(System.Convert.ToDouble(map["G"]) * 255.0), (byte)(System.Convert.ToDouble(map["B"]) * 255.0));
+			return System.Windows.Media.Color.FromArgb((byte)(System.Convert.ToDouble(map["a"]) * 255.0), (byte)(System.Convert.ToDouble(map["r"]) * 255.0), (byte)(System.Convert.ToDouble(map["g"]) * 255.0), (byte)(System.Convert.ToDouble(map["b"]) * 255.0));
 		}
 
 		return System.Windows.Media.Color.FromArgb((byte)0xFF, (byte)0, (byte)0, (byte)0);
 	}
 
-	public static System.Windows.Point MapToPoint(System.Collections.Generic.Dictionary<object, object> map)
+	public static System.Windows.Point smethod_7(System.Collections.Generic.Dictionary<object, object> map)
 	{
 		if (map != null)
 		{
-			return new System.Windows.Point(System.Convert.ToDouble(map["X"]), System.Convert.ToDouble(map["Y"]));
+			return new System.Windows.Point(System.Convert.ToDouble(map["pox"]), System.Convert.ToDouble(map["poy"]));
 		}
 
 		return new System.Windows.Point(0, 0);
@@ -131,18 +126,18 @@ internal class DrawingHelper
 		return new System.Windows.Rect(0, 0, 0, 0);
 	}
 
-	public static Viewport MapToPoint3D(System.Collections.Generic.Dictionary<object, object> map)
+	public static ImageCropRegion CropRegionFromDictionary(System.Collections.Generic.Dictionary<object, object> map)
 	{
 		if (map != null)
 		{
-			// A null map gives a viewport of all zeros.
-			return new Viewport(System.Convert.ToDouble(map["R"]), System.Convert.ToDouble(map["G"]), System.Convert.ToDouble(map["B"]));
+			// A null map gives a crop region of all zeros.
+			return new ImageCropRegion(System.Convert.ToDouble(map["panzcx"]), System.Convert.ToDouble(map["panzcy"]), System.Convert.ToDouble(map["panzl"]));
 		}
 
-		return new Viewport(0, 0, 0);
+		return new ImageCropRegion(0, 0, 0);
 	}
 
-	public static string BytesToHex(byte[] bytes)
+	public static string getHexString(byte[] bytes)
 	{
 		var builder = new System.Text.StringBuilder(bytes.Length * 2);
 		byte[] source = bytes;
@@ -156,7 +151,7 @@ internal class DrawingHelper
 		return builder.ToString();
 	}
 
-	public static byte[] HexToBytes(string hex)
+	public static byte[] ToBytes(string hex)
 	{
 		// Expects an even length; an odd length throws on the final pair. Null throws.
 		var length = hex.Length;
@@ -171,10 +166,10 @@ internal class DrawingHelper
 
 	public static byte[] ComputeHash(byte[] data)
 	{
-		return ComputeHash(data, 0, data.Length);
+		return ComputeHashRange(data, 0, data.Length);
 	}
 
-	public static byte[] ComputeHash(byte[] data, int offset, int count)
+	public static byte[] ComputeHashRange(byte[] data, int offset, int count)
 	{
 		var hasher = new System.Security.Cryptography.MD5CryptoServiceProvider();
 		// MD5 always yields a 16-byte digest.
@@ -274,12 +269,12 @@ internal class DrawingHelper
 		}
 	}
 
-	public static void EnsureLoaded()
+	public static void CollectGarbage()
 	{
-		StaticHolder062.Invoke();
+		System.GC.Collect();
 	}
 
-	public static void ClearImageCache()
+	public static void ReleaseRenderResources()
 	{
 		if (imageCache != null)
 		{
@@ -287,11 +282,11 @@ internal class DrawingHelper
 		}
 	}
 
-	public static System.Windows.Media.Imaging.BitmapImage LoadImage(string path, bool deferDecode, long maxHeight)
+	public static System.Windows.Media.Imaging.BitmapImage LoadBitmap(string path, bool deferDecode, long maxHeight)
 	{
 		try
 		{
-			if (path == null || InstanceHolder67.Call(path).Length <= 0)
+			if (path == null || path.Trim().Length <= 0)
 			{
 				object[] details =
 				{
@@ -302,7 +297,7 @@ internal class DrawingHelper
 						" num:",
 						maxHeight
 				};
-				LogMessage(string.Concat(details));
+				Log(string.Concat(details));
 				return null;
 			}
 
@@ -314,8 +309,8 @@ internal class DrawingHelper
 				return imageCache[cacheKey];
 			}
 
-			string extension = Northwind.Invoke(path);
-			// Equals is an exact, case-sensitive match against this lowercase list.
+			string extension = System.IO.Path.GetExtension(path).ToLower();
+			// The extension is lower-cased first, so ".JPG" matches ".jpg".
 			if (!extension.Equals(".jpg") && !extension.Equals(".bmp") && !extension.Equals(".jpeg") && !extension.Equals(".dib") && !extension.Equals(".rle") && !extension.Equals(".jfif") && !extension.Equals(".gif") && !extension.Equals(".tif") && !extension.Equals(".tiff") && !extension.Equals(".png"))
 			{
 				object[] details =
@@ -327,14 +322,14 @@ internal class DrawingHelper
 						" num:",
 						maxHeight
 				};
-				LogMessage(string.Concat(details));
+				Log(string.Concat(details));
 				return null;
 			}
 
-			string root = SingletonHolder079.Invoke(path);
+			string root = System.IO.Path.GetPathRoot(path);
 			if (root.Length > 0)
 			{
-				if (SelfHolder010.Call(root, "A"))
+				if (root.StartsWith("A"))
 				{
 					object[] details =
 					{
@@ -345,12 +340,12 @@ internal class DrawingHelper
 							" num:",
 							maxHeight
 					};
-					LogMessage(string.Concat(details));
+					Log(string.Concat(details));
 					return null;
 				}
 			}
 
-			if (Yonder.Invoke(path))
+			if (System.IO.Directory.Exists(path))
 			{
 				object[] details =
 				{
@@ -361,11 +356,11 @@ internal class DrawingHelper
 						" num:",
 						maxHeight
 				};
-				LogMessage(string.Concat(details));
+				Log(string.Concat(details));
 				return null;
 			}
 
-			if (!SelfHolder056.Invoke(path))
+			if (!System.IO.File.Exists(path))
 			{
 				object[] details =
 				{
@@ -376,7 +371,7 @@ internal class DrawingHelper
 						" num:",
 						maxHeight
 				};
-				LogMessage(string.Concat(details));
+				Log(string.Concat(details));
 				return null;
 			}
 
@@ -392,11 +387,11 @@ internal class DrawingHelper
 						" num:",
 						maxHeight
 				};
-				LogMessage(string.Concat(details));
+				Log(string.Concat(details));
 				return null;
 			}
 
-			EnsureLoaded();
+			CollectGarbage();
 			var image = new System.Windows.Media.Imaging.BitmapImage();
 			image.BeginInit();
 			if (deferDecode)
@@ -439,13 +434,10 @@ internal class DrawingHelper
 			// unchanged.
 			if (orientation != StateKind.UNDEFINED && orientation != StateKind.NORMAL)
 			{
-				// The larger of the two ratios wins. Example: a 180×120 image gives scaleX 2 and
-				// scaleY 1, so it is rendered at 360×240.
-				var scaleX = image.Width / 90.0f;
-				var scaleY = image.Height / 120.0f;
-				double scale = scaleX > scaleY ? scaleX : scaleY;
-				var targetHeight = (int)(image.Height * scale);
-				var targetWidth = (int)(image.Width * scale);
+				// The turned picture keeps the decoded pixel size (drawn at 96 dpi, one unit per
+				// pixel), so a picture decoded at maxHeight is not blown up.
+				var targetHeight = image.PixelHeight;
+				var targetWidth = image.PixelWidth;
 				if (orientation == StateKind.FLIP_HORIZONTAL)
 				{
 					var target = new System.Windows.Media.Imaging.RenderTargetBitmap(targetWidth, targetHeight, 0, 0, System.Windows.Media.PixelFormats.Pbgra32);
@@ -626,15 +618,15 @@ internal class DrawingHelper
 					" num:",
 					maxHeight
 			};
-			LogMessage(string.Concat(details));
+			Log(string.Concat(details));
 			return null;
 		}
 	}
 
 	public static byte[] GetPixelBytes(System.Windows.Media.Imaging.RenderTargetBitmap bitmap)
 	{
-		// Four bytes per pixel match the Pbgra32 format RenderCopy creates. Example: 10×5 pixels
-		// gives stride 40 and 200 bytes.
+		// Four bytes per pixel match the Pbgra32 format ToRenderTargetBitmap creates. Example:
+		// 10×5 pixels gives stride 40 and 200 bytes.
 		var stride = bitmap.PixelWidth * 4;
 		int size = bitmap.PixelHeight * stride;
 		var pixels = new byte[size];
@@ -642,7 +634,7 @@ internal class DrawingHelper
 		return pixels;
 	}
 
-	public static System.Windows.Media.Imaging.RenderTargetBitmap RenderCopy(System.Windows.Media.Imaging.BitmapSource source)
+	public static System.Windows.Media.Imaging.RenderTargetBitmap ToRenderTargetBitmap(System.Windows.Media.Imaging.BitmapSource source)
 	{
 		double width = source.Width;
 		double height = source.Height;
@@ -695,12 +687,12 @@ internal class DrawingHelper
 			}
 		}
 
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) height:" + image.Width);
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) width:" + image.Height);
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) rawStride:" + image.PixelWidth);
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) format:" + image.PixelHeight);
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) dpiX:" + image.DpiX);
-		LogMessage("CreateBitmapImage(RenderTargetBitmap) dpiY:" + image.DpiY);
+		Log("CreateBitmapImage(RenderTargetBitmap) height:" + image.Width);
+		Log("CreateBitmapImage(RenderTargetBitmap) width:" + image.Height);
+		Log("CreateBitmapImage(RenderTargetBitmap) rawStride:" + image.PixelWidth);
+		Log("CreateBitmapImage(RenderTargetBitmap) format:" + image.PixelHeight);
+		Log("CreateBitmapImage(RenderTargetBitmap) dpiX:" + image.DpiX);
+		Log("CreateBitmapImage(RenderTargetBitmap) dpiY:" + image.DpiY);
 		image.Freeze();
 		return image;
 	}
@@ -743,7 +735,7 @@ internal class DrawingHelper
 		return random.Next();
 	}
 
-	public static int NextRandom(int maxValue)
+	public static int RandomInt(int maxValue)
 	{
 		// Values below 1 return 0 instead of calling Random.Next, which throws on negative bounds.
 		if (maxValue < 1)
@@ -769,7 +761,7 @@ internal class DrawingHelper
 		return random.Next(2) == 0;
 	}
 
-	public static int NextBit()
+	public static int smethod_30()
 	{
 		// NextBool false maps to 1 and true to -1, each with even chance.
 		if (!NextBool())
@@ -780,14 +772,14 @@ internal class DrawingHelper
 		return -1;
 	}
 
-	public static double NextUnit()
+	public static double smethod_31()
 	{
-		// NextRandom(0xFFFFFF) is at most 0xFFFFFE, so the result lies in [0, 1) and never reaches
+		// RandomInt(0xFFFFFF) is at most 0xFFFFFE, so the result lies in [0, 1) and never reaches
 		// 1.0.
-		return NextRandom(0xFFFFFF) / (double)0xFFFFFF;
+		return RandomInt(0xFFFFFF) / (double)0xFFFFFF;
 	}
 
-	public static bool RangesDiffer(byte[] first, int firstOffset, int firstCount, byte[] second, int secondOffset, int secondCount)
+	public static bool BytesEqual(byte[] first, int firstOffset, int firstCount, byte[] second, int secondOffset, int secondCount)
 	{
 		// Returns true only when both counts match and every byte in the two ranges is equal. Two
 		// empty ranges return true. Offsets past either array's end throw.
@@ -828,7 +820,7 @@ internal class DrawingHelper
 				// Each pick is drawn from the items not yet taken. The result is a new list, the
 				// input list is left in its original order, and an empty list gives an empty
 				// result.
-				var pick = NextRandom(remaining.Count);
+				var pick = RandomInt(remaining.Count);
 				shuffled.Add(remaining[pick]);
 				remaining.RemoveAt(pick);
 				count = count + 1;
@@ -838,7 +830,7 @@ internal class DrawingHelper
 		}
 	}
 
-	public static TilePosition ComputeTileLayout(int width, int height, int rows, int columns, int minimumCount)
+	public static Coordinate ComputeTileLayout(int width, int height, int rows, int columns, int minimumCount)
 	{
 		if (rows <= 0)
 		{
@@ -873,7 +865,7 @@ internal class DrawingHelper
 			}
 		}
 
-		return new TilePosition(rows, columns);
+		return new Coordinate(rows, columns);
 	}
 
 	public static bool IsValidEmail(string address)
@@ -892,59 +884,19 @@ internal class DrawingHelper
 		}
 	}
 
-	public static string BuildQueryString(System.Collections.Generic.Dictionary<string, string> parameters)
-	{
-		if (parameters == null || parameters.Count <= 0)
-		{
-			return "";
-		}
-
-		var pairs = new System.Collections.Generic.List<string>();
-		string query;
-		System.Collections.Generic.Dictionary<string, string>.Enumerator enumerator = parameters.GetEnumerator();
-		try
-		{
-			while (enumerator.MoveNext())
-			{
-				System.Collections.Generic.KeyValuePair<string, string> parameter = enumerator.Current;
-				string pair = string.Concat(StaticHolder008.Invoke(parameter.Key), "=", StaticHolder008.Invoke(parameter.Value));
-				pairs.Add(pair);
-			}
-		}
-		finally
-		{
-			enumerator.Dispose();
-		}
-
-		// Pair order follows the dictionary's enumeration order.
-		query = string.Join("&", pairs);
-		return query;
-	}
-
-	public static string GetIdentifierOrEmpty()
-	{
-		string identifier = ComputeIdentifier();
-		if (identifier == null)
-		{
-			identifier = "";
-		}
-
-		return identifier;
-	}
-
 	public static string DefaultValue()
 	{
 		return "baseLogsUrl.txt";
 	}
 
-	public static System.Windows.Rect AdjustRect(System.Windows.Rect rect, double horizontal, double vertical)
+	public static System.Windows.Rect InsetRect(System.Windows.Rect rect, double horizontal, double vertical)
 	{
 		// Shrinks by the amounts on both sides: (0,0,100,50) with 10 and 5 gives (10,5,80,40). A
 		// result with negative size makes the Rect constructor throw.
 		return new System.Windows.Rect(rect.X + horizontal, rect.Y + vertical, rect.Width - 2 * horizontal, rect.Height - 2 * vertical);
 	}
 
-	public static System.Windows.Media.Geometry CreateRoundedPath(System.Collections.ArrayList points, double radius)
+	public static System.Windows.Media.Geometry CreatePolygonGeometry(System.Collections.ArrayList points, double radius)
 	{
 		// Negative radii clamp to 0, which puts both tangent points on the vertex and skips the
 		// arcs, giving sharp corners.
@@ -1111,26 +1063,26 @@ internal class DrawingHelper
 		return geometry;
 	}
 
-	public static System.Windows.Media.Geometry CreateShapeGeometry(System.Windows.Rect rect, StatusCode shape)
+	public static System.Windows.Media.Geometry smethod_42(System.Windows.Rect rect, CropAspectMode shape)
 	{
 		var bounds = rect;
-		// Square and Rectangle produce the same geometry and fill the given rect as is.
-		if (shape == StatusCode.Rectangle)
+		// const_0, None and Fixed produce the same geometry and fill the given rect as is.
+		if (shape == CropAspectMode.const_0 || shape == CropAspectMode.None)
 		{
 			return new System.Windows.Media.RectangleGeometry(rect);
 		}
 
-		if (shape == StatusCode.Ellipse)
+		if (shape == CropAspectMode.Circle)
 		{
 			return new System.Windows.Media.EllipseGeometry(bounds);
 		}
 
-		if (shape == StatusCode.Square)
+		if (shape == CropAspectMode.Fixed)
 		{
 			return new System.Windows.Media.RectangleGeometry(rect);
 		}
 
-		if (shape == StatusCode.Hexagon)
+		if (shape == CropAspectMode.Hexagon)
 		{
 			var points = new System.Collections.ArrayList();
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.25, bounds.Y));
@@ -1140,10 +1092,10 @@ internal class DrawingHelper
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.25, bounds.Y + bounds.Height));
 			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height * 0.5));
 			// The -10 radius clamps to 0, so hexagons and diamonds come out with sharp corners.
-			return CreateRoundedPath(points, -10);
+			return CreatePolygonGeometry(points, -10);
 		}
 
-		if (shape == StatusCode.HexagonVertical)
+		if (shape == CropAspectMode.RotatedHexagon)
 		{
 			var points = new System.Collections.ArrayList();
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.5, bounds.Y));
@@ -1152,75 +1104,34 @@ internal class DrawingHelper
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.5, bounds.Y + bounds.Height));
 			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height * 0.75));
 			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height * 0.25));
-			return CreateRoundedPath(points, -10);
+			return CreatePolygonGeometry(points, -10);
 		}
 
-		if (shape == StatusCode.Diamond)
+		if (shape == CropAspectMode.Diamond)
 		{
 			var points = new System.Collections.ArrayList();
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.5, bounds.Y));
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width, bounds.Y + bounds.Height * 0.5));
 			points.Add(new System.Windows.Point(bounds.X + bounds.Width * 0.5, bounds.Y + bounds.Height));
 			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height * 0.5));
-			return CreateRoundedPath(points, -10);
-		}
-
-		if (shape == StatusCode.Custom)
-		{
-			// Custom has no built-in outline and yields null, so callers must handle it.
-			return null;
-		}
-
-		if (shape == StatusCode.Octagon)
-		{
-			// The cut depends only on the width and is also used vertically. Example: width 100
-			// gives 100 / 5.414 / 1.414 ≈ 13.06.
-			var corner = bounds.Width / (4.0 + Math.Sqrt(2.0)) / Math.Sqrt(2.0);
-			var points = new System.Collections.ArrayList();
-			points.Add(new System.Windows.Point(bounds.X + corner, bounds.Y));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width - corner, bounds.Y));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width, bounds.Y + corner));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width, bounds.Y + bounds.Height - corner));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width - corner, bounds.Y + bounds.Height));
-			points.Add(new System.Windows.Point(bounds.X + corner, bounds.Y + bounds.Height));
-			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height - corner));
-			points.Add(new System.Windows.Point(bounds.X, bounds.Y + corner));
-			return CreateRoundedPath(points, 10.0);
-		}
-
-		if (shape == StatusCode.TriangleDown)
-		{
-			var points = new System.Collections.ArrayList();
-			points.Add(new System.Windows.Point(bounds.X + 1.0 * bounds.Width, bounds.Y + bounds.Height));
-			points.Add(new System.Windows.Point(bounds.X, bounds.Y));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width, bounds.Y));
-			return CreateRoundedPath(points, 10.0);
-		}
-
-		if (shape == StatusCode.TriangleUp)
-		{
-			var points = new System.Collections.ArrayList();
-			points.Add(new System.Windows.Point(bounds.X + 1.0 * bounds.Width, bounds.Y));
-			points.Add(new System.Windows.Point(bounds.X + bounds.Width, bounds.Y + bounds.Height));
-			points.Add(new System.Windows.Point(bounds.X, bounds.Y + bounds.Height));
-			return CreateRoundedPath(points, 10.0);
+			return CreatePolygonGeometry(points, -10);
 		}
 
 		// Any other value throws rather than returning a default shape.
 		throw new System.Exception("Unknown shape type");
 	}
 
-	public static System.Windows.Input.Cursor GetCursor(StepKind step)
+	public static System.Windows.Input.Cursor CursorForQuadrant(cdb70a3a1d68ba0e1854d168d35922dc7 step)
 	{
 		switch (step)
 		{
-			case StepKind.ResizeDiagonal:
+			case cdb70a3a1d68ba0e1854d168d35922dc7.const_2:
 				return System.Windows.Input.Cursors.SizeNWSE;
-			case StepKind.ResizeAntiDiagonal:
+			case cdb70a3a1d68ba0e1854d168d35922dc7.const_3:
 				return System.Windows.Input.Cursors.SizeNESW;
-			case StepKind.ResizeHorizontal:
+			case cdb70a3a1d68ba0e1854d168d35922dc7.const_0:
 				return System.Windows.Input.Cursors.SizeWE;
-			case StepKind.ResizeVertical:
+			case cdb70a3a1d68ba0e1854d168d35922dc7.const_1:
 				return System.Windows.Input.Cursors.SizeNS;
 			default:
 				// Unlisted steps fall back to the diagonal resize cursor.
@@ -1234,22 +1145,18 @@ internal class DrawingHelper
 		return String.Format("{0:0}%", value);
 	}
 
-	public static System.Windows.Media.Color InvertColor(System.Windows.Media.Color color)
+	public static System.Windows.Media.Color GetContrastColor(System.Windows.Media.Color color)
 	{
-		// Alpha is kept; only the colour channels change.
-		return System.Windows.Media.Color.FromArgb(color.A, (byte)((0xFF - LoggerHolder.Invoke(color.R * 128.0 / 255.0)) * 2), (byte)((0xFF - LoggerHolder.Invoke(color.G * 128.0 / 255.0)) * 2), (byte)((0xFF - LoggerHolder.Invoke(color.B * 128.0 / 255.0)) * 2));
+		// Alpha is kept; each colour channel becomes about 255 minus itself (the byte cast wraps;
+		// the half level is capped at 127 so that 255 gives 0).
+		return System.Windows.Media.Color.FromArgb(color.A, (byte)((0xFF - System.Math.Min((int)(color.R * 128.0 / 255.0), 127)) * 2), (byte)((0xFF - System.Math.Min((int)(color.G * 128.0 / 255.0), 127)) * 2), (byte)((0xFF - System.Math.Min((int)(color.B * 128.0 / 255.0), 127)) * 2));
 	}
 
-	public static string ComputeIdentifier()
-	{
-		return InstanceHolder20.Invoke(StaticHolder021.Call(Yew.Call(StaticHolder083.Invoke())));
-	}
-
-	public static void LogMessage(string message)
+	public static void Log(string message)
 	{
 	}
 
-	public static string SanitizeText(string text)
+	public static string validateRegCodeContent(string text)
 	{
 		if (text == null)
 		{
@@ -1257,7 +1164,38 @@ internal class DrawingHelper
 		}
 
 		// Only the "%20" escape is turned back into a space here.
-		return InstanceHolder67.Call(text.Replace("%20", " "));
+		return text.Replace("%20", " ").Trim();
+	}
+
+	public static void Initialize()
+	{
+		// Called once while the main window is built. Log writes nothing and the shared state
+		// (random generator, image cache) is created where it is declared, so nothing else is
+		// prepared here.
+	}
+
+	public static string GetTimestamp()
+	{
+		// Appended to log lines, for example "imageBrowser_KeyDown 14:03:07.215".
+		return " " + DateTime.Now.ToString("HH:mm:ss.fff");
+	}
+
+	public static string GetDocumentsFolder()
+	{
+		return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+	}
+
+	public static string getAppVer()
+	{
+		// The assembly version, for example "1.0.0.0".
+		return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+	}
+
+	public static string FormatNumber(double value)
+	{
+		// Plain number text that parses back: at most two decimals, trailing zeros dropped, in
+		// the current culture (8.5 gives "8.5", 6.0 gives "6"), as PrintSize.FormatDimension.
+		return String.Format("{0:0.##}", value);
 	}
 }
 
