@@ -26,12 +26,7 @@ namespace Mosaic
         /// <summary>
         /// Runs the detector on BGRA pixels, four bytes per pixel, rows stored one after another.
         /// </summary>
-        internal CannyEdgeDetector(byte[] pixels, int width, int height, float highThreshold, float lowThreshold, int maskSize, float sigma)
-        {
-            this.Detect(pixels, width, height, highThreshold, lowThreshold, maskSize, sigma);
-        }
-
-        private void Detect(byte[] pixels, int width, int height, float highThreshold, float lowThreshold, int maskSize, float sigma)
+        internal void Detect(byte[] pixels, int width, int height, float highThreshold, float lowThreshold, int maskSize, float sigma)
         {
             this.ImageWidth = width;
             this.ImageHeight = height;

@@ -7,7 +7,8 @@ internal static class GeometryHelpers
 	private const int OrientationPropertyId = 274;
 
 	private static System.Random random = new System.Random();
-	private static System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> imageCache = new System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage>();
+	// Held as object so that the class loads without PresentationCore (the tests run under Mono).
+	private static System.Collections.Generic.Dictionary<string, object> imageCache = new System.Collections.Generic.Dictionary<string, object>();
 
 	public static double Distance(System.Windows.Point first, System.Windows.Point second)
 	{
@@ -306,7 +307,7 @@ internal static class GeometryHelpers
 			string cacheKey = path + deferDecode.ToString() + maxHeight;
 			if (imageCache.ContainsKey(cacheKey))
 			{
-				return imageCache[cacheKey];
+				return (System.Windows.Media.Imaging.BitmapImage)imageCache[cacheKey];
 			}
 
 			string extension = System.IO.Path.GetExtension(path).ToLower();

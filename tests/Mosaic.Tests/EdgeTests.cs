@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using Xunit;
 
 namespace Mosaic.Tests
@@ -20,6 +21,14 @@ namespace Mosaic.Tests
             return pixels;
         }
 
+        private static CannyEdgeDetector Detect(byte[] pixels, float high)
+        {
+            // Made without the constructor, whose other overload names a PresentationCore type.
+            CannyEdgeDetector detector = (CannyEdgeDetector)FormatterServices.GetUninitializedObject(typeof(CannyEdgeDetector));
+            detector.Detect(pixels, 40, 30, high, high - 5f, 5, 1f);
+            return detector;
+        }
+
         private static int CountEdges(CannyEdgeDetector detector, int left, int top, int right, int bottom)
         {
             int count = 0;
@@ -39,22 +48,22 @@ namespace Mosaic.Tests
         [Fact]
         public void EdgesLieOnlyOnTheOutlineOfAShape()
         {
-            CannyEdgeDetector detector = new CannyEdgeDetector(Picture(40, 30, 10, 8, 14, 255, 0), 240f, 235f, 5, 1f);
+            CannyEdgeDetector detector = Detect(Picture(40, 30, 10, 8, 14, 255, 0), 240f);
             Assert.Equal(40, detector.ImageWidth);
             Assert.Equal(30, detector.ImageHeight);
             Assert.True(CountEdges(detector, 0, 0, 40, 30) > 40);
             Assert.Equal(0, CountEdges(detector, 13, 11, 21, 19));
             Assert.Equal(0, CountEdges(detector, 0, 0, 7, 30));
             Assert.Equal(0, CountEdges(detector, 27, 0, 40, 30));
-            Assert.Equal(0, CountEdges(new CannyEdgeDetector(Picture(40, 30, 0, 0, 0, 0, 128), 40f, 35f, 5, 1f), 0, 0, 40, 30));
+            Assert.Equal(0, CountEdges(Detect(Picture(40, 30, 0, 0, 0, 0, 128), 40f), 0, 0, 40, 30));
         }
 
         [Fact]
         public void WeakEdgesAreFoundOnlyInTheLowerPasses()
         {
             byte[] faint = Picture(40, 30, 10, 8, 14, 60, 0);
-            Assert.Equal(0, CountEdges(new CannyEdgeDetector(faint, 240f, 235f, 5, 1f), 0, 0, 40, 30));
-            Assert.True(CountEdges(new CannyEdgeDetector(faint, 120f, 115f, 5, 1f), 0, 0, 40, 30) > 0);
+            Assert.Equal(0, CountEdges(Detect(faint, 240f), 0, 0, 40, 30));
+            Assert.True(CountEdges(Detect(faint, 120f), 0, 0, 40, 30) > 0);
         }
     }
 }
