@@ -619,7 +619,8 @@ namespace Mosaic {
             byte[] document = new byte[(202 + jsonData.Length)];
             System.Int32 offset = 0;
             System.Array.Copy(fileIdentifier, 0, document, offset, fileIdentifier.Length);
-            offset = (offset + fileIdentifier.Length);
+            // The signature field is 8 bytes long whatever the signature's own length.
+            offset = (offset + 8);
             document[offset] = 5;
             offset = (offset + 1);
             document[offset] = 1;
@@ -676,7 +677,7 @@ namespace Mosaic {
             if (((file != null) 
                         && (file.Length >= 202))) {
                 byte[] bytesToCheck = GeometryHelpers.ToBytes("");
-                if ((GeometryHelpers.BytesEqual(bytesToCheck, 0, bytesToCheck.Length, file, 0, 8) == false)) {
+                if ((GeometryHelpers.BytesEqual(bytesToCheck, 0, bytesToCheck.Length, file, 0, bytesToCheck.Length) == false)) {
                     this.ShowCorruptFileError();
                     return;
                 }
