@@ -932,7 +932,7 @@ internal static class GeometryHelpers
 				double endY = current.Y + offset * ((next.Y - current.Y) / secondSide);
 				corners.Add(new System.Windows.Point(startX, startY));
 				corners.Add(new System.Windows.Point(endX, endY));
-				index = index + 2;
+				index = index + 1;
 			}
 		}
 
