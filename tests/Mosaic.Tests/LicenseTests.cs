@@ -22,5 +22,13 @@ namespace Mosaic.Tests
             Assert.True(LicenseChecker.IsTrialExpired());
             Assert.Null(LicenseChecker.LoadStoredRegCode());
         }
+
+        [Fact]
+        public void ExportCheckPassesWithoutAskingTheServerInTheFirstDays()
+        {
+            Assert.Equal("1", LicenseChecker.CheckPiracy());
+            Assert.Equal("1", LicenseChecker.CheckPiracy());
+            Assert.False(PersistentStore.HasKey(LicenseChecker.PiracyCheckCacheKey));
+        }
     }
 }
