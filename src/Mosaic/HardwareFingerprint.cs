@@ -1,5 +1,4 @@
 using System;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace Mosaic
@@ -13,10 +12,7 @@ namespace Mosaic
         public static string GetFingerprint()
         {
             string machine = Environment.MachineName + "|" + Environment.ProcessorCount + "|" + Environment.OSVersion.VersionString;
-            using (MD5 md5 = MD5.Create())
-            {
-                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(machine))).Replace("-", "").ToLowerInvariant();
-            }
+            return GeometryHelpers.getHexString(GeometryHelpers.ComputeHash(Encoding.UTF8.GetBytes(machine)));
         }
     }
 }
