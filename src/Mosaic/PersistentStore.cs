@@ -17,9 +17,7 @@ namespace Mosaic
     {
         private static string GetSettingsPath()
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Mosaic");
-            Directory.CreateDirectory(folder);
-            return Path.Combine(folder, "settings.json");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Mosaic", "settings.json");
         }
 
         private static Dictionary<string, object> Load()
@@ -56,7 +54,9 @@ namespace Mosaic
             }
             try
             {
-                File.WriteAllText(GetSettingsPath(), JsonConvert.SerializeObject(settings));
+                string path = GetSettingsPath();
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, JsonConvert.SerializeObject(settings));
             }
             catch (Exception ex)
             {
