@@ -1643,19 +1643,14 @@ namespace Mosaic
                     cropX = 0.0;
                     cropY = (double)pixelHeight * 0.5 - cropHeight * 0.5;
                 }
-                if (this.Shape == TileShape.Hexagon)
+                if (this.Shape == TileShape.Hexagon || this.Shape == TileShape.Circle)
                 {
                     // A hexagon of height h has side h / √3 and width 2h / √3, which fills the
                     // crop width. Continuing the example: side 462 and originX = 600 - 231 = 369,
-                    // half a side left of the crop centre.
+                    // half a side left of the crop centre. A circle's square of side √3·size is
+                    // then the square crop itself.
                     size = cropHeight / Math.Sqrt(3);//width/height is 2:sqrt(3)
                     originX = cropX + 0.5 * cropWidth - size * 0.5;
-                    originY = cropY;
-                }
-                else if (this.Shape == TileShape.Circle)
-                {
-                    size = cropHeight;
-                    originX = cropX;
                     originY = cropY;
                 }
                 else if (this.Shape == TileShape.Diamond)
