@@ -703,8 +703,10 @@ internal static class GeometryHelpers
 		try
 		{
 			// Any failure to open or parse the file yields UNDEFINED instead of an exception.
-			System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(path);
-			return GetImageFormat((System.Drawing.Image)bitmap);
+			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(path))
+			{
+				return GetImageFormat((System.Drawing.Image)bitmap);
+			}
 		}
 		catch (System.Exception)
 		{

@@ -2079,10 +2079,11 @@ namespace Mosaic {
                     jpegQuality = 100;
                 }
             }
+            System.IO.FileStream outfile = null;
             try {
                 jpeg_error_mgr errmgr = new jpeg_error_mgr();
                 jpeg_compress_struct compress_cinfo = new jpeg_compress_struct(errmgr);
-                System.IO.FileStream outfile = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                outfile = new System.IO.FileStream(filename, System.IO.FileMode.Create);
                 compress_cinfo.jpeg_stdio_dest(outfile);
                 compress_cinfo.Image_width = width;
                 compress_cinfo.Image_height = height;
@@ -2176,6 +2177,11 @@ namespace Mosaic {
             catch (System.Exception ex) {
                 this.lastExportError = ex.ToString();
                 return false;
+            }
+            finally {
+                if ((outfile != null)) {
+                    outfile.Dispose();
+                }
             }
             return true;
         }

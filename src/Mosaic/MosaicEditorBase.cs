@@ -1407,7 +1407,7 @@ namespace Mosaic
         public void SetItemFontSize(double value) {
             CaptionSettings item = this.GetSelectedItem();
             if (item != null) {
-                item.Opacity = value;
+                item.FontSize = value;
             }
         }
 

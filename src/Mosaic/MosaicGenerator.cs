@@ -481,8 +481,9 @@ namespace Mosaic
                     Rect rect = TilePattern.GetBounds(cellSize, (double)this.MosaicWidth, (double)this.MosaicHeight, this.RowCount, this.ColumnCount, row, column, this.Shape);
                     rect.Intersect(new Rect(0.0, 0.0, (double)this.MosaicWidth, (double)this.MosaicHeight));
                     // The area test drops slots that only touch the mosaic along an edge or at a
-                    // corner.
-                    if (rect.Width * rect.Height > 0.00000001)
+                    // corner. A slot that misses it leaves Rect.Empty, whose infinite sides would
+                    // pass the test.
+                    if (!rect.IsEmpty && rect.Width * rect.Height > 0.00000001)
                     {
                         result = true;
                         return result;

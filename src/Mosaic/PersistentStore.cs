@@ -34,6 +34,13 @@ namespace Mosaic
                     }
                 }
             }
+            catch (IOException ex)
+            {
+                // The file is there but another program holds it: null, so that no setter writes
+                // the other settings away.
+                GeometryHelpers.Log("PersistentStore: cannot read the settings: " + ex.Message);
+                return null;
+            }
             catch (Exception ex)
             {
                 GeometryHelpers.Log("PersistentStore: cannot read the settings: " + ex.Message);
@@ -44,6 +51,10 @@ namespace Mosaic
         private static void Set(string key, object value)
         {
             Dictionary<string, object> settings = Load();
+            if (settings == null)
+            {
+                return;
+            }
             if (value == null)
             {
                 settings.Remove(key);
@@ -67,7 +78,8 @@ namespace Mosaic
         private static object Get(string key)
         {
             object value;
-            return Load().TryGetValue(key, out value) ? value : null;
+            Dictionary<string, object> settings = Load();
+            return settings != null && settings.TryGetValue(key, out value) ? value : null;
         }
 
         public static bool HasKey(string key)

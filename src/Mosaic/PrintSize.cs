@@ -238,8 +238,11 @@ namespace Mosaic
         {
             ArrayList arrayList_ = new ArrayList();
 
-            double width = System.Windows.SystemParameters.PrimaryScreenWidth;
-            double height = System.Windows.SystemParameters.PrimaryScreenHeight;
+            // SystemParameters gives device-independent units; the system DPI scale turns them
+            // back into the screen's pixels (1280 x 720 at 150% is 1920 x 1080).
+            System.Windows.DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(new System.Windows.Media.DrawingVisual());
+            double width = System.Math.Round(System.Windows.SystemParameters.PrimaryScreenWidth * dpi.DpiScaleX);
+            double height = System.Math.Round(System.Windows.SystemParameters.PrimaryScreenHeight * dpi.DpiScaleY);
             // If either screen reading is 100 or less, an empty list is returned, so adding it
             // with AddRange contributes nothing.
             if (width > 100 && height > 100)

@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.IO;
 using System.Collections.Generic;
 using Xunit;
 
@@ -24,6 +26,18 @@ namespace Mosaic.Tests
 
             PersistentStore.RemoveValue(AppConstants.CustomSizesKey);
             Assert.Empty(PrintSize.LoadCustomSizes());
+        }
+
+        [Fact]
+        public void ACustomSizeIsNotSavedOverSettingsThatAnotherProgramHolds()
+        {
+            PersistentStore.SetBool(AppConstants.GettingStartedHiddenKey, true);
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Mosaic", "settings.json");
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Write))
+            {
+                PersistentStore.SetArrayList(AppConstants.CustomSizesKey, new ArrayList());
+            }
+            Assert.True(PersistentStore.GetBool(AppConstants.GettingStartedHiddenKey));
         }
 
         [Fact]

@@ -13,6 +13,11 @@ namespace App.Imaging
     /// </summary>
     internal class EncryptedSettingsStore
     {
+        // Set by Load when the file is there but another program holds it, so that the Save after
+        // it does not write the other settings away.
+        [ThreadStatic]
+        private static bool readFailed;
+
         public EncryptedSettingsStore()
         {
         }
@@ -25,6 +30,7 @@ namespace App.Imaging
 
         private static Dictionary<object, object> Load()
         {
+            readFailed = false;
             try
             {
                 // A missing file or a failed decryption or parse throws here. That is logged
@@ -43,6 +49,7 @@ namespace App.Imaging
             }
             catch (Exception ex)
             {
+                readFailed = ex is IOException && File.Exists(GetSettingsPath());
                 DrawingHelper.LogMessage(string.Concat(PackedStringReader.ReadString(0x4EA0), StaticHolder088.Describe(ex)));
             }
 
@@ -54,7 +61,7 @@ namespace App.Imaging
             try
             {
                 // Write failures are swallowed, so a setter gives no sign that its value was lost.
-                if (settings != null)
+                if (settings != null && !readFailed)
                 {
                     string json = JsonConvert.SerializeObject(settings, (Formatting)PackedDataReader.ReadInt32(0x1680));
                     byte[] data = InstanceHolder98.Encrypt(SingletonHolder085.GetKey(), json);

@@ -92,8 +92,9 @@ namespace App.Imaging
                     Rect shape = ShapeBuilder.GetArcBounds(length, DownloadedSize, CreatedTicks, StartFrame, EndFrame, x, y, Alignment2);
                     shape.Intersect(new Rect(PackedDataReader.ReadDouble(9048), PackedDataReader.ReadDouble(9056), DownloadedSize, CreatedTicks));
                     // Intersect changes shape in place, because Rect is a struct. When there is no
-                    // overlap, shape becomes Rect.Empty, whose X and Y are positive infinity.
-                    if (shape.X * shape.Y > PackedDataReader.ReadDouble(9064))
+                    // overlap, shape becomes Rect.Empty, whose infinite sides would pass the area
+                    // test.
+                    if (!shape.IsEmpty && shape.Width * shape.Height > PackedDataReader.ReadDouble(9064))
                     {
                         return PackedDataReader.ReadInt32(9072) != 0;
                     }

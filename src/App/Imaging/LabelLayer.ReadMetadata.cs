@@ -187,7 +187,7 @@ namespace App.Imaging
                 frameNames[id] = bestName;
                 //reportProgress
                 worker.ReportProgress(
-                    (int)Math.Round(5 + 45*(10.0*ElementsById.Count /
+                    (int)Math.Round(5 + 45*(1.0*ElementsById.Count /
                                             PropertiesById.Count)));
             }
             if (IsCached)

@@ -18,8 +18,8 @@ namespace App.Imaging
 
         /// <summary>
         /// Decides whether a shutdown may go ahead while the collage has changes that UpdateCollage
-        /// flagged through IsDragging. When allowClose is false and nothing is flagged, e.Cancel is
-        /// left as it came in.
+        /// flagged through IsDragging; Cancel in the save prompt stops it. When allowClose is false
+        /// and nothing is flagged, e.Cancel is left as it came in.
         /// </summary>
         public void HandleSessionEnding(SessionEndingCancelEventArgs e)
         {
@@ -46,8 +46,7 @@ namespace App.Imaging
                     }
                     else //confirmSave == MessageBoxResult.Cancel
                     {
-                        // On Cancel, e.Cancel keeps whatever value it already had.
-                        return;
+                        e.Cancel = true;
                     }
                 }
 

@@ -34,8 +34,8 @@ namespace App.Imaging
         DrawingVisual lVisual1 = new DrawingVisual();
         collage.RenderPage(lVisual1, width, height, 0, height, false, worker, 0.0, 0);
 
-        // A 0.01 DPI target maps the full-size drawing onto its fixed pixel grid at a tiny scale.
-        RenderTargetBitmap lSmallBitmap = new RenderTargetBitmap((int)width, (int)height, 0.01, 0.01, PixelFormats.Default);
+        // At 96 DPI one drawing unit is one pixel, so the full-size drawing fills the pixel grid.
+        RenderTargetBitmap lSmallBitmap = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Default);
         lSmallBitmap.Render(lVisual1);
 
         if (collage.Generation == 1)
@@ -49,9 +49,9 @@ namespace App.Imaging
           DrawingContext lDC = lVisual2.RenderOpen();
           try
           {
-            // Shrinks the first pass by 1/Generation before placing it on a bitmap whose DPI is
+            // Shrinks the first pass by 96/Generation before placing it on a bitmap whose DPI is
             // Generation, so the two cancel out in pixel terms.
-            lDC.PushTransform(new ScaleTransform(1.0 / collage.Generation, 1.0 / collage.Generation));
+            lDC.PushTransform(new ScaleTransform(96.0 / collage.Generation, 96.0 / collage.Generation));
             lDC.DrawImage(lSmallBitmap, new Rect(0, 0, width, height));
           }
           finally
@@ -102,7 +102,7 @@ namespace App.Imaging
       else if (extension == ".bmp")
       {
         lResult = new BmpBitmapEncoder();
-        lMetaData = new BitmapMetadata("bmp");
+        // BMP holds no metadata, so lMetaData stays null.
       }
       else if (extension == ".tif")
       {

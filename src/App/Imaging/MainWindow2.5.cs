@@ -65,11 +65,12 @@ namespace App.Imaging
 				saveProgressInd = PackedDataReader.ReadInt32(3756);
 			}
 			string erMsg = StaticHolder140.Call().ToString();
+			FileStream filestream = null;
 			try
 			{
 				jpeg_error_mgr err = Crater.Call();
 				jpeg_compress_struct compress = SingletonHolder025.Call(err);
-				FileStream filestream = Envelope.Call(fileName, (FileMode)PackedDataReader.ReadInt32(3760));
+				filestream = Envelope.Call(fileName, (FileMode)PackedDataReader.ReadInt32(3760));
 				Tundra.Invoke(compress, filestream);
 				SelfHolder107.Invoke(compress, (int)width);
 				Nimbus.Invoke(compress, (int)height);
@@ -181,6 +182,13 @@ namespace App.Imaging
 			{
 				this.detail = StaticHolder088.Invoke(ex);
 				return PackedDataReader.ReadInt32(3924) != 0;
+			}
+			finally
+			{
+				if (filestream != null)
+				{
+					filestream.Dispose();
+				}
 			}
 			return PackedDataReader.ReadInt32(3928) != 0;
 		}

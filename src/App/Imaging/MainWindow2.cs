@@ -173,14 +173,14 @@ namespace App.Imaging
                                                                       => arg
                                                                          == "-blob") != null)
             {
-                // The path is the first argument that is not exactly the executable-name literal.
-                // The comparison is ordinal and case-sensitive, and the "-blob" switch itself can
-                // be picked if it comes first.
+                // The path is the first argument after the executable's own path that is neither
+                // the executable-name literal nor the "-blob" switch. The comparison is ordinal and
+                // case-sensitive.
                 string blobPath
-                            = Environment.GetCommandLineArgs()
+                            = Environment.GetCommandLineArgs().Skip(1)
                                  .FirstOrDefault(arg
                                                       => arg
-                                                         != @"TurboMosaic.exe");
+                                                         != @"TurboMosaic.exe" && arg != "-blob");
                 if (blobPath != null)
                 {
                     try
@@ -320,7 +320,7 @@ namespace App.Imaging
 
 
                     System.Windows.MessageBoxResult result
-                                = System.Windows.MessageBox.Show(captionText, messageText, buttons, icon);
+                                = System.Windows.MessageBox.Show(messageText, captionText, buttons, icon);
                 }
             }
         }

@@ -19,14 +19,14 @@ namespace App.Imaging
 			}
 			ArrayList indexesToRemove = new ArrayList();
 
-			for (var i = 0; i < fileListBox.Items.Count; ++i)
+			for (var i = 0; i < fileListBox.SelectedItems.Count; ++i)
 			{
 				for (var j = 0; j < collage.Layers.Count; ++j)
 				{
 					// This compares references, so a list entry matches only the very object
 					// cached under a layer's key. j is a layer index, and an image shared by
 					// several layers adds each of those layer indexes.
-					if (fileListBox.Items[i] == collage.ImageCache[(string)collage.Layers[j]])
+					if (fileListBox.SelectedItems[i] == collage.ImageCache[(string)collage.Layers[j]])
 					{
 						indexesToRemove.Add(j);
 					}

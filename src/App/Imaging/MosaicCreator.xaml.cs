@@ -118,10 +118,10 @@ namespace App.Imaging
                 {
                     List<int> list = new List<int>();
                     string text = "";
-                    for (int i = 0; i < listBox.SelectedItems.Count; i++)
+                    for (int i = 0; i < listBox.Items.Count; i++)
                     {
-                        object obj = listBox.SelectedItems[i];
-                        if (listBox.Items.Contains(obj))
+                        object obj = listBox.Items[i];
+                        if (listBox.SelectedItems.Contains(obj))
                         {
                             list.Add(i);
                             // Each index is written after a separator, so the string starts with
@@ -129,7 +129,9 @@ namespace App.Imaging
                             text = text + ";" + i;
                         }
                     }
-                    DragDropEffects effects = DragDrop.DoDragDrop(listBox, new DataObject("imagesToInsertAtPoint", text), DragDropEffects.Move);
+                    // The drop reads plain text that carries the marker, as in
+                    // "imagesToInsertAtPoint;0;2".
+                    DragDropEffects effects = DragDrop.DoDragDrop(listBox, "imagesToInsertAtPoint" + text, DragDropEffects.Move);
                 }
             }
         }
@@ -158,8 +160,8 @@ namespace App.Imaging
                             try
                             {
                                 List<int> list = new List<int>();
-                                // Index 1 is the first token to read, because the leading ";"
-                                // leaves an empty first element after the split.
+                                // Index 1 is the first token to read, because the marker comes
+                                // before the first ";".
                                 for (int j = 1; j < array.Length; j++)
                                 {
                                     int item = int.Parse(array[j]);

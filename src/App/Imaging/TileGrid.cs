@@ -272,7 +272,7 @@ namespace App.Imaging
                                 && !state.HasValidName())
                             {
                                 int drawFlag;
-                                if (OffsetX != row * EndFrame + column)
+                                if (OffsetX != cell)
                                 {
                                     drawFlag = PackedDataReader.ReadInt32(15404);
                                 }
@@ -1069,7 +1069,8 @@ namespace App.Imaging
         private void AnalyzeCells(BackgroundWorker worker)
         {
             RemovedIds = new List<int>(StartFrame * EndFrame);
-            SelectionFlags = new BitArray(StartFrame * EndFrame);
+            // Indices come from GetCellIndex, whose stride is wider than a row of cells.
+            SelectionFlags = new BitArray(GetCellIndex(StartFrame, 0));
             RenderTargetBitmap thumbnail = RenderThumbnail(PackedDataReader.ReadInt32(16280));
             if (IsLocked)
             {
