@@ -34,16 +34,15 @@ namespace Mosaic
                     }
                 }
             }
-            catch (IOException ex)
-            {
-                // The file is there but another program holds it: null, so that no setter writes
-                // the other settings away.
-                GeometryHelpers.Log("PersistentStore: cannot read the settings: " + ex.Message);
-                return null;
-            }
             catch (Exception ex)
             {
                 GeometryHelpers.Log("PersistentStore: cannot read the settings: " + ex.Message);
+                // The file is there but another program holds it: null, so that no setter writes
+                // the other settings away.
+                if (ex is IOException)
+                {
+                    return null;
+                }
             }
             return new Dictionary<string, object>();
         }
