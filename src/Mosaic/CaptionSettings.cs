@@ -40,7 +40,7 @@ namespace Mosaic
     public CaptionSettings()
     {
       Text = "<= Type your text in the box on the left";
-      Center = new Point(0.5 + GeometryHelpers.smethod_31() * GeometryHelpers.smethod_30() * 0.1, 0.5 + GeometryHelpers.smethod_31() * GeometryHelpers.smethod_30() * 0.1);
+      Center = new Point(0.5 + GeometryHelpers.RandomFraction() * GeometryHelpers.RandomSign() * 0.1, 0.5 + GeometryHelpers.RandomFraction() * GeometryHelpers.RandomSign() * 0.1);
       MaxWidthRatio = 0.5;
       Rotation = 0.0;
       Opacity = 1.0;
@@ -160,7 +160,7 @@ namespace Mosaic
       Dictionary<object, object> dictionary = new Dictionary<object, object>();
       if (this.Text != null)
         dictionary.Add("tcon", this.Text);
-      dictionary.Add("tcen", GeometryHelpers.smethod_3(this.Center));
+      dictionary.Add("tcen", GeometryHelpers.PointToDictionary(this.Center));
       dictionary.Add("twidth", this.MaxWidthRatio);
       dictionary.Add("tr", this.Rotation);
       dictionary.Add("tfsa", this.FontSize);
@@ -205,7 +205,7 @@ namespace Mosaic
         this.Text = "";
       // Nested objects arrive from Json.NET as JObject.
       if (dictionary.ContainsKey("tcen"))
-        this.Center = GeometryHelpers.smethod_7(((JObject) dictionary["tcen"]).ToObject<Dictionary<object, object>>());
+        this.Center = GeometryHelpers.PointFromDictionary(((JObject) dictionary["tcen"]).ToObject<Dictionary<object, object>>());
       if (dictionary.ContainsKey("twidth"))
       {
         this.MaxWidthRatio = System.Convert.ToDouble(dictionary["twidth"]);
@@ -380,7 +380,7 @@ namespace Mosaic
       double num = rect.Y + rect.Height / 2.0;
       Point point2 = new Point(x1, num);
       if (new Rect(point2.X - 6.0, point2.Y - 6.0, 12.0, 12.0).Contains(point1))
-        return DragMode.const_4;
+        return DragMode.ScaleRight;
       Point point3 = new Point(x2, num);
       if (new Rect(point3.X - 6.0, point3.Y - 6.0, 12.0, 12.0).Contains(point1))
         return DragMode.ScaleLeft;
@@ -389,9 +389,9 @@ namespace Mosaic
 
     /// <summary>
     /// Normalises the angle into [0, 2π] and buckets it in π/8 (22.5°) bands. Example: 30° gives
-    /// const_2 and 90° falls through to const_1.
+    /// Diagonal and 90° falls through to Vertical.
     /// </summary>
-    public cdb70a3a1d68ba0e1854d168d35922dc7 GetQuadrant()
+    public ResizeDirection GetQuadrant()
     {
       double angle = this.Rotation;
       if (angle > 6.283185307179586)
@@ -405,12 +405,12 @@ namespace Mosaic
           angle += 6.283185307179586;
       }
       if ((angle >= 0.0 && angle <= 0.39269908169872414) || (angle >= 2.748893571891069 && angle <= 3.5342917352885173 || angle >= 5.890486225480862 && angle <= 6.283185307179586))
-        return cdb70a3a1d68ba0e1854d168d35922dc7.const_0;
+        return ResizeDirection.Horizontal;
       if (angle >= 0.39269908169872414 && angle <= 1.1780972450961724 || angle >= 3.5342917352885173 && angle <= 4.319689898685965)
-        return cdb70a3a1d68ba0e1854d168d35922dc7.const_2;
+        return ResizeDirection.Diagonal;
       if (angle >= 1.9634954084936207 && angle <= 2.748893571891069 || angle >= 5.105088062083414 && angle <= 5.890486225480862)
-        return cdb70a3a1d68ba0e1854d168d35922dc7.const_3;
-      return cdb70a3a1d68ba0e1854d168d35922dc7.const_1;
+        return ResizeDirection.AntiDiagonal;
+      return ResizeDirection.Vertical;
     }
   }
 }

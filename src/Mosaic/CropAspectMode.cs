@@ -1,11 +1,11 @@
 namespace Mosaic
 {
     /// <summary>
-    /// The shape the crop window masks out; const_0, None and Fixed are rectangles.
+    /// The shape the crop window masks out; Rectangle, None and Fixed are rectangles.
     /// </summary>
     public enum CropAspectMode
     {
-        const_0,
+        Rectangle,
         None,
         Fixed,
         Hexagon,

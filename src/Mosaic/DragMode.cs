@@ -2,7 +2,7 @@ namespace Mosaic
 {
     /// <summary>
     /// What a mouse drag on the canvas does. None is also what GetHandleAt returns off the
-    /// handles; ScaleLeft and const_4 are the left and right handles of a caption.
+    /// handles; ScaleLeft and ScaleRight are the left and right handles of a caption.
     /// </summary>
     public enum DragMode
     {
@@ -10,6 +10,6 @@ namespace Mosaic
         MoveImage,
         ResizeImage,
         ScaleLeft,
-        const_4
+        ScaleRight
     }
 }

@@ -67,7 +67,7 @@ internal static class GeometryHelpers
 		return map;
 	}
 
-	public static System.Collections.Generic.Dictionary<object, object> smethod_3(System.Windows.Point point)
+	public static System.Collections.Generic.Dictionary<object, object> PointToDictionary(System.Windows.Point point)
 	{
 		var map = new System.Collections.Generic.Dictionary<object, object>();
 		map["pox"] = point.X;
@@ -107,7 +107,7 @@ internal static class GeometryHelpers
 		return System.Windows.Media.Color.FromArgb((byte)0xFF, (byte)0, (byte)0, (byte)0);
 	}
 
-	public static System.Windows.Point smethod_7(System.Collections.Generic.Dictionary<object, object> map)
+	public static System.Windows.Point PointFromDictionary(System.Collections.Generic.Dictionary<object, object> map)
 	{
 		if (map != null)
 		{
@@ -764,7 +764,7 @@ internal static class GeometryHelpers
 		return random.Next(2) == 0;
 	}
 
-	public static int smethod_30()
+	public static int RandomSign()
 	{
 		// NextBool false maps to 1 and true to -1, each with even chance.
 		if (!NextBool())
@@ -775,7 +775,7 @@ internal static class GeometryHelpers
 		return -1;
 	}
 
-	public static double smethod_31()
+	public static double RandomFraction()
 	{
 		// RandomInt(0xFFFFFF) is at most 0xFFFFFE, so the result lies in [0, 1) and never reaches
 		// 1.0.
@@ -1066,11 +1066,11 @@ internal static class GeometryHelpers
 		return geometry;
 	}
 
-	public static System.Windows.Media.Geometry smethod_42(System.Windows.Rect rect, CropAspectMode shape)
+	public static System.Windows.Media.Geometry CreateShapeGeometry(System.Windows.Rect rect, CropAspectMode shape)
 	{
 		var bounds = rect;
-		// const_0, None and Fixed produce the same geometry and fill the given rect as is.
-		if (shape == CropAspectMode.const_0 || shape == CropAspectMode.None)
+		// Rectangle, None and Fixed produce the same geometry and fill the given rect as is.
+		if (shape == CropAspectMode.Rectangle || shape == CropAspectMode.None)
 		{
 			return new System.Windows.Media.RectangleGeometry(rect);
 		}
@@ -1124,17 +1124,17 @@ internal static class GeometryHelpers
 		throw new System.Exception("Unknown shape type");
 	}
 
-	public static System.Windows.Input.Cursor CursorForQuadrant(cdb70a3a1d68ba0e1854d168d35922dc7 step)
+	public static System.Windows.Input.Cursor CursorForQuadrant(ResizeDirection step)
 	{
 		switch (step)
 		{
-			case cdb70a3a1d68ba0e1854d168d35922dc7.const_2:
+			case ResizeDirection.Diagonal:
 				return System.Windows.Input.Cursors.SizeNWSE;
-			case cdb70a3a1d68ba0e1854d168d35922dc7.const_3:
+			case ResizeDirection.AntiDiagonal:
 				return System.Windows.Input.Cursors.SizeNESW;
-			case cdb70a3a1d68ba0e1854d168d35922dc7.const_0:
+			case ResizeDirection.Horizontal:
 				return System.Windows.Input.Cursors.SizeWE;
-			case cdb70a3a1d68ba0e1854d168d35922dc7.const_1:
+			case ResizeDirection.Vertical:
 				return System.Windows.Input.Cursors.SizeNS;
 			default:
 				// Unlisted steps fall back to the diagonal resize cursor.

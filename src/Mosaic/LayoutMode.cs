@@ -1,15 +1,15 @@
 namespace Mosaic
 {
   /// <summary>
-  /// Six modes, numbered 0 to 5 in declaration order.
+  /// The part of the crop frame a drag holds: none, one of its four edges, or the whole frame.
   /// </summary>
   public enum LayoutMode
   {
-    Mode0,
-    Mode1,
-    Mode2,
-    Mode3,
-    Mode4,
-    Mode5,
+    None,
+    LeftEdge,
+    RightEdge,
+    BottomEdge,
+    TopEdge,
+    Move,
   }
 }

@@ -1596,9 +1596,9 @@ namespace Mosaic {
             System.Windows.Media.DrawingVisual translated_drawingVisual = new System.Windows.Media.DrawingVisual();
             using (System.Windows.Media.DrawingContext dc = translated_drawingVisual.RenderOpen()) {
                 Rect translated_focusedRect = new System.Windows.Rect((transformedOnScreenCanvasRect_untranslated.Width * this.zoomFocusRect.X), (transformedOnScreenCanvasRect_untranslated.Height * this.zoomFocusRect.Y), (transformedOnScreenCanvasRect_untranslated.Width * this.zoomFocusRect.Width), (transformedOnScreenCanvasRect_untranslated.Height * this.zoomFocusRect.Height));
-                System.Windows.Media.Geometry geometry_focusedRect_1 = new System.Windows.Media.RectangleGeometry(transformedOnScreenCanvasRect_untranslated);
-                System.Windows.Media.Geometry geometry_focusedRect_2 = new System.Windows.Media.RectangleGeometry(translated_focusedRect);
-                System.Windows.Media.Geometry geometryGroup_focusedRect = new System.Windows.Media.CombinedGeometry(System.Windows.Media.GeometryCombineMode.Exclude, geometry_focusedRect_1, geometry_focusedRect_2);
+                System.Windows.Media.Geometry geometry_canvasRect = new System.Windows.Media.RectangleGeometry(transformedOnScreenCanvasRect_untranslated);
+                System.Windows.Media.Geometry geometry_focusedRect = new System.Windows.Media.RectangleGeometry(translated_focusedRect);
+                System.Windows.Media.Geometry geometryGroup_focusedRect = new System.Windows.Media.CombinedGeometry(System.Windows.Media.GeometryCombineMode.Exclude, geometry_canvasRect, geometry_focusedRect);
                 dc.DrawGeometry(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(180, 0, 0, 0)), null, geometryGroup_focusedRect);
                 dc.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.Yellow, 3), translated_focusedRect);
             }

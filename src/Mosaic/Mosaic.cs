@@ -357,8 +357,8 @@ namespace Mosaic {
 			{
 				throw new System.Exception("CropWindow: crop: this should never happen");
 			}
-			// Removing the crop is offered only for CropAspectMode.const_0 with a free ratio.
-			if (this.ShapeMode == CropAspectMode.const_0 && !this.IsFixedRatio)
+			// Removing the crop is offered only for CropAspectMode.Rectangle with a free ratio.
+			if (this.ShapeMode == CropAspectMode.Rectangle && !this.IsFixedRatio)
 			{
 				this.RemoveCropButton.Visibility = System.Windows.Visibility.Visible;
 			}
@@ -470,7 +470,7 @@ namespace Mosaic {
 				drawingContext.PushTransform(new TranslateTransform(this.ImageOffset.X, this.ImageOffset.Y));
 				drawingContext.DrawImage(this.SourceImage, this.ImageBounds);
 				Geometry geometry = new RectangleGeometry(this.ImageBounds);
-				Geometry geometry2 = GeometryHelpers.smethod_42(this.CropRect, this.ShapeMode);
+				Geometry geometry2 = GeometryHelpers.CreateShapeGeometry(this.CropRect, this.ShapeMode);
 				// This darkens everything outside the crop shape, leaving the crop area fully
 				// visible.
 				Geometry geometry3 = new CombinedGeometry(GeometryCombineMode.Exclude, geometry, geometry2);
@@ -508,11 +508,11 @@ namespace Mosaic {
 			// of the rect before it, so the ratio from the start of the drag holds.
 			bool flag = this.IsFixedRatio || System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift);
 			Rect rect = new Rect(0.0, 0.0, 0.0, 0.0);
-			if (this.ActiveHandle == LayoutMode.Mode5)
+			if (this.ActiveHandle == LayoutMode.Move)
 			{
 				rect = new Rect(this.CropRect.X + x, this.CropRect.Y + y, this.CropRect.Width, this.CropRect.Height);
 			}
-			else if (this.ActiveHandle == LayoutMode.Mode1)
+			else if (this.ActiveHandle == LayoutMode.LeftEdge)
 			{
 				rect = new Rect(this.CropRect.X + x, this.CropRect.Y, this.CropRect.Width - x, this.CropRect.Height);
 				if (flag)
@@ -523,7 +523,7 @@ namespace Mosaic {
 					rect = new Rect(rect.X, rect.Y + rect.Height - num, rect.Width, num);
 				}
 			}
-			else if (this.ActiveHandle == LayoutMode.Mode2)
+			else if (this.ActiveHandle == LayoutMode.RightEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width + x, this.CropRect.Height);
 				if (flag)
@@ -533,7 +533,7 @@ namespace Mosaic {
 					rect = new Rect(rect.X, rect.Y, rect.Width, num2);
 				}
 			}
-			else if (this.ActiveHandle == LayoutMode.Mode3)
+			else if (this.ActiveHandle == LayoutMode.BottomEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width, this.CropRect.Height + y);
 				if (flag)
@@ -544,7 +544,7 @@ namespace Mosaic {
 					rect = new Rect(rect.X, rect.Y, num3, rect.Height);
 				}
 			}
-			else if (this.ActiveHandle == LayoutMode.Mode4)
+			else if (this.ActiveHandle == LayoutMode.TopEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y + y, this.CropRect.Width, this.CropRect.Height - y);
 				if (flag)
@@ -594,7 +594,7 @@ namespace Mosaic {
 		}
 		private void onScreenDrawingView_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			this.ActiveHandle = LayoutMode.Mode0;
+			this.ActiveHandle = LayoutMode.None;
 			Point point = this.GetLocalPosition(e);
 			this.DragOrigin = point;
 			this.PreviousPoint = point;
@@ -604,32 +604,32 @@ namespace Mosaic {
 			// shows what a press will do.
 			if (GeometryHelpers.InsetRect(this.CropRect, 4.0, 4.0).Contains(point))
 			{
-				this.ActiveHandle = LayoutMode.Mode5;
+				this.ActiveHandle = LayoutMode.Move;
 				this.PreviewView.Cursor = Cursors.Hand;
 			}
 			else if (System.Math.Abs(point.X - this.CropRect.X) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
-				this.ActiveHandle = LayoutMode.Mode1;
+				this.ActiveHandle = LayoutMode.LeftEdge;
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
 			else if (System.Math.Abs(point.X - (this.CropRect.X + this.CropRect.Width)) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
-				this.ActiveHandle = LayoutMode.Mode2;
+				this.ActiveHandle = LayoutMode.RightEdge;
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
 			else if (System.Math.Abs(point.Y - this.CropRect.Y) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
-				this.ActiveHandle = LayoutMode.Mode4;
+				this.ActiveHandle = LayoutMode.TopEdge;
 				this.PreviewView.Cursor = Cursors.SizeNS;
 			}
 			else if (System.Math.Abs(point.Y - (this.CropRect.Y + this.CropRect.Height)) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
-				this.ActiveHandle = LayoutMode.Mode3;
+				this.ActiveHandle = LayoutMode.BottomEdge;
 				this.PreviewView.Cursor = Cursors.SizeNS;
 			}
 			else
 			{
-				this.ActiveHandle = LayoutMode.Mode0;
+				this.ActiveHandle = LayoutMode.None;
 			}
 			this.UpdateRatioLabel();
 		}
@@ -638,11 +638,11 @@ namespace Mosaic {
 			Point point = this.GetLocalPosition(e);
 			this.PreviousPoint = this.CurrentPoint;
 			this.CurrentPoint = point;
-			if (this.ActiveHandle != LayoutMode.Mode0)
+			if (this.ActiveHandle != LayoutMode.None)
 			{
 				this.PreviewView.Cursor = Cursors.Arrow;
 			}
-			this.ActiveHandle = LayoutMode.Mode0;
+			this.ActiveHandle = LayoutMode.None;
 			this.UpdateRatioLabel();
 		}
 		private void onScreenDrawingView_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)

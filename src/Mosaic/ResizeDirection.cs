@@ -1,0 +1,14 @@
+namespace Mosaic
+{
+    /// <summary>
+    /// The direction of a rotated caption's resize handle: horizontal, vertical, and the two
+    /// diagonals (see CaptionSettings.GetQuadrant).
+    /// </summary>
+    public enum ResizeDirection
+    {
+        Horizontal,
+        Vertical,
+        Diagonal,
+        AntiDiagonal
+    }
+}
