@@ -430,7 +430,7 @@ internal static class GeometryHelpers
 				image.Freeze();
 			}
 
-			StateKind orientation = GetImageFormat(path);
+			StateKind orientation = GetExifOrientation(path);
 			// A missing tag, an unreadable file and an upright tag all leave the decoded image
 			// unchanged.
 			if (orientation != StateKind.UNDEFINED && orientation != StateKind.NORMAL)
@@ -698,14 +698,14 @@ internal static class GeometryHelpers
 		return image;
 	}
 
-	public static StateKind GetImageFormat(string path)
+	public static StateKind GetExifOrientation(string path)
 	{
 		try
 		{
 			// Any failure to open or parse the file yields UNDEFINED instead of an exception.
 			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(path))
 			{
-				return GetImageFormat((System.Drawing.Image)bitmap);
+				return GetExifOrientation(bitmap);
 			}
 		}
 		catch (System.Exception)
@@ -715,7 +715,7 @@ internal static class GeometryHelpers
 		return StateKind.UNDEFINED;
 	}
 
-	public static StateKind GetImageFormat(System.Drawing.Image image)
+	public static StateKind GetExifOrientation(System.Drawing.Image image)
 	{
 		// No orientation tag means the picture is treated as upright.
 		var index = System.Array.IndexOf<int>(image.PropertyIdList, OrientationPropertyId);
@@ -1124,9 +1124,9 @@ internal static class GeometryHelpers
 		throw new System.Exception("Unknown shape type");
 	}
 
-	public static System.Windows.Input.Cursor CursorForQuadrant(ResizeDirection step)
+	public static System.Windows.Input.Cursor CursorForQuadrant(ResizeDirection direction)
 	{
-		switch (step)
+		switch (direction)
 		{
 			case ResizeDirection.Diagonal:
 				return System.Windows.Input.Cursors.SizeNWSE;
@@ -1137,7 +1137,7 @@ internal static class GeometryHelpers
 			case ResizeDirection.Vertical:
 				return System.Windows.Input.Cursors.SizeNS;
 			default:
-				// Unlisted steps fall back to the diagonal resize cursor.
+				// Unlisted directions fall back to the diagonal resize cursor.
 				return System.Windows.Input.Cursors.SizeNWSE;
 		}
 	}

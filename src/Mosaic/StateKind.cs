@@ -1,7 +1,7 @@
 namespace Mosaic
 {
     /// <summary>
-    /// The EXIF orientation tag (274) as GeometryHelpers.GetImageFormat reads it: the values are
+    /// The EXIF orientation tag (274) as GeometryHelpers.GetExifOrientation reads it: the values are
     /// the tag's own numbers, 1 upright to 8 turned 270 degrees; 0 means no usable tag.
     /// </summary>
     public enum StateKind
