@@ -49,7 +49,7 @@ namespace Mosaic
       FontStyle = FontStyles.Normal;
       FontWeight = FontWeights.Normal;
       FontStretch = FontStretches.Normal;
-      FontSize = 64.0;
+      FontSize = DefaultFontSize;
       Alignment = TextAlignment.Left;
       ShadowOffsetX = 0.2;
       ShadowOffsetY = -0.2;
@@ -121,14 +121,14 @@ namespace Mosaic
     /// </summary>
     public string GetRotationDegrees()
     {
-      double num1 = this.Rotation;
-      double num2 = 6.283185307179586;
-      while (num1 < 0.0)
-        num1 += num2;
-      while (num1 >= num2)
-        num1 -= num2;
-      int num3 = (int) System.Math.Round(num1 / 3.141592653589793 * 180.0);
-      return string.Concat(((360 - num3) % 360).ToString(), "°");
+      double angle = this.Rotation;
+      double fullTurn = 6.283185307179586;
+      while (angle < 0.0)
+        angle += fullTurn;
+      while (angle >= fullTurn)
+        angle -= fullTurn;
+      int degrees = (int) System.Math.Round(angle / System.Math.PI * 180.0);
+      return string.Concat(((360 - degrees) % 360).ToString(), "°");
     }
 
     public FormattedText CreateFormattedText(double canvasWidth, int imageWidth, int imageHeight)
@@ -174,16 +174,16 @@ namespace Mosaic
       dictionary.Add("to", this.Opacity);
       dictionary.Add("tco", GeometryHelpers.ColorToDictionary(this.TextColor));
       // Any alignment not listed is saved as "left".
-      string str = "left";
+      string alignment = "left";
       if (this.Alignment == TextAlignment.Left)
-        str = "left";
+        alignment = "left";
       else if (this.Alignment == TextAlignment.Center)
-        str = "center";
+        alignment = "center";
       else if (this.Alignment == TextAlignment.Right)
-        str = "right";
+        alignment = "right";
       else if (this.Alignment == TextAlignment.Justify)
-        str = "justified";
-      dictionary.Add("tal", str);
+        alignment = "justified";
+      dictionary.Add("tal", alignment);
       dictionary.Add("tids", this.ShowDropShadow);
       dictionary.Add("tsx", this.ShadowOffsetX);
       dictionary.Add("tsy", this.ShadowOffsetY);
@@ -250,14 +250,14 @@ namespace Mosaic
       if (dictionary.ContainsKey("tco"))
         this.TextColor = GeometryHelpers.ColorFromDictionary(((JObject) dictionary["tco"]).ToObject<Dictionary<object, object>>());
       // An unknown or missing alignment leaves Alignment unchanged.
-      var obj = dictionary.ContainsKey("tal") ? (string) dictionary["tal"] : string.Empty;
-      if (obj.Equals("left"))
+      var alignment = dictionary.ContainsKey("tal") ? (string) dictionary["tal"] : string.Empty;
+      if (alignment.Equals("left"))
         this.Alignment = TextAlignment.Left;
-      else if (obj.Equals("center"))
+      else if (alignment.Equals("center"))
         this.Alignment = TextAlignment.Center;
-      else if (obj.Equals("right"))
+      else if (alignment.Equals("right"))
         this.Alignment = TextAlignment.Right;
-      else if (obj.Equals("justified"))
+      else if (alignment.Equals("justified"))
         this.Alignment = TextAlignment.Justify;
       // The cast needs a boxed bool, so a number stored here throws.
       if (dictionary.ContainsKey("tids"))
@@ -287,11 +287,11 @@ namespace Mosaic
     /// </summary>
     public bool HitTest(Point point, double canvasWidth, double canvasHeight, int imageWidth, int imageHeight)
     {
-      Rect rect1 = this.GetBounds(canvasWidth, imageWidth, imageHeight, false);
-      Rect rect2 = this.GetPaddedBounds(rect1);
+      Rect bounds = this.GetBounds(canvasWidth, imageWidth, imageHeight, false);
+      Rect paddedBounds = this.GetPaddedBounds(bounds);
       TransformGroup transformGroup = this.CreateTransform(canvasWidth, canvasHeight);
       Point localPoint = transformGroup.Inverse.Transform(point);
-      return rect2.Contains(localPoint);
+      return paddedBounds.Contains(localPoint);
     }
 
     /// <summary>
@@ -302,32 +302,32 @@ namespace Mosaic
     {
       do
         ;
-      while (this.ShrinkFontOnce(canvasWidth, imageWidth, imageHeight));
+      while (this.TryNarrowWidth(canvasWidth, imageWidth, imageHeight));
     }
 
     /// <summary>
     /// Tries a width 0.0001 narrower and keeps it only if the height is unchanged within 1e-6.
     /// Otherwise it restores the old width. Returns false once the width would reach 0.
     /// </summary>
-    public bool ShrinkFontOnce(double canvasWidth, int imageWidth, int imageHeight)
+    public bool TryNarrowWidth(double canvasWidth, int imageWidth, int imageHeight)
     {
-      bool flag = false;
-      Rect rect1 = this.GetBounds(canvasWidth, imageWidth, imageHeight, false);
-      double num1 = this.MaxWidthRatio;
-      double num2 = this.MaxWidthRatio - 0.0001;
-      this.MaxWidthRatio = num2;
-      if (num2 > 0.0)
+      bool narrowed = false;
+      Rect bounds = this.GetBounds(canvasWidth, imageWidth, imageHeight, false);
+      double oldWidthRatio = this.MaxWidthRatio;
+      double newWidthRatio = this.MaxWidthRatio - 0.0001;
+      this.MaxWidthRatio = newWidthRatio;
+      if (newWidthRatio > 0.0)
       {
-        if (System.Math.Abs(this.GetBounds(canvasWidth, imageWidth, imageHeight, false).Height - rect1.Height) < 1E-06)
-          flag = true;
+        if (System.Math.Abs(this.GetBounds(canvasWidth, imageWidth, imageHeight, false).Height - bounds.Height) < 1E-06)
+          narrowed = true;
         else
-          flag = false;
+          narrowed = false;
       }
       else
-        flag = false;
-      if (!flag)
-        this.MaxWidthRatio = num1;
-      return flag;
+        narrowed = false;
+      if (!narrowed)
+        this.MaxWidthRatio = oldWidthRatio;
+      return narrowed;
     }
 
     /// <summary>
@@ -371,18 +371,18 @@ namespace Mosaic
     public DragMode GetHandleAt(Point point, double canvasWidth, double canvasHeight, int imageWidth, int imageHeight)
     {
       TransformGroup transformGroup = this.CreateTransform(canvasWidth, canvasHeight);
-      Point point1 = transformGroup.Inverse.Transform(point);
+      Point localPoint = transformGroup.Inverse.Transform(point);
       Rect rect = this.GetPaddedBounds(this.GetBounds(canvasWidth, imageWidth, imageHeight, false));
       // The min/max picks keep the right and left edges correct even when the rectangle width is
       // negative.
-      double x1 = rect.X < rect.X + rect.Width ? rect.X + rect.Width : rect.X;
-      double x2 = rect.X > rect.X + rect.Width ? rect.X + rect.Width : rect.X;
-      double num = rect.Y + rect.Height / 2.0;
-      Point point2 = new Point(x1, num);
-      if (new Rect(point2.X - 6.0, point2.Y - 6.0, 12.0, 12.0).Contains(point1))
+      double rightX = rect.X < rect.X + rect.Width ? rect.X + rect.Width : rect.X;
+      double leftX = rect.X > rect.X + rect.Width ? rect.X + rect.Width : rect.X;
+      double middleY = rect.Y + rect.Height / 2.0;
+      Point rightHandle = new Point(rightX, middleY);
+      if (new Rect(rightHandle.X - 6.0, rightHandle.Y - 6.0, 12.0, 12.0).Contains(localPoint))
         return DragMode.ScaleRight;
-      Point point3 = new Point(x2, num);
-      if (new Rect(point3.X - 6.0, point3.Y - 6.0, 12.0, 12.0).Contains(point1))
+      Point leftHandle = new Point(leftX, middleY);
+      if (new Rect(leftHandle.X - 6.0, leftHandle.Y - 6.0, 12.0, 12.0).Contains(localPoint))
         return DragMode.ScaleLeft;
       return DragMode.None;
     }
