@@ -96,23 +96,23 @@ namespace Mosaic
     /// </summary>
     public static List<double> GetFontSizes()
     {
-      List<double> stringList = new List<double>();
-      stringList.Add(9.0);
-      stringList.Add(10.0);
-      stringList.Add(11.0);
-      stringList.Add(12.0);
-      stringList.Add(13.0);
-      stringList.Add(14.0);
-      stringList.Add(18.0);
-      stringList.Add(24.0);
-      stringList.Add(36.0);
-      stringList.Add(48.0);
-      stringList.Add(DefaultFontSize);
-      stringList.Add(72.0);
-      stringList.Add(96.0);
-      stringList.Add(144.0);
-      stringList.Add(288.0);
-      return stringList;
+      List<double> fontSizes = new List<double>();
+      fontSizes.Add(9.0);
+      fontSizes.Add(10.0);
+      fontSizes.Add(11.0);
+      fontSizes.Add(12.0);
+      fontSizes.Add(13.0);
+      fontSizes.Add(14.0);
+      fontSizes.Add(18.0);
+      fontSizes.Add(24.0);
+      fontSizes.Add(36.0);
+      fontSizes.Add(48.0);
+      fontSizes.Add(DefaultFontSize);
+      fontSizes.Add(72.0);
+      fontSizes.Add(96.0);
+      fontSizes.Add(144.0);
+      fontSizes.Add(288.0);
+      return fontSizes;
     }
 
     /// <summary>
