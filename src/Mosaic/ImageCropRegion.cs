@@ -31,49 +31,49 @@ namespace Mosaic
     /// <summary>
     /// True when any edge of the window lies outside 0..1, with 1e-9 of slack for rounding.
     /// </summary>
-    public bool IsInside(BitmapImage image, double width, double height)
+    public bool ExtendsOutside(BitmapImage image, double width, double height)
     {
-      double num = this.ComputeHeight(image, width, height);
-      if (this.CenterX + this.Scale / 2.0 > 1.00000000100000 || this.CenterX - this.Scale / 2.0 < -1.0 / 1000000000.0 || (this.CenterY + num / 2.0 > 1.00000000100000 || this.CenterY - num / 2.0 < -1.0 / 1000000000.0))
+      double windowHeight = this.ComputeHeight(image, width, height);
+      if (this.CenterX + this.Scale / 2.0 > 1.00000000100000 || this.CenterX - this.Scale / 2.0 < -1.0 / 1000000000.0 || (this.CenterY + windowHeight / 2.0 > 1.00000000100000 || this.CenterY - windowHeight / 2.0 < -1.0 / 1000000000.0))
         return true;
       return false;
     }
 
     /// <summary>
-    /// Keeps the centre and shrinks Scale to the largest window that fits. num1 and num2 are twice
-    /// the distance to the nearer horizontal and vertical edge. Returns false, with nothing
+    /// Keeps the centre and shrinks Scale to the largest window that fits. maxWidth and maxHeight are
+    /// twice the distance to the nearer horizontal and vertical edge. Returns false, with nothing
     /// changed, when the window already fits.
     /// </summary>
     public bool TryFitScale(BitmapImage image, double width, double height)
     {
-      if (this.IsInside(image, width, height))
+      if (this.ExtendsOutside(image, width, height))
       {
-        double num1;
-        double num2;
+        double maxWidth;
+        double maxHeight;
         if (this.CenterX <= 0.5 && this.CenterY <= 0.5)
         {
-          num1 = 2.0 * this.CenterX;
-          num2 = 2.0 * this.CenterY;
+          maxWidth = 2.0 * this.CenterX;
+          maxHeight = 2.0 * this.CenterY;
         }
         else if (this.CenterX <= 0.5 && this.CenterY >= 0.5)
         {
-          num1 = 2.0 * this.CenterX;
-          num2 = 2.0 * (1.0 - this.CenterY);
+          maxWidth = 2.0 * this.CenterX;
+          maxHeight = 2.0 * (1.0 - this.CenterY);
         }
         else if (this.CenterX >= 0.5 && this.CenterY <= 0.5)
         {
-          num1 = 2.0 * (1.0 - this.CenterX);
-          num2 = 2.0 * this.CenterY;
+          maxWidth = 2.0 * (1.0 - this.CenterX);
+          maxHeight = 2.0 * this.CenterY;
         }
         else
         {
-          num1 = 2.0 * (1.0 - this.CenterX);
-          num2 = 2.0 * (1.0 - this.CenterY);
+          maxWidth = 2.0 * (1.0 - this.CenterX);
+          maxHeight = 2.0 * (1.0 - this.CenterY);
         }
-        if (width / height < (num1 * image.Width) / (num2 * image.Height))
-          this.Scale = (width * num2 * image.Height) / (height * image.Width);
+        if (width / height < (maxWidth * image.Width) / (maxHeight * image.Height))
+          this.Scale = (width * maxHeight * image.Height) / (height * image.Width);
         else
-          this.Scale = num1;
+          this.Scale = maxWidth;
         return true;
       }
       else
@@ -100,27 +100,27 @@ namespace Mosaic
     /// </summary>
     public void Translate(BitmapImage image, double width, double height, double deltaX, double deltaY)
     {
-      double num1 = deltaX * this.Scale / width;
-      double num2 = this.ComputeHeight(image, width, height);
-      double num3 = deltaY * num2 / height;
-      if (this.CenterX - num1 - this.Scale / 2.0 < 0.0)
+      double shiftX = deltaX * this.Scale / width;
+      double windowHeight = this.ComputeHeight(image, width, height);
+      double shiftY = deltaY * windowHeight / height;
+      if (this.CenterX - shiftX - this.Scale / 2.0 < 0.0)
         this.CenterX = this.Scale / 2.0;
-      else if (this.CenterX - num1 + this.Scale / 2.0 > 1.0)
+      else if (this.CenterX - shiftX + this.Scale / 2.0 > 1.0)
         this.CenterX = 1.0 - this.Scale / 2.0;
       else
-        this.CenterX -= num1;
-      if (this.CenterY - num3 - num2 / 2.0 < 0.0)
+        this.CenterX -= shiftX;
+      if (this.CenterY - shiftY - windowHeight / 2.0 < 0.0)
       {
-        this.CenterY = num2 / 2.0;
+        this.CenterY = windowHeight / 2.0;
       }
       else
       {
-        if (this.CenterY - num3 + num2 / 2.0 <= 1.0)
+        if (this.CenterY - shiftY + windowHeight / 2.0 <= 1.0)
         {
-          this.CenterY -= num3;
+          this.CenterY -= shiftY;
           return;
         }
-        this.CenterY = 1.0 - num2 / 2.0;
+        this.CenterY = 1.0 - windowHeight / 2.0;
       }
     }
   }
