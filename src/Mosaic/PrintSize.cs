@@ -91,13 +91,13 @@ namespace Mosaic
                     // The (int) cast truncates toward zero instead of rounding. For example, A4
                     // width is 210 mm × 0.0393700787 × 300 = 2480.3, which gives 2480 px. A 4 inch
                     // side at 300 dpi gives 1200 px. An unrecognised unit returns -1.
-                    return (int)(value * (double)resolution);
+                    return (int)(value * resolution);
                 case MeasureUnit.Centimeters:
                     // 0.393700787 is inches per centimetre (1/2.54), so centimetres go through
                     // inches before applying the per-inch resolution.
-                    return (int)(value * 0.393700787 * (double)resolution);
+                    return (int)(value * 0.393700787 * resolution);
                 case MeasureUnit.Millimeters:
-                    return (int)(value * 0.0393700787 * (double)resolution);
+                    return (int)(value * 0.0393700787 * resolution);
                 case MeasureUnit.Pixels:
                     return (int)value;
                 default:
@@ -113,11 +113,11 @@ namespace Mosaic
                     // This reverses ToPixels, but a round trip is not exact because ToPixels
                     // truncates. A resolution of zero gives Infinity or NaN here rather than an
                     // exception, because the arithmetic is double.
-                    return (double)((double)pixels / (double)resolution);
+                    return (double)pixels / resolution;
                 case MeasureUnit.Centimeters:
-                    return (double)((double)pixels / (0.393700787 * (double)resolution));
+                    return (double)pixels / (0.393700787 * resolution);
                 case MeasureUnit.Millimeters:
-                    return (double)((double)pixels / (0.0393700787 * (double)resolution));
+                    return (double)pixels / (0.0393700787 * resolution);
                 case MeasureUnit.Pixels:
                     return (double)pixels;
                 default:
@@ -236,7 +236,7 @@ namespace Mosaic
 
         public static ArrayList GetDesktopSize()
         {
-            ArrayList arrayList_ = new ArrayList();
+            ArrayList arrayList = new ArrayList();
 
             // SystemParameters gives device-independent units; the system DPI scale turns them
             // back into the screen's pixels (1280 x 720 at 150% is 1920 x 1080).
@@ -249,12 +249,10 @@ namespace Mosaic
             {
                 // The screen size is marked as orientation-dependent, like the social-media
                 // banners.
-                PrintSize textbookSizeStringInfo = new PrintSize(width, height, MeasureUnit.Pixels, 300, true, "Desktop Background Picture Size");
-
-                arrayList_.Add(textbookSizeStringInfo);
+                arrayList.Add(new PrintSize(width, height, MeasureUnit.Pixels, 300, true, "Desktop Background Picture Size"));
             }
 
-            return arrayList_;
+            return arrayList;
         }
 
         public static ArrayList LoadCustomSizes()
@@ -275,7 +273,7 @@ namespace Mosaic
                     // 300, a missing name becomes empty, a missing unit becomes Pixels and a
                     // missing flag becomes false.
                     int resolution = 300;
-                    if (((Dictionary<Object, Object>)customSize).ContainsKey(PrintSize.Prefs_Key_Resolution))
+                    if (customSize.ContainsKey(PrintSize.Prefs_Key_Resolution))
                     {
                         // A boxed value unboxes only to its exact type. The stored integer is
                         // therefore unboxed as long and then narrowed, so the stored value must be
@@ -284,7 +282,7 @@ namespace Mosaic
                     }
 
                     string name = "";
-                    if (((Dictionary<Object, Object>)customSize).ContainsKey(PrintSize.Prefs_Key_Name))
+                    if (customSize.ContainsKey(PrintSize.Prefs_Key_Name))
                     {
                         name = (string)customSize[PrintSize.Prefs_Key_Name];
                     }
@@ -292,22 +290,22 @@ namespace Mosaic
                     MeasureUnit unit = MeasureUnit.Pixels;
                     // These literal keys must stay equal to Prefs_Key_Unit and
                     // Prefs_Key_OrientationMatters, which ToDictionary writes.
-                    if (((Dictionary<Object, Object>)customSize).ContainsKey("unit"))
+                    if (customSize.ContainsKey("unit"))
                     {
                         unit = (MeasureUnit)(int)(long)customSize["unit"];
                     }
 
                     bool orientationMatters = false;
-                    if (((Dictionary<Object, Object>)customSize).ContainsKey("orientationMatters"))
+                    if (customSize.ContainsKey("orientationMatters"))
                     {
                         orientationMatters = (bool)customSize["orientationMatters"];
                     }
 
-                    PrintSize si = new PrintSize(width, height, unit, resolution, orientationMatters, name);
+                    PrintSize size = new PrintSize(width, height, unit, resolution, orientationMatters, name);
                     // Setting this after construction makes DisplayText show the user's name
                     // together with the dimensions, not the name alone.
-                    si.isCustom = true;
-                    arrayList.Add(si);
+                    size.isCustom = true;
+                    arrayList.Add(size);
                 }
             }
 
@@ -326,10 +324,10 @@ namespace Mosaic
 
             // This is the "Set Custom Size" entry, always added last. Its -1 dimensions give -1
             // pixels and are not a real size.
-            PrintSize textbookSizIinfo = new PrintSize(-1.0, -1.0, MeasureUnit.Pixels, 300, false, null);
-            textbookSizIinfo.IsCustomPrompt = true;
+            PrintSize prompt = new PrintSize(-1.0, -1.0, MeasureUnit.Pixels, 300, false, null);
+            prompt.IsCustomPrompt = true;
 
-            arrayList.Add(textbookSizIinfo);
+            arrayList.Add(prompt);
 
             return arrayList;
         }
@@ -339,15 +337,15 @@ namespace Mosaic
             bool exists = false;
 
             ArrayList arrayList = PrintSize.GetAllSizes();
-            foreach (PrintSize textbookSizIinfo in arrayList)
+            foreach (PrintSize existing in arrayList)
             {
                 // Duplicates are matched by pixel size in either orientation plus resolution,
                 // across standard, custom and desktop sizes. For example, 6 X 4 inches at 300 dpi
                 // matches the 4 X 6 Postcard (1200 × 1800) and is not saved, but the same size at
                 // 150 dpi is saved.
-                if ((textbookSizIinfo.WidthPixels == size.WidthPixels && textbookSizIinfo.HeightPixels == size.HeightPixels) || (textbookSizIinfo.WidthPixels == size.HeightPixels && textbookSizIinfo.HeightPixels == size.WidthPixels))
+                if ((existing.WidthPixels == size.WidthPixels && existing.HeightPixels == size.HeightPixels) || (existing.WidthPixels == size.HeightPixels && existing.HeightPixels == size.WidthPixels))
                 {
-                    if (textbookSizIinfo.Resolution == size.Resolution)
+                    if (existing.Resolution == size.Resolution)
                     {
                         exists = true;
                     }
@@ -363,8 +361,7 @@ namespace Mosaic
                     customSizes = new ArrayList();
                 }
 
-                Dictionary<Object, Object> ht = size.ToDictionary();
-                customSizes.Add(ht);
+                customSizes.Add(size.ToDictionary());
 
                 PersistentStore.SetArrayList(PrintSize.Prefs_Key, customSizes);
             }
