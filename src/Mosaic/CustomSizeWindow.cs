@@ -210,8 +210,7 @@ namespace Mosaic
 				name = name.Substring(0, 25).Trim();
 			}
 			int resolution = (int)double.Parse(resolutionBox.Text.Trim());
-			MeasureUnit unit = currentUnit;
-			PrintSize size = new PrintSize(width, height, unit, resolution, true, name);
+			PrintSize size = new PrintSize(width, height, currentUnit, resolution, true, name);
 			((MainWindow)base.Owner).AddCollageSize(size);
 			((MainWindow)base.Owner).ChangeCollageSizeTo(size);
 			base.DialogResult = true;
