@@ -48,7 +48,7 @@ namespace App.Imaging
                 // Progress is reported on every pass, including images skipped above, so it still
                 // advances when nothing is loaded. The double read before index makes the division
                 // floating-point, so the fraction is not truncated by integer division.
-                Thicket.cb7165ea8d6e2d44b82f0e32b5e976cf5(worker, (int)SelfHolder059.c1e2335350c6377d02a94d53c8e8c9c13(PackedDataReader.ReadDouble(10444) + PackedDataReader.ReadDouble(10452) * (PackedDataReader.ReadDouble(10460) * index / StaticHolder009.cb7165ea8d6e2d44b82f0e32b5e976cf5(Layers))));
+                Thicket.Invoke(worker, (int)SelfHolder059.Invoke(PackedDataReader.ReadDouble(10444) + PackedDataReader.ReadDouble(10452) * (PackedDataReader.ReadDouble(10460) * index / StaticHolder009.cb7165ea8d6e2d44b82f0e32b5e976cf5(Layers))));
             }
         }
     }
