@@ -11,74 +11,74 @@ namespace App.Imaging
         /// </summary>
         private List<String> FindNearestMatches(List<String> sortedKeys, double targetValue, Dictionary<Int32, String> placedTiles, Int32 column, Int32 row)
         {
-            Int32 e = FindPageOffset(targetValue, sortedKeys, PackedDataReader.ReadInt32(9548), sortedKeys.Count);
-            Int32 g = PackedDataReader.ReadInt32(9552);
+            Int32 startIndex = FindPageOffset(targetValue, sortedKeys, PackedDataReader.ReadInt32(9548), sortedKeys.Count);
+            Int32 wantedCount = PackedDataReader.ReadInt32(9552);
 
-            List<String> h = new List<String>();
+            List<String> matches = new List<String>();
 
-            string i = sortedKeys[e];
-            if (HasNearbyValue(i, column, row, placedTiles))
+            string startKey = sortedKeys[startIndex];
+            if (HasNearbyValue(startKey, column, row, placedTiles))
             {
-                h.Add(i);
+                matches.Add(startKey);
             }
 
-            Int32 j = e - PackedDataReader.ReadInt32(9556);
-            Int32 k = e + PackedDataReader.ReadInt32(9560);
+            Int32 left = startIndex - PackedDataReader.ReadInt32(9556);
+            Int32 right = startIndex + PackedDataReader.ReadInt32(9560);
             // The loop ends when enough keys are gathered or both sides have run past their
             // bounds, so fewer keys may come back.
-            while (h.Count < g)
+            while (matches.Count < wantedCount)
             {
-                if (j < PackedDataReader.ReadInt32(9564) && k >= sortedKeys.Count)
+                if (left < PackedDataReader.ReadInt32(9564) && right >= sortedKeys.Count)
                 {
                     break;
                 }
 
                 // Once the left side is used up, only the right side advances.
-                if (j < PackedDataReader.ReadInt32(9568))
+                if (left < PackedDataReader.ReadInt32(9568))
                 {
-                    string l = sortedKeys[k];
-                    if (HasNearbyValue(l, column, row, placedTiles))
+                    string rightKey = sortedKeys[right];
+                    if (HasNearbyValue(rightKey, column, row, placedTiles))
                     {
-                        h.Add(l);
+                        matches.Add(rightKey);
                     }
-                    k += PackedDataReader.ReadInt32(9572);
+                    right += PackedDataReader.ReadInt32(9572);
                     continue;
                 }
 
-                if (k >= sortedKeys.Count)
+                if (right >= sortedKeys.Count)
                 {
-                    string m = sortedKeys[j];
-                    if (HasNearbyValue(m, column, row, placedTiles))
+                    string leftKey = sortedKeys[left];
+                    if (HasNearbyValue(leftKey, column, row, placedTiles))
                     {
-                        h.Add(m);
+                        matches.Add(leftKey);
                     }
-                    j -= PackedDataReader.ReadInt32(9576);
+                    left -= PackedDataReader.ReadInt32(9576);
                     continue;
                 }
 
-                FileEntry n = ExtraProperties[sortedKeys[j]];
-                FileEntry o = ExtraProperties[sortedKeys[k]];
+                FileEntry leftEntry = ExtraProperties[sortedKeys[left]];
+                FileEntry rightEntry = ExtraProperties[sortedKeys[right]];
                 // On a tie the right-hand key is taken, because the comparison is strict.
-                if (Math.Abs(n.GetValue() - targetValue) < Math.Abs(o.GetValue() - targetValue))
+                if (Math.Abs(leftEntry.GetValue() - targetValue) < Math.Abs(rightEntry.GetValue() - targetValue))
                 {
-                    string p = sortedKeys[j];
-                    if (HasNearbyValue(p, column, row, placedTiles))
+                    string leftKey = sortedKeys[left];
+                    if (HasNearbyValue(leftKey, column, row, placedTiles))
                     {
-                        h.Add(p);
+                        matches.Add(leftKey);
                     }
-                    j -= PackedDataReader.ReadInt32(9580);
+                    left -= PackedDataReader.ReadInt32(9580);
                 }
                 else
                 {
-                    string q = sortedKeys[k];
-                    if (HasNearbyValue(q, column, row, placedTiles))
+                    string rightKey = sortedKeys[right];
+                    if (HasNearbyValue(rightKey, column, row, placedTiles))
                     {
-                        h.Add(q);
+                        matches.Add(rightKey);
                     }
-                    k += PackedDataReader.ReadInt32(9584);
+                    right += PackedDataReader.ReadInt32(9584);
                 }
             }
-            return h;
+            return matches;
         }
     }
 }
