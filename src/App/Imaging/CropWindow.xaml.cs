@@ -262,15 +262,15 @@ namespace App.Imaging {
 				context.DrawImage(this.SourceImage, SelectionRect);
 
 				//draw the crop region
-				Geometry g1 = new RectangleGeometry(SelectionRect);
-				Geometry g2 = DrawingHelper.CreateShapeGeometry(ImageBounds, Shape);
+				Geometry pictureGeometry = new RectangleGeometry(SelectionRect);
+				Geometry cropGeometry = DrawingHelper.CreateShapeGeometry(ImageBounds, Shape);
 				// Merges the picture rect with the crop shape. This fill is what masks the picture
 				// around the crop.
-				Geometry g3 = new CombinedGeometry((GeometryCombineMode)PackedDataReader.ReadInt32(364), g1, g2);
+				Geometry maskGeometry = new CombinedGeometry((GeometryCombineMode)PackedDataReader.ReadInt32(364), pictureGeometry, cropGeometry);
 				context.DrawGeometry(new SolidColorBrush(Color.FromArgb((byte)PackedDataReader.ReadInt32(368),
 																		(byte)PackedDataReader.ReadInt32(372),
 																		(byte)PackedDataReader.ReadInt32(376),
-																		(byte)PackedDataReader.ReadInt32(380))), null, g3);
+																		(byte)PackedDataReader.ReadInt32(380))), null, maskGeometry);
 				// Draw a red border around the crop region
 				context.DrawRectangle(null, new Pen(Brushes.Red, PackedDataReader.ReadDouble(384)), ImageBounds);
 			}
@@ -308,50 +308,50 @@ namespace App.Imaging {
 
 		private void performDragMove(MouseEventArgs e)
 		{
-			Point poin1 = GetMousePosition(e);
+			Point mousePoint = GetMousePosition(e);
 			// The hit areas are tested in order: inside first, then left, right, top and bottom,
 			// and the first match wins. The edge bands use strict comparisons, so an exact corner
 			// point matches no edge.
-			Rect rect1 = DrawingHelper.AdjustRect(this.ImageBounds,
+			Rect insideArea = DrawingHelper.AdjustRect(this.ImageBounds,
 												  PackedDataReader.ReadDouble(476),
 												  PackedDataReader.ReadDouble(484));
 
 			// Change the mouse cursor icon based on where we are with respect to the selected crop region.
-			if (rect1.Contains(poin1)){
+			if (insideArea.Contains(mousePoint)){
                 // Inside the crop rectangle
 				this.OnScreenDrawingView.Cursor = Cursors.ScrollAll;
 				return;
 			}
-			if (Math.Abs(poin1.X - ImageBounds.X) < PackedDataReader.ReadDouble(492))
+			if (Math.Abs(mousePoint.X - ImageBounds.X) < PackedDataReader.ReadDouble(492))
 			{
-				if ((poin1.Y < (ImageBounds.Y + ImageBounds.Height)) && (poin1.Y > ImageBounds.Y))
+				if ((mousePoint.Y < (ImageBounds.Y + ImageBounds.Height)) && (mousePoint.Y > ImageBounds.Y))
 				{
 					// Left side
 					this.OnScreenDrawingView.Cursor = Cursors.ScrollWE;
 					return;
 				}
 			}
-			if (Math.Abs(poin1.X - (ImageBounds.X + ImageBounds.Width)) < PackedDataReader.ReadDouble(500))
+			if (Math.Abs(mousePoint.X - (ImageBounds.X + ImageBounds.Width)) < PackedDataReader.ReadDouble(500))
 			{
-				if ((poin1.Y < (ImageBounds.Y + ImageBounds.Height)) && (poin1.Y > ImageBounds.Y))
+				if ((mousePoint.Y < (ImageBounds.Y + ImageBounds.Height)) && (mousePoint.Y > ImageBounds.Y))
 				{
 					// Right side
 					this.OnScreenDrawingView.Cursor = Cursors.ScrollWE;
 					return;
 				}
 			}
-			if (Math.Abs(poin1.Y - ImageBounds.Y) < PackedDataReader.ReadDouble(508))
+			if (Math.Abs(mousePoint.Y - ImageBounds.Y) < PackedDataReader.ReadDouble(508))
 			{
-				if ((poin1.X < (ImageBounds.X + ImageBounds.Width)) && (poin1.X > ImageBounds.X))
+				if ((mousePoint.X < (ImageBounds.X + ImageBounds.Width)) && (mousePoint.X > ImageBounds.X))
 				{
 					// Top side
 					this.OnScreenDrawingView.Cursor = Cursors.ScrollNS;
 					return;
 				}
 			}
-			if (Math.Abs(poin1.Y - (ImageBounds.Y + ImageBounds.Height)) < PackedDataReader.ReadDouble(516))
+			if (Math.Abs(mousePoint.Y - (ImageBounds.Y + ImageBounds.Height)) < PackedDataReader.ReadDouble(516))
 			{
-				if ((poin1.X < (ImageBounds.X + ImageBounds.Width)) && (poin1.X > ImageBounds.X))
+				if ((mousePoint.X < (ImageBounds.X + ImageBounds.Width)) && (mousePoint.X > ImageBounds.X))
 				{
 					// Bottom side
 					this.OnScreenDrawingView.Cursor = Cursors.ScrollNS;
@@ -377,12 +377,12 @@ namespace App.Imaging {
 			this.PreviousPoint = mouseDownP;
 			this.LastPoint = mouseDownP;
 
-			Rect rect1 = DrawingHelper.AdjustRect(this.ImageBounds,
+			Rect insideArea = DrawingHelper.AdjustRect(this.ImageBounds,
 												  PackedDataReader.ReadDouble(528),
 												  PackedDataReader.ReadDouble(536));
 			// The inside test runs before the edge tests, in the same order as performDragMove, so
 			// a press does what the hover cursor showed.
-			if (rect1.Contains(mouseDownP))
+			if (insideArea.Contains(mouseDownP))
 			{
 				this.CurrentDrag = (SeverityLevel)PackedDataReader.ReadInt32(544);
 				this.OnScreenDrawingView.Cursor = Cursors.ScrollAll;
@@ -450,10 +450,10 @@ namespace App.Imaging {
 		/// <param name="e"></param>
 		private void onScreenDrawingView_MouseLeftButtonUp(Object sender, MouseButtonEventArgs e)
 		{
-			Point poin1 = GetMousePosition(e);
+			Point mouseUpPoint = GetMousePosition(e);
 			// PreviousPoint keeps the position from before this release.
 			this.PreviousPoint = this.LastPoint;
-			this.LastPoint = poin1;
+			this.LastPoint = mouseUpPoint;
 
 			// The cursor is reset only when a drag state was set, but CurrentDrag is reset on
 			// every release.
