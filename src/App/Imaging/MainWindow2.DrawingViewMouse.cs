@@ -10,34 +10,34 @@ namespace App.Imaging
             // Every handler maps the cursor the same way: canvas position plus the origin offset,
             // with the fitted size scaled by zoomFactor. For example, a fitted width of 400 at
             // zoomFactor 1.5 gives 600.
-            Point point = e.GetPosition(this.HexagonCanvas);
-            Point point2 = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3248), PackedDataReader.ReadDouble(3256), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
+            Point viewPosition = e.GetPosition(this.HexagonCanvas);
+            Point origin = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3248), PackedDataReader.ReadDouble(3256), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
             Rect rect = this.ComputeFittedRect(new Rect(PackedDataReader.ReadDouble(3264), PackedDataReader.ReadDouble(3272), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
-            double num = rect.Width * this.zoomFactor;
-            double num2 = rect.Height * this.zoomFactor;
-            Point point3 = new Point(point.X + point2.X, point.Y + point2.Y);
+            double pageWidth = rect.Width * this.zoomFactor;
+            double pageHeight = rect.Height * this.zoomFactor;
+            Point pagePosition = new Point(viewPosition.X + origin.X, viewPosition.Y + origin.Y);
             // When the left button state matches the stored value, the move is a drag. Returning
             // here skips the hover check.
             if ((int)e.LeftButton == PackedDataReader.ReadInt32(3280))
             {
                 this.UpdateCollage(PackedDataReader.ReadInt32(3284) != 0, PackedDataReader.ReadInt32(3288) != 0, PackedStringReader.ReadString(14552));
-                this.collage.HandleMouseMove2(this.HexagonCanvas, point3, num, num2);
+                this.collage.HandleMouseMove2(this.HexagonCanvas, pagePosition, pageWidth, pageHeight);
                 this.HexagonCanvas.InvalidateVisual();
                 return;
             }
-            this.collage.CheckItemHover(this.HexagonCanvas, point3, num, num2);
+            this.collage.CheckItemHover(this.HexagonCanvas, pagePosition, pageWidth, pageHeight);
         }
 
         private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.collage.IsLoaded = PackedDataReader.ReadInt32(3292) != 0;
-            Point point = e.GetPosition(this.HexagonCanvas);
-            Point point2 = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3296), PackedDataReader.ReadDouble(3304), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
+            Point viewPosition = e.GetPosition(this.HexagonCanvas);
+            Point origin = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3296), PackedDataReader.ReadDouble(3304), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
             Rect rect = this.ComputeFittedRect(new Rect(PackedDataReader.ReadDouble(3312), PackedDataReader.ReadDouble(3320), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
-            double num = rect.Width * this.zoomFactor;
-            double num2 = rect.Height * this.zoomFactor;
-            Point point3 = new Point(point.X + point2.X, point.Y + point2.Y);
-            this.collage.HandleMouseUp2(this.HexagonCanvas, point3, num, num2, e);
+            double pageWidth = rect.Width * this.zoomFactor;
+            double pageHeight = rect.Height * this.zoomFactor;
+            Point pagePosition = new Point(viewPosition.X + origin.X, viewPosition.Y + origin.Y);
+            this.collage.HandleMouseUp2(this.HexagonCanvas, pagePosition, pageWidth, pageHeight, e);
             this.HexagonCanvas.InvalidateVisual();
             // Runs after the canvas is invalidated, so the view state and refresh follow the
             // finished release.
@@ -49,14 +49,14 @@ namespace App.Imaging
         {
             this.collage.IsLoaded = PackedDataReader.ReadInt32(3328) != 0;
             Point viewPosition = e.GetPosition(this.HexagonCanvas);
-            Point point = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3332), PackedDataReader.ReadDouble(3340), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
+            Point origin = this.ComputeOriginOffset(new Rect(PackedDataReader.ReadDouble(3332), PackedDataReader.ReadDouble(3340), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
             Rect rect = this.ComputeFittedRect(new Rect(PackedDataReader.ReadDouble(3348), PackedDataReader.ReadDouble(3356), this.HexagonCanvas.ActualWidth, this.HexagonCanvas.ActualHeight));
-            double num = rect.Width * this.zoomFactor;
-            double num2 = rect.Height * this.zoomFactor;
-            Point point2 = new Point(viewPosition.X + point.X, viewPosition.Y + point.Y);
+            double pageWidth = rect.Width * this.zoomFactor;
+            double pageHeight = rect.Height * this.zoomFactor;
+            Point pagePosition = new Point(viewPosition.X + origin.X, viewPosition.Y + origin.Y);
             // Leaving the surface ends the interaction like a release, but at a fixed point from
             // the packed data and with no button event args.
-            this.collage.HandleMouseUp2(this.HexagonCanvas, new Point(PackedDataReader.ReadDouble(3364), PackedDataReader.ReadDouble(3372)), num, num2, null);
+            this.collage.HandleMouseUp2(this.HexagonCanvas, new Point(PackedDataReader.ReadDouble(3364), PackedDataReader.ReadDouble(3372)), pageWidth, pageHeight, null);
             this.HexagonCanvas.InvalidateVisual();
             this.ApplyViewState();
             this.RefreshView();
