@@ -45,25 +45,25 @@ namespace App.Imaging {
 					-(bbox.Width + bbox.Height) * PackedDataReader.ReadDouble(13388) * PackedDataReader.ReadDouble(13396),
 					-(bbox.Width + bbox.Height) * PackedDataReader.ReadDouble(13404) * PackedDataReader.ReadDouble(13412));
 
-				var screenText = new DrawingVisual();
-				var clonedText = new DrawingVisual();
+				var textVisual = new DrawingVisual();
+				var backgroundVisual = new DrawingVisual();
 				// The background context is opened first and disposed last; each visual's drawing
 				// is only committed when its context is disposed.
-				var dc1 = clonedText.RenderOpen();
+				var backgroundContext = backgroundVisual.RenderOpen();
 				try {
-					var dc2 = screenText.RenderOpen();
+					var textContext = textVisual.RenderOpen();
 					try {
 						// Both contexts get the same transform so the background stays aligned
 						// with the text.
-						dc2.PushTransform(transformGroup);
-						dc1.PushTransform(transformGroup);
+						textContext.PushTransform(transformGroup);
+						backgroundContext.PushTransform(transformGroup);
 						FormattedText ft = element.BuildFormattedText(tvWidth, DownloadedSize, CreatedTicks);
-						dc2.DrawText(ft, new Point(bbox.X, bbox.Y));
-						dc1.DrawRectangle(new SolidColorBrush(element.BackgroundColor), null, clipRect);
+						textContext.DrawText(ft, new Point(bbox.X, bbox.Y));
+						backgroundContext.DrawRectangle(new SolidColorBrush(element.BackgroundColor), null, clipRect);
 
 						Rect selbbox = element.GetSelectionBounds(bbox);
 						if (!isMacro && CurrentIndex == i) {
-							dc2.DrawRectangle(null, new Pen(Brushes.Red, PackedDataReader.ReadDouble(13436)), selbbox);
+							textContext.DrawRectangle(null, new Pen(Brushes.Red, PackedDataReader.ReadDouble(13436)), selbbox);
 							if (!(CurrentIndex < PackedDataReader.ReadInt32(13444) || isMacro || HasOutline && (int)CursorKind == PackedDataReader.ReadInt32(13448))) {
 								// x1 takes the larger horizontal edge and x2 the smaller, so a
 								// marker is drawn on each side at the same height.
@@ -71,21 +71,21 @@ namespace App.Imaging {
 								double x2 = selbbox.X > selbbox.X + selbbox.Width ? selbbox.X + selbbox.Width : selbbox.X;
 								double y = selbbox.Y + selbbox.Height / PackedDataReader.ReadDouble(13452);
 
-								DrawCursorMarker(new Point(x1, y), dc2);
-								DrawCursorMarker(new Point(x2, y), dc2);
+								DrawCursorMarker(new Point(x1, y), textContext);
+								DrawCursorMarker(new Point(x2, y), textContext);
 							}
 						} else if (HasOutline && !isMacro) {
 							Pen selectPen = new Pen(Brushes.Gray, PackedDataReader.ReadDouble(13460));
 							selectPen.DashStyle = DashStyles.Dash;
-							dc2.DrawRectangle(null, selectPen, selbbox);
+							textContext.DrawRectangle(null, selectPen, selbbox);
 						}
 					} finally {
-						if (dc2 != null)
-							((IDisposable)dc2).Dispose();
+						if (textContext != null)
+							((IDisposable)textContext).Dispose();
 					}
 				} finally {
-					if (dc1 != null)
-						((IDisposable)dc1).Dispose();
+					if (backgroundContext != null)
+						((IDisposable)backgroundContext).Dispose();
 				}
 
 				if (element.shadowEnabled) {
@@ -103,28 +103,28 @@ namespace App.Imaging {
 						shadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13548);
 					else
 						shadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13552);
-					screenText.Effect = shadow;
+					textVisual.Effect = shadow;
 
-					DropShadowEffect clonedShadow = new DropShadowEffect();
-					clonedShadow.ShadowDepth = PackedDataReader.ReadDouble(13556) * (tvWidth / PackedDataReader.ReadDouble(13564)) * element.Scale;
-					clonedShadow.Opacity = PackedDataReader.ReadDouble(13572);
+					DropShadowEffect backgroundShadow = new DropShadowEffect();
+					backgroundShadow.ShadowDepth = PackedDataReader.ReadDouble(13556) * (tvWidth / PackedDataReader.ReadDouble(13564)) * element.Scale;
+					backgroundShadow.Opacity = PackedDataReader.ReadDouble(13572);
 					double cdx = element.scaleX * (tvWidth / PackedDataReader.ReadDouble(13580)) * PackedDataReader.ReadDouble(13588);
 					double cdy = element.scaleY * (tvWidth / PackedDataReader.ReadDouble(13596)) * PackedDataReader.ReadDouble(13604);
-					clonedShadow.Direction = Math.Atan2(cdy, cdx) * PackedDataReader.ReadDouble(13612);
-					clonedShadow.BlurRadius = Math.Sqrt(cdx * cdx + cdy * cdy);
+					backgroundShadow.Direction = Math.Atan2(cdy, cdx) * PackedDataReader.ReadDouble(13612);
+					backgroundShadow.BlurRadius = Math.Sqrt(cdx * cdx + cdy * cdy);
 					if (isMacro)
-						clonedShadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13620);
+						backgroundShadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13620);
 					else
-						clonedShadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13624);
-					clonedText.Effect = clonedShadow;
+						backgroundShadow.RenderingBias = (RenderingBias)PackedDataReader.ReadInt32(13624);
+					backgroundVisual.Effect = backgroundShadow;
 				}
 
 				// Alpha is applied only to the background visual; the text visual keeps full
 				// opacity.
-				clonedText.Opacity = element.Alpha;
+				backgroundVisual.Opacity = element.Alpha;
 				// The background is added before the text so the text draws on top of it.
-				tvContainer.Children.Add(clonedText);
-				tvContainer.Children.Add(screenText);
+				tvContainer.Children.Add(backgroundVisual);
+				tvContainer.Children.Add(textVisual);
 			}
 			if (HasOutline && HasChanges && !isMacro) {
 				DrawingVisual reviewElement = new DrawingVisual();
