@@ -257,30 +257,30 @@ namespace App.Imaging
                 // type throws InvalidCastException.
                 for (int i = PackedDataReader.ReadInt32(14932); i < storedTiers.Count; i += PackedDataReader.ReadInt32(14952))
                 {
-                    Dictionary<object, object> obj = (Dictionary<object, object>)storedTiers[i];
-                    double num = (double)obj[PackedStringReader.ReadString(29382)];
-                    double num2 = (double)obj[PackedStringReader.ReadString(29393)];
-                    long num3 = PackedDataReader.ReadInt32(14936);
-                    if (obj.ContainsKey(PackedStringReader.ReadString(29406)))
+                    Dictionary<object, object> storedTier = (Dictionary<object, object>)storedTiers[i];
+                    double minValue = (double)storedTier[PackedStringReader.ReadString(29382)];
+                    double maxValue = (double)storedTier[PackedStringReader.ReadString(29393)];
+                    long quantity = PackedDataReader.ReadInt32(14936);
+                    if (storedTier.ContainsKey(PackedStringReader.ReadString(29406)))
                     {
-                        num3 = (long)obj[PackedStringReader.ReadString(29406)];
+                        quantity = (long)storedTier[PackedStringReader.ReadString(29406)];
                     }
-                    string text = "";
-                    if (obj.ContainsKey(PackedStringReader.ReadString(29427)))
+                    string label = "";
+                    if (storedTier.ContainsKey(PackedStringReader.ReadString(29427)))
                     {
-                        text = (string)obj[PackedStringReader.ReadString(29427)];
+                        label = (string)storedTier[PackedStringReader.ReadString(29427)];
                     }
                     ChoiceKind choiceKind = (ChoiceKind)PackedDataReader.ReadInt32(14940);
-                    if (obj.ContainsKey(PackedStringReader.ReadString(29436)))
+                    if (storedTier.ContainsKey(PackedStringReader.ReadString(29436)))
                     {
-                        choiceKind = (ChoiceKind)((int)(long)obj[PackedStringReader.ReadString(29436)]);
+                        choiceKind = (ChoiceKind)((int)(long)storedTier[PackedStringReader.ReadString(29436)]);
                     }
                     bool percent = PackedDataReader.ReadInt32(14944) != 0;
-                    if (obj.ContainsKey(PackedStringReader.ReadString(29445)))
+                    if (storedTier.ContainsKey(PackedStringReader.ReadString(29445)))
                     {
-                        percent = (bool)obj[PackedStringReader.ReadString(29445)];
+                        percent = (bool)storedTier[PackedStringReader.ReadString(29445)];
                     }
-                    PriceTier priceTier = new PriceTier(num, num2, choiceKind, num3, percent, text);
+                    PriceTier priceTier = new PriceTier(minValue, maxValue, choiceKind, quantity, percent, label);
                     // This replaces the value the constructor read, so stored entries follow their
                     // own setting for showing values with the label.
                     priceTier.showValuesWithLabel = PackedDataReader.ReadInt32(14948) != 0;
@@ -300,17 +300,17 @@ namespace App.Imaging
             arrayList.AddRange(BuildStandardTiers());
             arrayList.AddRange(LoadCustomTiers());
             arrayList.AddRange(BuildOverrideTiers());
-            PriceTier obj = new PriceTier(PackedDataReader.ReadDouble(14956), PackedDataReader.ReadDouble(14964), (ChoiceKind)PackedDataReader.ReadInt32(14972), PackedDataReader.ReadInt32(14976), PackedDataReader.ReadInt32(14980) != 0, null)
+            PriceTier customTier = new PriceTier(PackedDataReader.ReadDouble(14956), PackedDataReader.ReadDouble(14964), (ChoiceKind)PackedDataReader.ReadInt32(14972), PackedDataReader.ReadInt32(14976), PackedDataReader.ReadInt32(14980) != 0, null)
             {
                 isCustom = (PackedDataReader.ReadInt32(14984) != 0)
             };
-            arrayList.Add(obj);
+            arrayList.Add(customTier);
             return arrayList;
         }
 
         public static void AddCustomTierIfMissing(PriceTier tier)
         {
-            bool flag = PackedDataReader.ReadInt32(14988) != 0;
+            bool alreadyStored = PackedDataReader.ReadInt32(14988) != 0;
             // The check runs against the full list, with built-in, stored and override entries, so
             // a tier equal to a built-in one is never saved.
             ArrayList arrayList = BuildAllTiers();
@@ -329,7 +329,7 @@ namespace App.Imaging
                     {
                         // The scan does not stop at the first match; later entries can only set
                         // the same flag again.
-                        flag = (PackedDataReader.ReadInt32(14992) != 0);
+                        alreadyStored = (PackedDataReader.ReadInt32(14992) != 0);
                     }
                 }
             }
@@ -341,7 +341,7 @@ namespace App.Imaging
                     disposable.Dispose();
                 }
             }
-            if (!flag)
+            if (!alreadyStored)
             {
                 // The list is read again right before appending. A null result means nothing is
                 // stored yet, so a new list is started, and the whole list is written back under
