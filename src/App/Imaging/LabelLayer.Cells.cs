@@ -120,8 +120,8 @@ namespace App.Imaging
         {
             double length = PackedDataReader.ReadDouble(9088);
             double triangleLength = ComputeScaled(width, height);
-            double num2 = PackedDataReader.ReadDouble(9096);
-            double num3 = Compute(width, height);
+            double inset = PackedDataReader.ReadDouble(9096);
+            double size = Compute(width, height);
             // Nothing is hit-tested unless the element count is above a stored threshold and the
             // layer is not initialized. Either way the stored fallback key is returned.
             if (ElementsById.Count > PackedDataReader.ReadInt32(9104))
@@ -147,7 +147,7 @@ namespace App.Imaging
                                     {
                                         if (!element.HasValidName())
                                         {
-                                            Geometry geometry = ShapeBuilder.CreateArcGeometry(triangleLength, num2, num3, length, width, height, StartFrame, EndFrame, i, j, Alignment2);
+                                            Geometry geometry = ShapeBuilder.CreateArcGeometry(triangleLength, inset, size, length, width, height, StartFrame, EndFrame, i, j, Alignment2);
                                             if (geometry.FillContains(point))
                                             {
                                                 // Cells are scanned i first, then j, so where
@@ -177,11 +177,11 @@ namespace App.Imaging
         public override void LoadState(Dictionary<object, object> values)
         {
             base.LoadState(values);
-            bool flag = PackedDataReader.ReadInt32(9136) != 0;
+            bool hasBorder = PackedDataReader.ReadInt32(9136) != 0;
 
             if (values.ContainsKey("tile.border"))
             {
-                flag = (bool)values["tile.border"];
+                hasBorder = (bool)values["tile.border"];
             }
 
             if (values.ContainsKey("tile.type"))
@@ -195,7 +195,7 @@ namespace App.Imaging
             // With no tile.type in the values, the shape falls back to a default, and tile.border
             // picks between two defaults.
             Alignment2 = (Level)PackedDataReader.ReadInt32(9140);
-            if (flag)
+            if (hasBorder)
                 Alignment2 = (Level)PackedDataReader.ReadInt32(9144);
 
         }

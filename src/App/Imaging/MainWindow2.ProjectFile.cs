@@ -54,15 +54,15 @@ namespace App.Imaging
 
             // This slice is copied before either hash is written into the buffer, so any hash-area
             // bytes it covers are still zero when hashed.
-            byte[] mashedUpStuff = new byte[PackedDataReader.ReadInt32(2104)];
-            Buffer.BlockCopy(combinedRawBytes, PackedDataReader.ReadInt32(2108), mashedUpStuff, PackedDataReader.ReadInt32(2112), PackedDataReader.ReadInt32(2116));
+            byte[] headerSlice = new byte[PackedDataReader.ReadInt32(2104)];
+            Buffer.BlockCopy(combinedRawBytes, PackedDataReader.ReadInt32(2108), headerSlice, PackedDataReader.ReadInt32(2112), PackedDataReader.ReadInt32(2116));
 
-            byte[] bibble = DrawingHelper.ComputeHash(mashedUpStuff);
+            byte[] headerHash = DrawingHelper.ComputeHash(headerSlice);
 
             // The hashes go in after the padded header and before the JSON. OpenPackage reads them
             // at fixed offsets, so their order must not change.
-            Buffer.BlockCopy(bibble, PackedDataReader.ReadInt32(2120), combinedRawBytes, writePositionCombined, bibble.Length);
-            writePositionCombined += bibble.Length;
+            Buffer.BlockCopy(headerHash, PackedDataReader.ReadInt32(2120), combinedRawBytes, writePositionCombined, headerHash.Length);
+            writePositionCombined += headerHash.Length;
             Buffer.BlockCopy(initialConfigHash, PackedDataReader.ReadInt32(2124), combinedRawBytes, writePositionCombined, initialConfigHash.Length);
             writePositionCombined += initialConfigHash.Length;
             Buffer.BlockCopy(initialConfigData, PackedDataReader.ReadInt32(2128), combinedRawBytes, writePositionCombined, initialConfigData.Length);

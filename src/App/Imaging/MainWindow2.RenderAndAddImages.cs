@@ -159,29 +159,29 @@ namespace App.Imaging
     {
       // first, check if the image is already known
 
-      foreach (string lTemp in collage.Layers)
+      foreach (string layer in collage.Layers)
       {
-        if (lTemp == path)
+        if (layer == path)
         {
           return null;
         }
       }
 
-      long lSomething = 320;
+      long loadSize = 320;
       if (size < 320)
       {
-        lSomething = 240;
+        loadSize = 240;
       }
       else if (size < 400)
       {
-        lSomething = 400;
+        loadSize = 400;
       }
       else
       {
-        lSomething = 640;
+        loadSize = 640;
       }
 
-      BitmapImage lResult = DrawingHelper.LoadImage(path, true, lSomething);
+      BitmapImage lResult = DrawingHelper.LoadImage(path, true, loadSize);
 
       return lResult;
     }

@@ -120,8 +120,8 @@ namespace App.Imaging
                     string text = "";
                     for (int i = 0; i < listBox.Items.Count; i++)
                     {
-                        object obj = listBox.Items[i];
-                        if (listBox.SelectedItems.Contains(obj))
+                        object item = listBox.Items[i];
+                        if (listBox.SelectedItems.Contains(item))
                         {
                             list.Add(i);
                             // Each index is written after a separator, so the string starts with
@@ -145,15 +145,15 @@ namespace App.Imaging
                     if (text.Contains("imagesToInsertAtPoint"))
                     {
                         DrawingHelper.LogMessage(text);
-                        string[] array = text.Split(new char[]
+                        string[] tokens = text.Split(new char[]
                         {
                             ';'
                         });
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < tokens.Length; i++)
                         {
-                            array[i] = array[i].Trim();
+                            tokens[i] = tokens[i].Trim();
                         }
-                        if (array.Length >= 1)
+                        if (tokens.Length >= 1)
                         {
                             // If any token is not an integer, the whole drop is ignored and no
                             // images are inserted.
@@ -162,9 +162,9 @@ namespace App.Imaging
                                 List<int> list = new List<int>();
                                 // Index 1 is the first token to read, because the marker comes
                                 // before the first ";".
-                                for (int j = 1; j < array.Length; j++)
+                                for (int j = 1; j < tokens.Length; j++)
                                 {
-                                    int item = int.Parse(array[j]);
+                                    int item = int.Parse(tokens[j]);
                                     list.Add(item);
                                 }
                                 System.Windows.Point point = e.GetPosition(this.HexagonCanvas);
