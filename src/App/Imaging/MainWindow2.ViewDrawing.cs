@@ -48,23 +48,23 @@ namespace App.Imaging
 
             ResetStatusPanel();
 
-            var d = new ContainerVisual();
+            var offsetVisual = new ContainerVisual();
             // Shift the page back by the view origin so the point at viewM appears at the
             // top-left.
-            d.Offset = new Vector(-viewM.X, -viewM.Y);
+            offsetVisual.Offset = new Vector(-viewM.X, -viewM.Y);
 
-            var dd = new ContainerVisual();
+            var clipVisual = new ContainerVisual();
             // Clip at the zoomed page edges so page content does not spill into the white
             // background.
-            dd.Clip = new RectangleGeometry(new Rect(0, 0, scaleX, scaleY));
+            clipVisual.Clip = new RectangleGeometry(new Rect(0, 0, scaleX, scaleY));
 
-            collage.RenderPage(dd, scaleX, scaleY, 0, scaleY, PackedDataReader.ReadInt32(2988) != 0,
+            collage.RenderPage(clipVisual, scaleX, scaleY, 0, scaleY, PackedDataReader.ReadInt32(2988) != 0,
                  null, 0, 1);
 
-            d.Children.Add(dd);
-            var gg = drawingVisual.Children.Add(d);
+            offsetVisual.Children.Add(clipVisual);
+            drawingVisual.Children.Add(offsetVisual);
 
-            var gggg = visuals.Add(drawingVisual);
+            visuals.Add(drawingVisual);
         }
 
         public void DrawPreview(System.Windows.Media.VisualCollection visuals, double width, double height)
@@ -81,17 +81,17 @@ namespace App.Imaging
 
             var viewS = ComputeFittedRect(new Rect(0, 0, width, height));
 
-            var gg = new ContainerVisual();
-            gg.Offset = new Vector(viewS.X, viewS.Y);
+            var offsetVisual = new ContainerVisual();
+            offsetVisual.Offset = new Vector(viewS.X, viewS.Y);
 
-            var vs = new ContainerVisual();
-            vs.Clip = new RectangleGeometry(new Rect(0, 0, viewS.Width, viewS.Height));
-            collage.DrawLabel(vs, viewS.Width, viewS.Height,
+            var clipVisual = new ContainerVisual();
+            clipVisual.Clip = new RectangleGeometry(new Rect(0, 0, viewS.Width, viewS.Height));
+            collage.DrawLabel(clipVisual, viewS.Width, viewS.Height,
                  PackedDataReader.ReadDouble(3056), PackedDataReader.ReadInt32(3064) != 0);
 
-            gg.Children.Add(vs);
-            var ggg = drawingVisual.Children.Add(gg);
-            var gggg = visuals.Add(drawingVisual);
+            offsetVisual.Children.Add(clipVisual);
+            drawingVisual.Children.Add(offsetVisual);
+            visuals.Add(drawingVisual);
         }
 
         public void DrawNavigator(System.Windows.Media.VisualCollection visuals, double width, double height)
@@ -106,12 +106,12 @@ namespace App.Imaging
 
             Rect viewSrect = new Rect(0, 0, viewS.Width, viewS.Height);
 
-            var d = new ContainerVisual();
-            d.Offset = new Vector(viewS.X, viewS.Y);
+            var offsetVisual = new ContainerVisual();
+            offsetVisual.Offset = new Vector(viewS.X, viewS.Y);
 
-            var dd = new ContainerVisual();
-            dd.Clip = new RectangleGeometry(new Rect(0, 0, viewS.Width, viewS.Height));
-            collage.DrawLabel(dd, viewS.Width, viewS.Height,
+            var clipVisual = new ContainerVisual();
+            clipVisual.Clip = new RectangleGeometry(new Rect(0, 0, viewS.Width, viewS.Height));
+            collage.DrawLabel(clipVisual, viewS.Width, viewS.Height,
                  PackedDataReader.ReadDouble(3116), PackedDataReader.ReadInt32(3124) != 0);
 
             DrawingVisual frameVisual = new DrawingVisual();
@@ -119,26 +119,26 @@ namespace App.Imaging
             {
                 // Map the stored fractions onto the navigator's fitted size. This uses the bounds
                 // from the last DrawMainView call.
-                var viewSS = new Rect(
+                var visibleRect = new Rect(
                      viewSrect.Width * viewportBounds.X,
                      viewSrect.Height * viewportBounds.Y,
                      viewSrect.Width * viewportBounds.Width,
                      viewSrect.Height * viewportBounds.Height);
-                var g1 = new RectangleGeometry(viewSrect);
-                var g2 = new RectangleGeometry(viewSS);
+                var pageGeometry = new RectangleGeometry(viewSrect);
+                var visibleGeometry = new RectangleGeometry(visibleRect);
                 // Shade the whole page except the visible rectangle.
-                var shade = new CombinedGeometry(GeometryCombineMode.Exclude, g1, g2);
+                var shade = new CombinedGeometry(GeometryCombineMode.Exclude, pageGeometry, visibleGeometry);
                 drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(
                     (byte)PackedDataReader.ReadInt32(3132), (byte)PackedDataReader.ReadInt32(3136), (byte)PackedDataReader.ReadInt32(3140),
                     (byte)PackedDataReader.ReadInt32(3144))), null, shade);
                 // Draw the frame after the shade so it stays on top.
-                drawingContext.DrawRectangle(null, new Pen(Brushes.Red, PackedDataReader.ReadDouble(3148)), viewSS);
+                drawingContext.DrawRectangle(null, new Pen(Brushes.Red, PackedDataReader.ReadDouble(3148)), visibleRect);
             }
 
-            var gg = d.Children.Add(dd);
-            var ggg = d.Children.Add(frameVisual);
-            var gggg = drawingVisual.Children.Add(d);
-            var ggggg = visuals.Add(drawingVisual);
+            offsetVisual.Children.Add(clipVisual);
+            offsetVisual.Children.Add(frameVisual);
+            drawingVisual.Children.Add(offsetVisual);
+            visuals.Add(drawingVisual);
         }
 
         private void AddCollagePoint(List<int> ids, Point position, double width, double height)
