@@ -156,7 +156,7 @@ namespace App.Imaging
 					// row counter reaches the header value.
 					while (SingletonHolder037.Invoke(outdecompress) < Vault.Invoke(outdecompress))
 					{
-						int num = Undergrowth.Invoke(outdecompress, buffer, PackedDataReader.ReadInt32(3904));
+						int rowsIn = Undergrowth.Invoke(outdecompress, buffer, PackedDataReader.ReadInt32(3904));
 						int rowsOut = InstanceHolder123.Invoke(compress, buffer, PackedDataReader.ReadInt32(3908));
 					}
 					SelfHolder028.Invoke(filestream);

@@ -305,21 +305,21 @@ namespace App.Imaging
             ReloadFormatList();
         }
 
-        private RenderTargetBitmap RenderVisualToBitmap(long actuWidth, long actuHeight, long startX, long endX, BackgroundWorker myBackgroundWorker, double sspyangle, double leftSppyFactor)
+        private RenderTargetBitmap RenderVisualToBitmap(long actuWidth, long actuHeight, long stripTop, long stripHeight, BackgroundWorker myBackgroundWorker, double progressStart, double progressRange)
         {
-            long width = endX;
+            long clampedHeight = stripHeight;
 
-            if ((startX + endX > actuHeight))
+            if ((stripTop + stripHeight > actuHeight))
             {
-                width = actuHeight - startX;
+                clampedHeight = actuHeight - stripTop;
             }
 
             DrawingVisual drawingVisual = new DrawingVisual();
-            drawingVisual.Offset = new Vector(0, -startX);
+            drawingVisual.Offset = new Vector(0, -stripTop);
 
-            collage.RenderPage(drawingVisual, actuWidth, actuHeight, startX, width, false, myBackgroundWorker, sspyangle, leftSppyFactor);
+            collage.RenderPage(drawingVisual, actuWidth, actuHeight, stripTop, clampedHeight, false, myBackgroundWorker, progressStart, progressRange);
 
-            RenderTargetBitmap rtb = new RenderTargetBitmap((int)actuWidth, (int)width, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap rtb = new RenderTargetBitmap((int)actuWidth, (int)clampedHeight, 96, 96, PixelFormats.Pbgra32);
 
             rtb.Render(drawingVisual);
 
