@@ -21,15 +21,15 @@ namespace App.Imaging
             // the movement since the last event.
             this.previousPoint = this.currentPoint;
             this.currentPoint = position;
-            double value = this.currentPoint.X - this.previousPoint.X;
-            double value2 = this.currentPoint.Y - this.previousPoint.Y;
+            double deltaX = this.currentPoint.X - this.previousPoint.X;
+            double deltaY = this.currentPoint.Y - this.previousPoint.Y;
             // In the Pressed and Clicked states only the tracked points update and the view does
             // not move.
             if (this.dragState == ToggleState.Dragging)
             {
                 // The pixel delta is divided by the image size so the origin moves in fractions of
                 // the image, the same 0–1 units the viewport uses.
-                this.origin = new System.Windows.Point(this.origin.X + value / this.imageBounds.Width, this.origin.Y + value2 / this.imageBounds.Height);
+                this.origin = new System.Windows.Point(this.origin.X + deltaX / this.imageBounds.Width, this.origin.Y + deltaY / this.imageBounds.Height);
                 // The origin is kept between a sixth of the viewport size and one minus that on
                 // each axis. With a viewport width of 0.3, X stays between 0.05 and 0.95.
                 if (this.origin.X < this.viewportBounds.Width / 6.0)

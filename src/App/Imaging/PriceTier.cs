@@ -346,14 +346,14 @@ namespace App.Imaging
                 // The list is read again right before appending. A null result means nothing is
                 // stored yet, so a new list is started, and the whole list is written back under
                 // the key LoadCustomTiers reads.
-                ArrayList arrayList2 = EncryptedSettingsStore.GetList(PackedStringReader.ReadString(2584));
-                if (arrayList2 == null)
+                ArrayList storedTiers = EncryptedSettingsStore.GetList(PackedStringReader.ReadString(2584));
+                if (storedTiers == null)
                 {
-                    arrayList2 = new ArrayList();
+                    storedTiers = new ArrayList();
                 }
                 Dictionary<object, object> value = tier.ToDictionary();
-                arrayList2.Add(value);
-                EncryptedSettingsStore.SetList(PackedStringReader.ReadString(2584), arrayList2);
+                storedTiers.Add(value);
+                EncryptedSettingsStore.SetList(PackedStringReader.ReadString(2584), storedTiers);
             }
         }
 

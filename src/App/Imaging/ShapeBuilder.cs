@@ -111,14 +111,14 @@ namespace App.Imaging
                 // Moves x left by a share of how much the scaled side exceeds size. When degree
                 // equals size there is no shift.
                 x -= (degree - size) / PackedDataReader.ReadDouble(11568);
-                Point tl1 = new Point(x, y);
-                Point tr1 = new Point(x + degree, y);
-                Point tr2 = new Point(x + degree, y + degree);
-                Point br1 = new Point(x, y + degree);
-                result.Add(tl1);
-                result.Add(tr1);
-                result.Add(tr2);
-                result.Add(br1);
+                Point topLeft = new Point(x, y);
+                Point topRight = new Point(x + degree, y);
+                Point bottomRight = new Point(x + degree, y + degree);
+                Point bottomLeft = new Point(x, y + degree);
+                result.Add(topLeft);
+                result.Add(topRight);
+                result.Add(bottomRight);
+                result.Add(bottomLeft);
             }
             else if ((int)level == PackedDataReader.ReadInt32(11576))
             {
