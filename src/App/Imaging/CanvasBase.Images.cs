@@ -268,8 +268,7 @@ namespace App.Imaging
         {
             if (fromFile)
             {
-                BitmapImage bitmap = DrawingHelper.LoadImage(path, PackedDataReader.ReadInt32(12532) != 0, decodeHeight);
-                return bitmap;
+                return DrawingHelper.LoadImage(path, PackedDataReader.ReadInt32(12532) != 0, decodeHeight);
             }
             else
             {
@@ -281,8 +280,7 @@ namespace App.Imaging
         public string ToJson(bool detailed)
         {
             var jsonSettings = BuildDictionary(detailed);
-            string json = JsonConvert.SerializeObject(jsonSettings, (Formatting)PackedDataReader.ReadInt32(12536));
-            return json;
+            return JsonConvert.SerializeObject(jsonSettings, (Formatting)PackedDataReader.ReadInt32(12536));
         }
     
         private Dictionary<object, object> BuildDictionary(bool detailed)

@@ -15,7 +15,7 @@ namespace App.Imaging
 
         private void viewQuickStart(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process p = Process.Start(PackedStringReader.ReadString(2009));
+            Process.Start(PackedStringReader.ReadString(2009));
         }
 
         private void closeGettingStarted(object sender, RoutedEventArgs e)

@@ -168,7 +168,7 @@ namespace App.Imaging
 
         public override Dictionary<object, object> Serialize(Dictionary<object, object> values, bool forExport)
         {
-            Dictionary<object, object> dictionary = base.Serialize(values, forExport);
+            base.Serialize(values, forExport);
             // The shape is stored as an int under tile.type, which LoadState reads back.
             values["tile.type"] = (int)Alignment2;
             return values;

@@ -32,7 +32,7 @@ namespace App.Imaging {
             }
 
             System.Diagnostics.Debug.Fail(messageStr);
-            System.Windows.MessageBoxResult result = System.Windows.MessageBox.Show(messageStr, caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            System.Windows.MessageBox.Show(messageStr, caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
         }
 
         ///  <summary>

@@ -112,7 +112,7 @@ namespace App.Imaging
             {
                 ComboBoxItem item = new ComboBoxItem();
                 item.Content = instance.DisplayText;
-                var index = ModeComboBox.Items.Add(item);
+                ModeComboBox.Items.Add(item);
             }
         }
 
@@ -146,7 +146,7 @@ namespace App.Imaging
             // nothing is loaded.
             if (typeCode > PackedDataReader.ReadInt32(2152))
             {
-                var result = MessageBox.Show(PackedStringReader.ReadString(11655), PackedStringReader.ReadString(12031), MessageBoxButton.OK);
+                MessageBox.Show(PackedStringReader.ReadString(11655), PackedStringReader.ReadString(12031), MessageBoxButton.OK);
                 return;
             }
 

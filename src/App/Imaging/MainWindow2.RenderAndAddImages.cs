@@ -181,9 +181,7 @@ namespace App.Imaging
         loadSize = 640;
       }
 
-      BitmapImage lResult = DrawingHelper.LoadImage(path, true, loadSize);
-
-      return lResult;
+      return DrawingHelper.LoadImage(path, true, loadSize);
     }
     public void AddImages(string[] paths)
     {
@@ -239,7 +237,7 @@ namespace App.Imaging
 
     public void ShowMessage2()
     {
-      MessageBoxResult lResult = MessageBox.Show("Are you sure?", "PROMPT", MessageBoxButton.YesNo, MessageBoxImage.Question);
+      MessageBox.Show("Are you sure?", "PROMPT", MessageBoxButton.YesNo, MessageBoxImage.Question);
     }
   }
 }

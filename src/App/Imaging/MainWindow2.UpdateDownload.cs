@@ -226,8 +226,7 @@ namespace App.Imaging
         private string GetSetupFilePath()
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string fileName = Path.Combine(folder, "Setup.exe");
-            return fileName;
+            return Path.Combine(folder, "Setup.exe");
         }
 
         public void DoNothing()

@@ -172,7 +172,7 @@ namespace App.Imaging
             }
             else
             {
-                var result = MessageBox.Show(this, PackedStringReader.ReadString(14387),
+                MessageBox.Show(this, PackedStringReader.ReadString(14387),
                                        PackedStringReader.ReadString(14442), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }

@@ -123,8 +123,7 @@ namespace App.Imaging {
             string title = "File already exists";
             System.Windows.MessageBoxButton buttons = System.Windows.MessageBoxButton.OKCancel;
             System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Question;
-            System.Windows.MessageBoxResult ret = System.Windows.MessageBox.Show(this, message, title, buttons, icon);
-            return ret;
+            return System.Windows.MessageBox.Show(this, message, title, buttons, icon);
         }
         private void NewCmdExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e) {
             DrawingHelper.EnsureLoaded();

@@ -131,7 +131,7 @@ namespace App.Imaging
                     }
                     // The drop reads plain text that carries the marker, as in
                     // "imagesToInsertAtPoint;0;2".
-                    DragDropEffects effects = DragDrop.DoDragDrop(listBox, "imagesToInsertAtPoint" + text, DragDropEffects.Move);
+                    DragDrop.DoDragDrop(listBox, "imagesToInsertAtPoint" + text, DragDropEffects.Move);
                 }
             }
         }
