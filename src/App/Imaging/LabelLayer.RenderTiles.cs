@@ -46,7 +46,7 @@ namespace App.Imaging {
 								//only if not segmented already
 								if (!SelectionFlags.Get(tileId))
 								{
-									ArrayList outline = ShapeBuilder.BuildArcPoints(scale, thumbnail.PixelWidth, (double)thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
+									ArrayList outline = ShapeBuilder.BuildArcPoints(scale, thumbnail.PixelWidth, thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
 									Rect bounds = DrawingHelper.GetBoundingRect(outline);
 									// Floor the origin and ceil the size so partial pixels are
 									// scanned, e.g. X=2.5, Width=3.2 gives left 2, width 4,
@@ -223,7 +223,7 @@ bool changed = PackedDataReader.ReadInt32(10200) != 0;
 					if (IsCellVisible(column, row))
 					{
 						int tileId = ComputeIndex(column, row);
-						ArrayList outline = ShapeBuilder.BuildArcPoints(finalScale, (double)thumbnail.PixelWidth, (double)thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
+						ArrayList outline = ShapeBuilder.BuildArcPoints(finalScale, thumbnail.PixelWidth, thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
 						//boundary circle can be null
 						FileEntry entry = ComputeQuadrantSums(pixels, outline, PackedDataReader.ReadInt32(10392) != 0, thumbnail.PixelWidth, thumbnail.PixelHeight, null);
 						// A null entry means the cell has no data, so any entry left from an

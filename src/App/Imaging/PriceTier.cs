@@ -87,11 +87,11 @@ namespace App.Imaging
             switch (kind)
             {
                 case ChoiceKind.First:
-                    return (int)(value * (double)scale);
+                    return (int)(value * scale);
                 case ChoiceKind.Second:
-                    return (int)(value * PackedDataReader.ReadDouble(13900) * (double)scale);
+                    return (int)(value * PackedDataReader.ReadDouble(13900) * scale);
                 case ChoiceKind.Third:
-                    return (int)(value * PackedDataReader.ReadDouble(13908) * (double)scale);
+                    return (int)(value * PackedDataReader.ReadDouble(13908) * scale);
                 case ChoiceKind.Fourth:
                     return (int)value;
                 default:
