@@ -53,10 +53,10 @@ namespace App.Imaging
         /// Mode 0 leaves CreatedTicks no greater than DownloadedSize, and mode 1 leaves it no
         /// smaller. Other values only reload the view settings.
         /// </summary>
-        public virtual void SetRangeMode(int val)
+        public virtual void SetRangeMode(int mode)
         {
             LoadViewSettings();
-            if (val == 0)
+            if (mode == 0)
             {
                 if (CreatedTicks > DownloadedSize)
                 {
@@ -65,7 +65,7 @@ namespace App.Imaging
                     DownloadedSize = temp;
                 }
             }
-            else if (val == 1)
+            else if (mode == 1)
             {
                 if (CreatedTicks < DownloadedSize)
                 {
@@ -77,27 +77,27 @@ namespace App.Imaging
         }
 
 
-        public virtual void ApplyRange(PriceTier val)
+        public virtual void ApplyRange(PriceTier tier)
         {
             LoadViewSettings();
             // Percent tiers are copied as they are, with no reordering.
-            if (val.isPercent)
+            if (tier.isPercent)
             {
-                DownloadedSize = val.MinAmount;
-                CreatedTicks = val.MaxAmount;
+                DownloadedSize = tier.MinAmount;
+                CreatedTicks = tier.MaxAmount;
             }
             else if (CreatedTicks > DownloadedSize)
             {
-                CreatedTicks = val.MaxAmount > val.MinAmount ? val.MaxAmount : val.MinAmount;
-                DownloadedSize = val.MaxAmount > val.MinAmount ? val.MinAmount : val.MaxAmount;
+                CreatedTicks = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
+                DownloadedSize = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
             }
             else
             {
-                CreatedTicks = val.MaxAmount > val.MinAmount ? val.MinAmount : val.MaxAmount;
-                DownloadedSize = val.MaxAmount > val.MinAmount ? val.MaxAmount : val.MinAmount;
+                CreatedTicks = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
+                DownloadedSize = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
             }
             // Generation is taken from the tier whichever branch ran.
-            Generation = val.quantity;
+            Generation = tier.quantity;
         }
 
 
@@ -279,12 +279,12 @@ namespace App.Imaging
         }
 
 
-        public void SetFontSize(double d)
+        public void SetFontSize(double fontSize)
         {
             RenderItem item = GetCurrentItem();
             if (item != null)
             {
-                item.FontSize = d;
+                item.FontSize = fontSize;
             }
         }
 
@@ -299,12 +299,12 @@ namespace App.Imaging
         }
 
 
-        public void SetLineHeight(double d)
+        public void SetLineHeight(double lineHeight)
         {
             RenderItem item = GetCurrentItem();
             if (item != null)
             {
-                item.LineHeight = d;
+                item.LineHeight = lineHeight;
             }
         }
 

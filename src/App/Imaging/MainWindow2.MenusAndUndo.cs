@@ -87,9 +87,9 @@ namespace App.Imaging
         private void Preferences_Click(object sender, RoutedEventArgs e)
         {
 
-            CustomSizesWindow myPref = new CustomSizesWindow();
-            myPref.Owner = this;
-            myPref.ShowDialog();
+            CustomSizesWindow sizesWindow = new CustomSizesWindow();
+            sizesWindow.Owner = this;
+            sizesWindow.ShowDialog();
 
         }
 
@@ -251,13 +251,13 @@ namespace App.Imaging
                 ImageContext snapshot = undoSnapshots[undoSnapshots.Count - 1];
                 undoSnapshots.RemoveAt(undoSnapshots.Count - 1);
 
-                Dictionary<object, object> dict = JsonConvert.DeserializeObject<Dictionary<object, object>>(snapshot.FilePath);
-                string sourceName = (string)dict[ASConstants._Page];
+                Dictionary<object, object> savedState = JsonConvert.DeserializeObject<Dictionary<object, object>>(snapshot.FilePath);
+                string sourceName = (string)savedState[ASConstants._Page];
                 // Rebuilds a canvas of the type named under _Page in the saved state, then applies
                 // the saved state to it.
                 CanvasBase restored = CreateSource(sourceName);
                 restored.ActiveTool = this;
-                restored.LoadState(dict);
+                restored.LoadState(savedState);
                 // The cache and current image are assigned after LoadState, so the snapshot's
                 // values are the ones that remain.
                 restored.ImageCache = snapshot.ImageCache;
@@ -292,11 +292,11 @@ namespace App.Imaging
                 ImageContext snapshot = redoSnapshots[redoSnapshots.Count - 1];
                 redoSnapshots.RemoveAt(redoSnapshots.Count - 1);
 
-                Dictionary<object, object> dict = JsonConvert.DeserializeObject<Dictionary<object, object>>(snapshot.FilePath);
-                string sourceName = (string)dict[ASConstants._Page];
+                Dictionary<object, object> savedState = JsonConvert.DeserializeObject<Dictionary<object, object>>(snapshot.FilePath);
+                string sourceName = (string)savedState[ASConstants._Page];
                 CanvasBase restored = CreateSource(sourceName);
                 restored.ActiveTool = this;
-                restored.LoadState(dict);
+                restored.LoadState(savedState);
                 restored.ImageCache = snapshot.ImageCache;
                 restored.CurrentImage = snapshot.CurrentImage;
                 SetCollage(restored);

@@ -75,20 +75,20 @@ namespace App.Imaging
         /// Maps a stored type name to a new empty layer object. An unknown name throws, with that
         /// name appended to the message.
         /// </summary>
-        private CanvasBase CreateSource(string t)
+        private CanvasBase CreateSource(string typeName)
         {
             CanvasBase returnSource = null;
-            if (String.Equals(t, PackedStringReader.ReadString(11070)))
+            if (String.Equals(typeName, PackedStringReader.ReadString(11070)))
             {
                 returnSource = new TileGrid();
             }
-            else if (String.Equals(t, PackedStringReader.ReadString(11079)))
+            else if (String.Equals(typeName, PackedStringReader.ReadString(11079)))
             {
                 returnSource = new LabelLayer();
             }
             else
             {
-                throw new Exception(string.Concat(PackedStringReader.ReadString(11580), t));
+                throw new Exception(string.Concat(PackedStringReader.ReadString(11580), typeName));
             }
 
             return returnSource;
