@@ -27,15 +27,15 @@ namespace App.Imaging
                 if ((!e.Cancelled && !((e.Error != null)) && !((e.Result == null))))
                 {
                     Encoding enc = Encoding.UTF8;
-                    string Value = enc.GetString(e.Result);
+                    string appcastXml = enc.GetString(e.Result);
                     DrawingHelper.LogMessage("\nRSS Result: \n");
-                    DrawingHelper.LogMessage(Value);
+                    DrawingHelper.LogMessage(appcastXml);
                     DrawingHelper.LogMessage("\n");
 
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
 
-                    xmlDoc.LoadXml(Value);
+                    xmlDoc.LoadXml(appcastXml);
                     string xPath = PackedStringReader.ReadString(9359);
 
                     XmlNode itemVersionNode = xmlDoc.SelectSingleNode(xPath);
@@ -79,7 +79,7 @@ namespace App.Imaging
                             {
                                 string noNewVersionCaption = "No Update Found";
                                 string noNewVersionMessage = string.Concat(PackedStringReader.ReadString(7485), thisVersionNumber.ToString(), PackedStringReader.ReadString(9751));
-                                MessageBoxResult noNewVersionAppcatMessageResult = MessageBox.Show(noNewVersionMessage, noNewVersionCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+                                MessageBox.Show(noNewVersionMessage, noNewVersionCaption, MessageBoxButton.OK, MessageBoxImage.Information);
                             }
                         }
                         else
@@ -88,7 +88,7 @@ namespace App.Imaging
                             {
                                 string noNewVersionCaption = "No Update Found";
                                 string noNewVersionMessage = string.Concat(PackedStringReader.ReadString(7485), thisVersionNumber.ToString(), PackedStringReader.ReadString(9901), latestVersion);
-                                MessageBoxResult noNewVersionAppcatMessageResult = MessageBox.Show(noNewVersionMessage, noNewVersionCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+                                MessageBox.Show(noNewVersionMessage, noNewVersionCaption, MessageBoxButton.OK, MessageBoxImage.Information);
                             }
                         }
                     }
@@ -99,9 +99,9 @@ namespace App.Imaging
                     //error with downloading Appcat XML file
                     if (showMessages)
                     {
-                        string errorCalculatingMD5Caption = "Error Checking Appcat";
-                        string errorCalculatingMD5Message = "Please make sure you are connected to the internet and running the lastest version";
-                        MessageBoxResult md5ErrorMessageResult = MessageBox.Show(errorCalculatingMD5Message, errorCalculatingMD5Caption, MessageBoxButton.OK, MessageBoxImage.Error);
+                        string errorCaption = "Error Checking Appcat";
+                        string errorMessage = "Please make sure you are connected to the internet and running the lastest version";
+                        MessageBox.Show(errorMessage, errorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
 
                     }
                 }
@@ -146,16 +146,16 @@ namespace App.Imaging
         {
             string[] suffix = { "Bytes", "KB", "MB", "GB" };
 
-            double dblSByte = e.BytesReceived;
+            double receivedSize = e.BytesReceived;
 
             int i = 0;
-            while ((dblSByte >= 1024) && (i + 1 < suffix.Length))
+            while ((receivedSize >= 1024) && (i + 1 < suffix.Length))
             {
                 i++;
-                dblSByte = dblSByte / 1024;
+                receivedSize = receivedSize / 1024;
             }
 
-            string formattedFileSize = String.Format("{0} {1}", dblSByte, suffix[i]);
+            string formattedFileSize = String.Format("{0} {1}", receivedSize, suffix[i]);
 
             setupWindow.StatusLabel.Content = String.Concat(PackedStringReader.ReadString(10348), formattedFileSize, PackedStringReader.ReadString(10393));
 
