@@ -30,12 +30,12 @@ namespace App.Imaging
             Rect viewMRrect = new Rect(viewM.X, viewM.Y, width, height);
 
             var viewS = ComputeFittedRect(new Rect(0, 0, width, height));
-            var scaleX = viewS.Width *
+            var pageWidth = viewS.Width *
                           zoomFactor;
-            var scaleY = viewS.Height *
+            var pageHeight = viewS.Height *
                           zoomFactor;
 
-            Rect rect = new Rect(0, 0, scaleX, scaleY);
+            Rect rect = new Rect(0, 0, pageWidth, pageHeight);
 
             Rect rectR = new Rect(viewMRrect.X, viewMRrect.Y, viewMRrect.Width, viewMRrect.Height);
             // Keep only the part of the view that overlaps the zoomed page.
@@ -44,7 +44,7 @@ namespace App.Imaging
             // Store the visible part as fractions of the zoomed page, which DrawNavigator reads. A
             // zoomed page of 2000x1000 seen from origin (500,250) through an 800x600 view gives
             // (0.25,0.25,0.4,0.6).
-            viewportBounds = new Rect(rectR.X / scaleX, rectR.Y / scaleY, rectR.Width / scaleX, rectR.Height / scaleY);
+            viewportBounds = new Rect(rectR.X / pageWidth, rectR.Y / pageHeight, rectR.Width / pageWidth, rectR.Height / pageHeight);
 
             ResetStatusPanel();
 
@@ -56,9 +56,9 @@ namespace App.Imaging
             var clipVisual = new ContainerVisual();
             // Clip at the zoomed page edges so page content does not spill into the white
             // background.
-            clipVisual.Clip = new RectangleGeometry(new Rect(0, 0, scaleX, scaleY));
+            clipVisual.Clip = new RectangleGeometry(new Rect(0, 0, pageWidth, pageHeight));
 
-            collage.RenderPage(clipVisual, scaleX, scaleY, 0, scaleY, PackedDataReader.ReadInt32(2988) != 0,
+            collage.RenderPage(clipVisual, pageWidth, pageHeight, 0, pageHeight, PackedDataReader.ReadInt32(2988) != 0,
                  null, 0, 1);
 
             offsetVisual.Children.Add(clipVisual);
@@ -155,14 +155,14 @@ namespace App.Imaging
 
                 Rect viewSrect = ComputeFittedRect(new Rect(0, 0,
                                           HexagonCanvas.Width, HexagonCanvas.Height));
-                double scaleX = viewSrect.Width * zoomFactor;
-                double scaleY = viewSrect.Height * zoomFactor;
+                double pageWidth = viewSrect.Width * zoomFactor;
+                double pageHeight = viewSrect.Height * zoomFactor;
 
                 // Add the view origin to turn a view position into zoomed-page coordinates. This
                 // is the same offset DrawMainView subtracts.
                 Point vsPos = new Point((position.X + viewS.X), (position.Y + viewS.Y));
 
-                collage.AddPoint(vsPos, scaleX, scaleY, ids);
+                collage.AddPoint(vsPos, pageWidth, pageHeight, ids);
 
                 HexagonCanvas.InvalidateVisual();
 
@@ -195,8 +195,8 @@ namespace App.Imaging
             Rect viewSrect = ComputeFittedRect(new Rect(0, 0,
                                       this.HexagonCanvas.Width, this.HexagonCanvas.Height));
             // The collage gets the same zoomed page size the main view was drawn with.
-            double scaleX = viewSrect.Width * zoomFactor;
-            double scaleY = viewSrect.Height * zoomFactor;
+            double pageWidth = viewSrect.Width * zoomFactor;
+            double pageHeight = viewSrect.Height * zoomFactor;
 
             Point vsPos = new Point();
             // Same view-to-page conversion as in AddCollagePoint, so clicks line up with what is
@@ -204,7 +204,7 @@ namespace App.Imaging
             vsPos.X = (viewPos.X + viewS.X);
             vsPos.Y = (viewPos.Y + viewS.Y);
 
-            collage.HandleMouseDown(HexagonCanvas, vsPos, scaleX, scaleY, e);
+            collage.HandleMouseDown(HexagonCanvas, vsPos, pageWidth, pageHeight, e);
 
             // Redraw the canvas after the collage has handled the event, then apply view state and
             // refresh.
