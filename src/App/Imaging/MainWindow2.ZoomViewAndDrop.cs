@@ -10,7 +10,7 @@ using System.ComponentModel;
 namespace App.Imaging
 {
     /// <summary>
-    /// Interaction logic for MosaicCreator.xaml
+    /// The zoom view's panning and the pictures dragged from the list and dropped on the drawing view.
     /// </summary>
     public partial class MainWindow2 : Window
     {
