@@ -380,40 +380,40 @@ namespace Mosaic
         /// 0.75. Center (0.3, 0.5) allows 0.6 by 0.5, and a 16:9 target then gets 0.6 by 0.3375.
         /// </summary>
         public System.Windows.Size ComputeFitSize(System.Windows.Media.Imaging.BitmapImage image, System.Windows.Point center, System.Windows.Size targetSize) {
-            System.Windows.Size normalized = new System.Windows.Size(1.0, (double)image.Height * 1.0 / (double)image.Width);
-            double num;
-            double num2;
+            System.Windows.Size normalized = new System.Windows.Size(1.0, image.Height * 1.0 / image.Width);
+            double maxWidth;
+            double maxHeight;
             if (center.X <= normalized.Width / 2.0 && center.Y <= normalized.Height / 2.0) {
-                num = 2.0 * center.X;
-                num2 = 2.0 * center.Y;
+                maxWidth = 2.0 * center.X;
+                maxHeight = 2.0 * center.Y;
             }
             else {
                 if (center.X <= normalized.Width / 2.0 && center.Y >= normalized.Height / 2.0) {
-                    num = 2.0 * center.X;
-                    num2 = 2.0 * (normalized.Height - center.Y);
+                    maxWidth = 2.0 * center.X;
+                    maxHeight = 2.0 * (normalized.Height - center.Y);
                 }
                 else {
                     if (center.X >= normalized.Width / 2.0 && center.Y <= normalized.Height / 2.0) {
-                        num = 2.0 * (normalized.Width - center.X);
-                        num2 = 2.0 * center.Y;
+                        maxWidth = 2.0 * (normalized.Width - center.X);
+                        maxHeight = 2.0 * center.Y;
                     }
                     else {
-                        num = 2.0 * (normalized.Width - center.X);
-                        num2 = 2.0 * (normalized.Height - center.Y);
+                        maxWidth = 2.0 * (normalized.Width - center.X);
+                        maxHeight = 2.0 * (normalized.Height - center.Y);
                     }
                 }
             }
-            double num3;
+            double width;
             double height;
-            if (targetSize.Width / targetSize.Height < num / num2) {
-                height = num2;
-                num3 = height * (targetSize.Width / targetSize.Height);
+            if (targetSize.Width / targetSize.Height < maxWidth / maxHeight) {
+                height = maxHeight;
+                width = height * (targetSize.Width / targetSize.Height);
             }
             else {
-                num3 = num;
-                height = num3 * (targetSize.Height / targetSize.Width);
+                width = maxWidth;
+                height = width * (targetSize.Height / targetSize.Width);
             }
-            return new System.Windows.Size(num3, height);
+            return new System.Windows.Size(width, height);
         }
 
         /// <summary>
@@ -434,56 +434,56 @@ namespace Mosaic
                     crop.Scale = 1.0;
                 }
             }
-            double num = imageSize.Width * crop.Scale;
-            double num2 = num * (targetSize.Height / targetSize.Width);
-            double num3 = imageSize.Width * crop.CenterX - num / 2.0;
-            double num4 = imageSize.Height * crop.CenterY - num2 / 2.0;
+            double width = imageSize.Width * crop.Scale;
+            double height = width * (targetSize.Height / targetSize.Width);
+            double x = imageSize.Width * crop.CenterX - width / 2.0;
+            double y = imageSize.Height * crop.CenterY - height / 2.0;
             // Allows 1e-5 of rounding before treating the rect as outside the image.
-            if (num3 < -1E-05 || num4 < -1E-05 || num3 + num > imageSize.Width + 1E-05 || num4 + num2 > imageSize.Height + 1E-05) {
+            if (x < -1E-05 || y < -1E-05 || x + width > imageSize.Width + 1E-05 || y + height > imageSize.Height + 1E-05) {
                 // On overflow the rect shrinks to the largest one of the target aspect that is
                 // centred on CenterX and CenterY and still fits. Its extent is twice the distance
                 // to the nearer edge on each axis, as image fractions. The Scale stored in crop is
                 // left unchanged.
-                double num5;
-                double num6;
+                double maxWidth;
+                double maxHeight;
                 if (crop.CenterX <= 0.5 && crop.CenterY <= 0.5) {
-                    num5 = 2.0 * crop.CenterX;
-                    num6 = 2.0 * crop.CenterY;
+                    maxWidth = 2.0 * crop.CenterX;
+                    maxHeight = 2.0 * crop.CenterY;
                 }
                 else {
                     if (crop.CenterX <= 0.5 && crop.CenterY >= 0.5) {
-                        num5 = 2.0 * crop.CenterX;
-                        num6 = 2.0 * (1.0 - crop.CenterY);
+                        maxWidth = 2.0 * crop.CenterX;
+                        maxHeight = 2.0 * (1.0 - crop.CenterY);
                     }
                     else {
                         if (crop.CenterX >= 0.5 && crop.CenterY <= 0.5) {
-                            num5 = 2.0 * (1.0 - crop.CenterX);
-                            num6 = 2.0 * crop.CenterY;
+                            maxWidth = 2.0 * (1.0 - crop.CenterX);
+                            maxHeight = 2.0 * crop.CenterY;
                         }
                         else {
-                            num5 = 2.0 * (1.0 - crop.CenterX);
-                            num6 = 2.0 * (1.0 - crop.CenterY);
+                            maxWidth = 2.0 * (1.0 - crop.CenterX);
+                            maxHeight = 2.0 * (1.0 - crop.CenterY);
                         }
                     }
                 }
-                if (targetSize.Width / targetSize.Height < num5 * imageSize.Width / (num6 * imageSize.Height)) {
-                    num2 = num6 * imageSize.Height;
-                    num = num2 * (targetSize.Width / targetSize.Height);
-                    num3 = imageSize.Width * crop.CenterX - num / 2.0;
-                    num4 = imageSize.Height * crop.CenterY - num2 / 2.0;
+                if (targetSize.Width / targetSize.Height < maxWidth * imageSize.Width / (maxHeight * imageSize.Height)) {
+                    height = maxHeight * imageSize.Height;
+                    width = height * (targetSize.Width / targetSize.Height);
+                    x = imageSize.Width * crop.CenterX - width / 2.0;
+                    y = imageSize.Height * crop.CenterY - height / 2.0;
                 }
                 else {
-                    num = num5 * imageSize.Width;
-                    num2 = num * (targetSize.Height / targetSize.Width);
-                    num3 = imageSize.Width * crop.CenterX - num / 2.0;
-                    num4 = imageSize.Height * crop.CenterY - num2 / 2.0;
+                    width = maxWidth * imageSize.Width;
+                    height = width * (targetSize.Height / targetSize.Width);
+                    x = imageSize.Width * crop.CenterX - width / 2.0;
+                    y = imageSize.Height * crop.CenterY - height / 2.0;
                 }
             }
-            return new System.Windows.Rect(num3, num4, num, num2);
+            return new System.Windows.Rect(x, y, width, height);
         }
 
         public static System.Windows.Rect ComputeCropRectForImage(System.Windows.Media.Imaging.BitmapImage image, System.Windows.Size targetSize, ImageCropRegion crop) {
-            System.Windows.Size imageSize = new System.Windows.Size((double)image.Width, (double)image.Height);
+            System.Windows.Size imageSize = new System.Windows.Size(image.Width, image.Height);
             return MosaicEditorBase.ComputeCropRect(imageSize, targetSize, crop);
         }
 
@@ -492,25 +492,25 @@ namespace Mosaic
         /// into a square target trims 500 from each side, giving (500, 0, 3000, 3000).
         /// </summary>
         public static System.Windows.Rect ComputeImageRect(System.Windows.Media.Imaging.BitmapImage image, System.Windows.Rect target, ImageCropRegion crop) {
-            System.Windows.Size imageSize = new System.Windows.Size((double)image.Width, (double)image.Height);
+            System.Windows.Size imageSize = new System.Windows.Size(image.Width, image.Height);
             System.Windows.Rect result;
             if (crop != null) {
                 result = MosaicEditorBase.ComputeCropRectForImage(image, target.Size, crop);
             }
             else {
-                System.Windows.Rect full = new System.Windows.Rect(0.0, 0.0, (double)image.Width, (double)image.Height);
-                double num;
-                double num2;
+                System.Windows.Rect full = new System.Windows.Rect(0.0, 0.0, image.Width, image.Height);
+                double trimX;
+                double trimY;
                 if (imageSize.Height / imageSize.Width < target.Height / target.Width) {
-                    num = (imageSize.Width - target.Width * (imageSize.Height / target.Height)) / 2.0;
-                    num2 = 0.0;
+                    trimX = (imageSize.Width - target.Width * (imageSize.Height / target.Height)) / 2.0;
+                    trimY = 0.0;
                 }
                 else {
-                    num = 0.0;
-                    num2 = (imageSize.Height - target.Height * (imageSize.Width / target.Width)) / 2.0;
+                    trimX = 0.0;
+                    trimY = (imageSize.Height - target.Height * (imageSize.Width / target.Width)) / 2.0;
                 }
                 // Inflate with negative amounts trims both sides equally.
-                result = System.Windows.Rect.Inflate(full, -num, -num2);
+                result = System.Windows.Rect.Inflate(full, -trimX, -trimY);
             }
             return result;
         }
