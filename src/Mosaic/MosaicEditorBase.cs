@@ -569,15 +569,15 @@ namespace Mosaic
                 // where that part covers target, then shifted so the part starts at target's
                 // corner; the clip hides the rest. Example: a 4000-pixel-wide image showing 3000
                 // pixels from x 500 into a 300-wide target is drawn 400 wide at x -50.
-                double num = target.Width / (rect.Width / (double)image.Width);
-                double num2 = num * ((double)image.Height / (double)image.Width);
-                double x = target.X - rect.X * num / (double)image.Width;
-                double y = target.Y - rect.Y * num2 / (double)image.Height;
-                System.Windows.Rect rect2 = new System.Windows.Rect(x, y, num, num2);
+                double drawnWidth = target.Width / (rect.Width / image.Width);
+                double drawnHeight = drawnWidth * (image.Height / image.Width);
+                double x = target.X - rect.X * drawnWidth / image.Width;
+                double y = target.Y - rect.Y * drawnHeight / image.Height;
+                System.Windows.Rect drawnRect = new System.Windows.Rect(x, y, drawnWidth, drawnHeight);
                 // The sharper bitmap is fetched after the placement is computed, so it lands in
-                // the same rect2. It is requested at the drawn pixel height.
+                // the same drawnRect. It is requested at the drawn pixel height.
                 if (highQuality) {
-                    image = this.GetImage(imageName, true, (int)num2);
+                    image = this.GetImage(imageName, true, (int)drawnHeight);
                 }
                 double radiusY = 0.0;
                 // Negative radii give square corners.
@@ -588,7 +588,7 @@ namespace Mosaic
                     System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
                     using (System.Windows.Media.DrawingContext drawingContext = drawingVisual.RenderOpen()) {
                         drawingContext.PushClip(new System.Windows.Media.RectangleGeometry(target, radiusY, radiusY));
-                        drawingContext.DrawImage(image, rect2);
+                        drawingContext.DrawImage(image, drawnRect);
                         drawingContext.Pop();
                     }
                     drawingVisual.Opacity = opacity;
@@ -597,7 +597,7 @@ namespace Mosaic
                 }
                 if (drawingContextIn != null) {
                     drawingContextIn.PushClip(new System.Windows.Media.RectangleGeometry(target, radiusY, radiusY));
-                    drawingContextIn.DrawImage(image, rect2);
+                    drawingContextIn.DrawImage(image, drawnRect);
                     drawingContextIn.Pop();
                 }
             }
@@ -618,22 +618,22 @@ namespace Mosaic
                 return;
             }
             System.Windows.Rect rect = MosaicEditorBase.ComputeImageRect(image, target, crop);
-            double num = target.Width / (rect.Width / (double)image.Width);
-            double num2 = num * ((double)image.Height / (double)image.Width);
-            double x = target.X - rect.X * num / (double)image.Width;
-            double y = target.Y - rect.Y * num2 / (double)image.Height;
-            System.Windows.Rect rect2 = new System.Windows.Rect(x, y, num, num2);
+            double drawnWidth = target.Width / (rect.Width / image.Width);
+            double drawnHeight = drawnWidth * (image.Height / image.Width);
+            double x = target.X - rect.X * drawnWidth / image.Width;
+            double y = target.Y - rect.Y * drawnHeight / image.Height;
+            System.Windows.Rect drawnRect = new System.Windows.Rect(x, y, drawnWidth, drawnHeight);
             if (container != null) {
                 System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
                 using (System.Windows.Media.DrawingContext drawingContext = drawingVisual.RenderOpen()) {
-                    drawingContext.DrawImage(image, rect2);
+                    drawingContext.DrawImage(image, drawnRect);
                 }
                 drawingVisual.Opacity = opacity;
                 container.Children.Add(drawingVisual);
                 return;
             }
             if (drawingContextIn != null) {
-                drawingContextIn.DrawImage(image, rect2);
+                drawingContextIn.DrawImage(image, drawnRect);
             }
         }
 
