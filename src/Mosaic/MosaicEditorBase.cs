@@ -288,17 +288,17 @@ namespace Mosaic
         /// unchanged. RandomInt(n) must return an index below n.
         /// </summary>
         public ArrayList ShuffleImageNames() {
-            ArrayList arrayList = new ArrayList(ImageNames.Count);
+            ArrayList remaining = new ArrayList(ImageNames.Count);
             foreach (object value in ImageNames) {
-                arrayList.Add(value);
+                remaining.Add(value);
             }
-            ArrayList arrayList2 = new ArrayList(ImageNames.Count);
+            ArrayList shuffled = new ArrayList(ImageNames.Count);
             for (int i = 0; i < ImageNames.Count; i++) {
-                int index = GeometryHelpers.RandomInt(arrayList.Count);
-                arrayList2.Add(arrayList[index]);
-                arrayList.RemoveAt(index);
+                int index = GeometryHelpers.RandomInt(remaining.Count);
+                shuffled.Add(remaining[index]);
+                remaining.RemoveAt(index);
             }
-            return arrayList2;
+            return shuffled;
         }
 
         public List<string> GetSortedImageNames() {
@@ -324,16 +324,16 @@ namespace Mosaic
             if (high == low + 2) {
                 return low;
             }
-            int num = low + (high - low) / 2;
-            string key = sortedNames[num];
+            int middle = low + (high - low) / 2;
+            string key = sortedNames[middle];
             ColorPalette palette = ImageInfos[key];
             int result;
             if (luminance <= palette.Luminance()) {
-                // The upper bound is num + 1 so the probed entry stays in range.
-                result = this.FindInsertIndex(luminance, sortedNames, low, num + 1);
+                // The upper bound is middle + 1 so the probed entry stays in range.
+                result = this.FindInsertIndex(luminance, sortedNames, low, middle + 1);
             }
             else {
-                result = FindInsertIndex(luminance, sortedNames, num, high);
+                result = FindInsertIndex(luminance, sortedNames, middle, high);
             }
             return result;
         }
@@ -353,13 +353,13 @@ namespace Mosaic
             public int Compare(string image1, string image2) {
                 int result;
                 if (this.editor != null) {
-                    ColorPalette palette = this.editor.ImageInfos[image1];
+                    ColorPalette palette1 = this.editor.ImageInfos[image1];
                     ColorPalette palette2 = this.editor.ImageInfos[image2];
-                    if (palette.Luminance() < palette2.Luminance()) {
+                    if (palette1.Luminance() < palette2.Luminance()) {
                         result = -1;
                     }
                     else {
-                        if (palette.Luminance() > palette2.Luminance()) {
+                        if (palette1.Luminance() > palette2.Luminance()) {
                             result = 1;
                         }
                         else {
