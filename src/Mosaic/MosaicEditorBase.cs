@@ -688,31 +688,31 @@ namespace Mosaic
                 data.Add("bip", this.BackgroundImagePath);
             }
             data.Add("bc", GeometryHelpers.ColorToDictionary(this.BackgroundColor));
-            Dictionary<string, Dictionary<object, object>> dictionary = new Dictionary<string, Dictionary<object, object>>(this.MosaicCells.Count);
+            Dictionary<string, Dictionary<object, object>> cells = new Dictionary<string, Dictionary<object, object>>(this.MosaicCells.Count);
             foreach (KeyValuePair<int, PageSettings> current in this.MosaicCells) {
                 // JSON object keys are strings, so cell indices are written as text and parsed
                 // back with int.Parse on load.
-                dictionary[current.Key + ""] = current.Value.ToDictionary();
+                cells[current.Key + ""] = current.Value.ToDictionary();
             }
-            data["ppdict"] = dictionary;
+            data["ppdict"] = cells;
             data.Add("miol", this.MosaicOverlayLevel);
             data.Add("acm", this.AutoCenter);
             data.Add("uepao", this.UseEdgeAlignment);
             data.Add("dupsp", this.DuplicateSpacing);
             data.Add("colzl", this.ColorZoomLevel);
             if (this.ImageAnnotations != null) {
-                Dictionary<string, Dictionary<object, object>> dictionary2 = new Dictionary<string, Dictionary<object, object>>(this.ImageAnnotations.Count);
-                foreach (KeyValuePair<int, ColorPalette> current2 in this.ImageAnnotations) {
-                    dictionary2[current2.Key + ""] = current2.Value.ToDictionary();
+                Dictionary<string, Dictionary<object, object>> annotations = new Dictionary<string, Dictionary<object, object>>(this.ImageAnnotations.Count);
+                foreach (KeyValuePair<int, ColorPalette> current in this.ImageAnnotations) {
+                    annotations[current.Key + ""] = current.Value.ToDictionary();
                 }
-                data["maimgana"] = dictionary2;
+                data["maimgana"] = annotations;
             }
             data.Add("nmreg", this.IsRegionLocked);
-            Dictionary<string, Dictionary<object, object>> dictionary3 = new Dictionary<string, Dictionary<object, object>>(this.ImageCrops.Count);
-            foreach (KeyValuePair<string, ImageCropRegion> current3 in this.ImageCrops) {
-                dictionary3[current3.Key] = GeometryHelpers.CropRegionToDictionary(current3.Value);
+            Dictionary<string, Dictionary<object, object>> crops = new Dictionary<string, Dictionary<object, object>>(this.ImageCrops.Count);
+            foreach (KeyValuePair<string, ImageCropRegion> current in this.ImageCrops) {
+                crops[current.Key] = GeometryHelpers.CropRegionToDictionary(current.Value);
             }
-            data["impanzoodict"] = dictionary3;
+            data["impanzoodict"] = crops;
             return data;
         }
 
@@ -761,9 +761,9 @@ namespace Mosaic
             }
             this.MosaicCells.Clear();
             if (data.ContainsKey("ppdict")) {
-                Newtonsoft.Json.Linq.JObject jobject = (Newtonsoft.Json.Linq.JObject)data["ppdict"];
-                if (jobject != null) {
-                    using (IEnumerator<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>> enumerator = jobject.GetEnumerator()) {
+                Newtonsoft.Json.Linq.JObject cellsObject = (Newtonsoft.Json.Linq.JObject)data["ppdict"];
+                if (cellsObject != null) {
+                    using (IEnumerator<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>> enumerator = cellsObject.GetEnumerator()) {
                         while (enumerator.MoveNext()) {
                             var current = enumerator.Current;
                             int key = int.Parse(current.Key);
@@ -806,10 +806,10 @@ namespace Mosaic
             }
             this.ImageAnnotations.Clear();
             if (data.ContainsKey("maimgana")) {
-                Newtonsoft.Json.Linq.JObject jobject2 = (Newtonsoft.Json.Linq.JObject)data["maimgana"];
-                if (jobject2 != null) {
-                    foreach (var current2 in jobject2) {
-                        this.ImageAnnotations[int.Parse(current2.Key)] = ColorPalette.FromDictionary(((Newtonsoft.Json.Linq.JToken)((Newtonsoft.Json.Linq.JObject)current2.Value)).ToObject<Dictionary<object, object>>());
+                Newtonsoft.Json.Linq.JObject annotationsObject = (Newtonsoft.Json.Linq.JObject)data["maimgana"];
+                if (annotationsObject != null) {
+                    foreach (var current in annotationsObject) {
+                        this.ImageAnnotations[int.Parse(current.Key)] = ColorPalette.FromDictionary(((Newtonsoft.Json.Linq.JToken)((Newtonsoft.Json.Linq.JObject)current.Value)).ToObject<Dictionary<object, object>>());
                     }
                 }
             }
@@ -824,14 +824,14 @@ namespace Mosaic
             }
             this.ImageCrops.Clear();
             if (data.ContainsKey("impanzoodict")) {
-                Newtonsoft.Json.Linq.JObject jobject3 = (Newtonsoft.Json.Linq.JObject)data["impanzoodict"];
-                if (jobject3 != null) {
-                    using (IEnumerator<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>> enumerator = jobject3.GetEnumerator()) {
+                Newtonsoft.Json.Linq.JObject cropsObject = (Newtonsoft.Json.Linq.JObject)data["impanzoodict"];
+                if (cropsObject != null) {
+                    using (IEnumerator<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>> enumerator = cropsObject.GetEnumerator()) {
                         while (enumerator.MoveNext()) {
-                            var current3 = enumerator.Current;
-                            Newtonsoft.Json.Linq.JObject cropObject = (Newtonsoft.Json.Linq.JObject)current3.Value;
+                            var current = enumerator.Current;
+                            Newtonsoft.Json.Linq.JObject cropObject = (Newtonsoft.Json.Linq.JObject)current.Value;
                             Dictionary<object, object> cropData = ((Newtonsoft.Json.Linq.JToken)cropObject).ToObject<Dictionary<object, object>>();
-                            this.ImageCrops[current3.Key] = GeometryHelpers.CropRegionFromDictionary(cropData);
+                            this.ImageCrops[current.Key] = GeometryHelpers.CropRegionFromDictionary(cropData);
                         }
                     }
                 }
