@@ -870,8 +870,7 @@ namespace Mosaic
         public System.Windows.Media.Imaging.BitmapImage GetImage(string imageName, bool loadScaled, int pixelHeight) {
             System.Windows.Media.Imaging.BitmapImage result;
             if (loadScaled) {
-                System.Windows.Media.Imaging.BitmapImage bitmapImage = GeometryHelpers.LoadBitmap(imageName, true, pixelHeight);
-                result = bitmapImage;
+                result = GeometryHelpers.LoadBitmap(imageName, true, pixelHeight);
             }
             else {
                 result = this.LoadedImages[imageName];
@@ -882,13 +881,11 @@ namespace Mosaic
         public string SerializeToJson(bool excludeSelection) {
             Dictionary<object, object> data = this.BuildSaveData(excludeSelection);
             // Formatting.None produces single-line JSON.
-            string result = Newtonsoft.Json.JsonConvert.SerializeObject((object)data, Newtonsoft.Json.Formatting.None, new Newtonsoft.Json.JsonSerializerSettings());
-            return result;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None, new Newtonsoft.Json.JsonSerializerSettings());
         }
 
         private Dictionary<object, object> BuildSaveData(bool excludeSelection) {
-            Dictionary<object, object> dictionary = new Dictionary<object, object>();
-            return this.FillSaveData(dictionary, excludeSelection);
+            return this.FillSaveData(new Dictionary<object, object>(), excludeSelection);
         }
 
         /// <summary>
@@ -1348,8 +1345,7 @@ namespace Mosaic
         /// </summary>
         public void DuplicateSelectedItem() {
             if (this.SelectedItemIndex >= 0) {
-                int num = this.SelectedItemIndex;
-                CaptionSettings original = (CaptionSettings)this.OverlayItems[num];
+                CaptionSettings original = (CaptionSettings)this.OverlayItems[this.SelectedItemIndex];
                 CaptionSettings copy = original.Clone();
                 copy.Text = original.Text + " Copy";
                 this.OverlayItems.Add(copy);
@@ -1465,8 +1461,7 @@ namespace Mosaic
                 CaptionSettings item = (CaptionSettings)this.OverlayItems[this.SelectedItemIndex];
                 this.ActiveDragMode = item.GetHandleAt(point, width, height, this.MosaicWidth, this.MosaicHeight);
                 if (this.ActiveDragMode != DragMode.None) {
-                    System.Windows.Input.Cursor cursor = GeometryHelpers.CursorForQuadrant(item.GetQuadrant());
-                    canvas.Cursor = cursor;
+                    canvas.Cursor = GeometryHelpers.CursorForQuadrant(item.GetQuadrant());
                 }
             }
             // Only single clicks change the caption selection; a double click on a caption leaves
