@@ -239,11 +239,11 @@ namespace Mosaic
         /// A null PagePath counts as one distinct value, since HashSet&lt;string&gt; accepts null.
         /// </summary>
         public int CountDistinctImageNames() {
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> paths = new HashSet<string>();
             foreach (KeyValuePair<int, PageSettings> current in MosaicCells) {
-                hashSet.Add(current.Value.PagePath);
+                paths.Add(current.Value.PagePath);
             }
-            return hashSet.Count;
+            return paths.Count;
         }
 
         /// <summary>
@@ -932,14 +932,14 @@ namespace Mosaic
         /// </summary>
         public void AddCellAt(System.Windows.Point point, double width, double height, List<int> imageIndices) {
             if (!this.IsRegionLocked) {
-                int num = this.HitTest(point, width, height);
-                if (num >= 0) {
+                int cellIndex = this.HitTest(point, width, height);
+                if (cellIndex >= 0) {
                     this.ClearCellSelection();
                     PageSettings cell = this.CreateCell();
                     cell.PagePath = (string)this.ImageNames[imageIndices[0]];
-                    this.MosaicCells[num] = cell;
-                    this.RefreshCellScore(num);
-                    this.SelectedCellIndex = num;
+                    this.MosaicCells[cellIndex] = cell;
+                    this.RefreshCellScore(cellIndex);
+                    this.SelectedCellIndex = cellIndex;
                 }
             }
         }
@@ -1106,19 +1106,19 @@ namespace Mosaic
         /// 600 by 400, and a square one gives maxDimension both ways.
         /// </summary>
         public System.Windows.Media.Imaging.RenderTargetBitmap RenderToBitmap(int maxDimension) {
-            int num;
-            int num2;
+            int pixelWidth;
+            int pixelHeight;
             if (this.MosaicWidth > this.MosaicHeight) {
-                num = maxDimension;
-                num2 = (int)((double)num * ((double)this.MosaicHeight / (double)this.MosaicWidth));
+                pixelWidth = maxDimension;
+                pixelHeight = (int)((double)pixelWidth * ((double)this.MosaicHeight / (double)this.MosaicWidth));
             }
             else {
-                num2 = maxDimension;
-                num = (int)((double)num2 * ((double)this.MosaicWidth / (double)this.MosaicHeight));
+                pixelHeight = maxDimension;
+                pixelWidth = (int)((double)pixelHeight * ((double)this.MosaicWidth / (double)this.MosaicHeight));
             }
             System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
-            this.DrawMainImageLayer(drawingVisual, (double)num, (double)num2, 1.0, false);
-            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(num, num2, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
+            this.DrawMainImageLayer(drawingVisual, (double)pixelWidth, (double)pixelHeight, 1.0, false);
+            System.Windows.Media.Imaging.RenderTargetBitmap renderTargetBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(pixelWidth, pixelHeight, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32);
             renderTargetBitmap.Render(drawingVisual);
             return renderTargetBitmap;
         }
@@ -1289,8 +1289,8 @@ namespace Mosaic
                 }
                 this.ClearSelection();
                 ArrayList removed = new ArrayList();
-                foreach (int num in indices) {
-                    removed.Add(this.ImageNames[num]);
+                foreach (int index in indices) {
+                    removed.Add(this.ImageNames[index]);
                 }
                 bool mustReset = false;
                 foreach (KeyValuePair<int, PageSettings> current in this.MosaicCells) {
@@ -1468,16 +1468,16 @@ namespace Mosaic
             // it as it is. Ctrl+click on the selected caption deselects it. Any other click on a
             // caption selects it and drops the cell selection.
             if (this.ActiveDragMode == DragMode.None) {
-                int num = this.HitTestItem(point, width, height);
-                if (num >= 0) {
+                int hitIndex = this.HitTestItem(point, width, height);
+                if (hitIndex >= 0) {
                     if (e.ClickCount == 1) {
-                        if (this.SelectedItemIndex == num && (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) || System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl))) {
+                        if (this.SelectedItemIndex == hitIndex && (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) || System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl))) {
                             this.ClearItemSelection();
                         }
                         else {
                             this.ClearItemSelection();
                             this.ClearCellSelection();
-                            this.SelectedItemIndex = num;
+                            this.SelectedItemIndex = hitIndex;
                             canvas.Cursor = System.Windows.Input.Cursors.Hand;
                         }
                     }
@@ -1506,13 +1506,13 @@ namespace Mosaic
                 // rotated caption widens along its own baseline.
                 if (this.ActiveDragMode != DragMode.None) {
                     System.Windows.Media.TransformGroup transformGroup = item.CreateTransform(width, height);
-                    System.Windows.Point point1 = transformGroup.Inverse.Transform(this.CurrentMousePoint);
-                    System.Windows.Point point2 = transformGroup.Inverse.Transform(this.PreviousMousePoint);
-                    double num = point1.X - point2.X;
+                    System.Windows.Point currentPoint = transformGroup.Inverse.Transform(this.CurrentMousePoint);
+                    System.Windows.Point previousPoint = transformGroup.Inverse.Transform(this.PreviousMousePoint);
+                    double localDeltaX = currentPoint.X - previousPoint.X;
                     // The left handle widens as the mouse moves left, so its sign is flipped; any
                     // other handle uses +1. Example: a 24-pixel drag to the right on a 2400-wide
                     // canvas adds 0.01.
-                    item.MaxWidthRatio += (double)(((this.ActiveDragMode == DragMode.ScaleLeft) ? -1 : 1)) * num / width;
+                    item.MaxWidthRatio += (double)(((this.ActiveDragMode == DragMode.ScaleLeft) ? -1 : 1)) * localDeltaX / width;
                     // Floors the width at 0.001 so dragging past the opposite side cannot make it
                     // zero or negative.
                     if (item.MaxWidthRatio < 0.001) {
@@ -1523,9 +1523,9 @@ namespace Mosaic
                 else {
                     // Plain moves work in canvas fractions. Example: a 12-pixel move on a
                     // 2400-wide canvas shifts the centre by 0.005 before snapping.
-                    double num2 = (this.CurrentMousePoint.X - this.PreviousMousePoint.X) / width;
-                    double num3 = (this.CurrentMousePoint.Y - this.PreviousMousePoint.Y) / height;
-                    System.Windows.Point moved = new System.Windows.Point(item.Center.X + num2, item.Center.Y + num3);
+                    double deltaX = (this.CurrentMousePoint.X - this.PreviousMousePoint.X) / width;
+                    double deltaY = (this.CurrentMousePoint.Y - this.PreviousMousePoint.Y) / height;
+                    System.Windows.Point moved = new System.Windows.Point(item.Center.X + deltaX, item.Center.Y + deltaY);
                     item.Center = this.SnapPointToGuides(moved);
                 }
             }
