@@ -1540,20 +1540,20 @@ namespace Mosaic
         /// </summary>
         public System.Windows.Point SnapPointToGuides(System.Windows.Point point) {
             CaptionSettings item = (CaptionSettings)this.OverlayItems[this.SelectedItemIndex];
-            HashSet<double> hashSet = new HashSet<double>();
-            hashSet.Add(0.5);
-            HashSet<double> hashSet2 = new HashSet<double>();
-            HashSet<double> hashSet3 = new HashSet<double>();
-            HashSet<double> hashSet4 = new HashSet<double>();
-            hashSet4.Add(0.5);
+            HashSet<double> centerXGuides = new HashSet<double>();
+            centerXGuides.Add(0.5);
+            HashSet<double> leftEdgeGuides = new HashSet<double>();
+            HashSet<double> rightEdgeGuides = new HashSet<double>();
+            HashSet<double> centerYGuides = new HashSet<double>();
+            centerYGuides.Add(0.5);
             for (int i = 0; i < this.OverlayItems.Count; i++) {
                 if (i != this.SelectedItemIndex) {
                     CaptionSettings other = (CaptionSettings)this.OverlayItems[i];
-                    hashSet.Add(other.Center.X);
-                    hashSet4.Add(other.Center.Y);
+                    centerXGuides.Add(other.Center.X);
+                    centerYGuides.Add(other.Center.Y);
                     if (other.Rotation == 0.0) {
-                        hashSet2.Add(other.Center.X - other.MaxWidthRatio * 0.5);
-                        hashSet3.Add(other.Center.X + other.MaxWidthRatio * 0.5);
+                        leftEdgeGuides.Add(other.Center.X - other.MaxWidthRatio * 0.5);
+                        rightEdgeGuides.Add(other.Center.X + other.MaxWidthRatio * 0.5);
                     }
                 }
             }
@@ -1562,50 +1562,50 @@ namespace Mosaic
             this.SnapYCandidates = new ArrayList();
             // Sentinel for "no snap on this axis". An axis still holding it keeps the dragged
             // coordinate unchanged.
-            double num = -9.999999E+06;
-            double num2 = -9.999999E+06;
+            double snappedX = -9.999999E+06;
+            double snappedY = -9.999999E+06;
             // When several guides are in reach, the last one matched sets the coordinate. HashSet
             // enumeration order is not defined, so which of several close guides wins is not
             // fixed.
-            foreach (double num3 in hashSet) {
-                if (Math.Abs(num3 - point.X) < SnapTolerance) {
+            foreach (double guide in centerXGuides) {
+                if (Math.Abs(guide - point.X) < SnapTolerance) {
                     this.IsSnapped = true;
-                    num = num3;
-                    this.SnapXCandidates.Add(num3);
+                    snappedX = guide;
+                    this.SnapXCandidates.Add(guide);
                 }
             }
             // Left edges are matched against the dragged caption's left edge, then turned back
             // into a centre by adding half its width. Example: MaxWidthRatio 0.2 and a guide at
             // 0.1 put the centre at 0.2.
-            foreach (double num4 in hashSet2) {
-                if (item.Rotation == 0.0 && Math.Abs(num4 - (point.X - item.MaxWidthRatio * 0.5)) < SnapTolerance) {
+            foreach (double guide in leftEdgeGuides) {
+                if (item.Rotation == 0.0 && Math.Abs(guide - (point.X - item.MaxWidthRatio * 0.5)) < SnapTolerance) {
                     this.IsSnapped = true;
-                    num = num4 + item.MaxWidthRatio * 0.5;
-                    this.SnapXCandidates.Add(num4);
+                    snappedX = guide + item.MaxWidthRatio * 0.5;
+                    this.SnapXCandidates.Add(guide);
                 }
             }
             // Right edges work the same way, subtracting half the width instead. The recorded
             // candidate is the edge, so the guide line is drawn where the edges meet.
-            foreach (double num5 in hashSet3) {
-                if (item.Rotation == 0.0 && Math.Abs(num5 - (point.X + item.MaxWidthRatio * 0.5)) < SnapTolerance) {
+            foreach (double guide in rightEdgeGuides) {
+                if (item.Rotation == 0.0 && Math.Abs(guide - (point.X + item.MaxWidthRatio * 0.5)) < SnapTolerance) {
                     this.IsSnapped = true;
-                    num = num5 - item.MaxWidthRatio * 0.5;
-                    this.SnapXCandidates.Add(num5);
+                    snappedX = guide - item.MaxWidthRatio * 0.5;
+                    this.SnapXCandidates.Add(guide);
                 }
             }
-            foreach (double num6 in hashSet4) {
-                if (Math.Abs(num6 - point.Y) < SnapTolerance) {
+            foreach (double guide in centerYGuides) {
+                if (Math.Abs(guide - point.Y) < SnapTolerance) {
                     this.IsSnapped = true;
-                    num2 = num6;
-                    this.SnapYCandidates.Add(num6);
+                    snappedY = guide;
+                    this.SnapYCandidates.Add(guide);
                 }
             }
             if (this.IsSnapped) {
-                if (num != -9.999999E+06) {
-                    point.X = num;
+                if (snappedX != -9.999999E+06) {
+                    point.X = snappedX;
                 }
-                if (num2 != -9.999999E+06) {
-                    point.Y = num2;
+                if (snappedY != -9.999999E+06) {
+                    point.Y = snappedY;
                 }
             }
             return point;
