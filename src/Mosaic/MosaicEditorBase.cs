@@ -1645,29 +1645,29 @@ namespace Mosaic
                 System.Windows.Media.TransformGroup transform = item.CreateTransform(width, height);
                 // The box is grown on every side by 5% of the mean of its width and height.
                 // Example: 400 by 100 bounds grow by 12.5 on each side.
-                System.Windows.Rect rect2 = GeometryHelpers.InsetRect(rect, -(rect.Width + rect.Height) * 0.5 * 0.05, -(rect.Width + rect.Height) * 0.5 * 0.05);
-                System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
-                System.Windows.Media.DrawingVisual drawingVisual2 = new System.Windows.Media.DrawingVisual();
-                using (System.Windows.Media.DrawingContext drawingContext = drawingVisual2.RenderOpen()) {
-                    using (System.Windows.Media.DrawingContext drawingContext2 = drawingVisual.RenderOpen()) {
-                        drawingContext2.PushTransform(transform);
-                        drawingContext.PushTransform(transform);
+                System.Windows.Rect boxRect = GeometryHelpers.InsetRect(rect, -(rect.Width + rect.Height) * 0.5 * 0.05, -(rect.Width + rect.Height) * 0.5 * 0.05);
+                System.Windows.Media.DrawingVisual textVisual = new System.Windows.Media.DrawingVisual();
+                System.Windows.Media.DrawingVisual boxVisual = new System.Windows.Media.DrawingVisual();
+                using (System.Windows.Media.DrawingContext boxContext = boxVisual.RenderOpen()) {
+                    using (System.Windows.Media.DrawingContext textContext = textVisual.RenderOpen()) {
+                        textContext.PushTransform(transform);
+                        boxContext.PushTransform(transform);
                         FormattedText formattedText = item.CreateFormattedText(width, this.MosaicWidth, this.MosaicHeight);
-                        drawingContext2.DrawText(formattedText, new Point(rect.X, rect.Y));
-                        drawingContext.DrawRectangle(new SolidColorBrush(item.ShadowColor), null, rect2);
-                        Rect rect4 = item.GetPaddedBounds(rect);
+                        textContext.DrawText(formattedText, new Point(rect.X, rect.Y));
+                        boxContext.DrawRectangle(new SolidColorBrush(item.ShadowColor), null, boxRect);
+                        Rect paddedRect = item.GetPaddedBounds(rect);
                         if (!forExport && this.SelectedItemIndex == i) {
-                            drawingContext2.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.DarkGray, 2.5), rect4);
+                            textContext.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.DarkGray, 2.5), paddedRect);
                             // Handles are hidden during a plain move (ActiveDragMode None) but
                             // shown while a handle drag is scaling.
                             if (!(this.SelectedItemIndex < 0 || forExport || (this.IsMovingItems && this.ActiveDragMode == DragMode.None))) {
                                 // The two handles sit at mid-height on the left and right extremes
                                 // of the padded bounds, whichever sign the width has.
-                                double pLeft = (rect4.X < rect4.X + rect4.Width) ? (rect4.X + rect4.Width) : rect4.X;
-                                double pRight = (rect4.X > rect4.X + rect4.Width) ? (rect4.X + rect4.Width) : rect4.X;
-                                double y = rect4.Y + rect4.Height / 2.0;
-                                this.DrawHandle(new System.Windows.Point(pLeft, y), drawingContext2);
-                                this.DrawHandle(new System.Windows.Point(pRight, y), drawingContext2);
+                                double rightX = (paddedRect.X < paddedRect.X + paddedRect.Width) ? (paddedRect.X + paddedRect.Width) : paddedRect.X;
+                                double leftX = (paddedRect.X > paddedRect.X + paddedRect.Width) ? (paddedRect.X + paddedRect.Width) : paddedRect.X;
+                                double y = paddedRect.Y + paddedRect.Height / 2.0;
+                                this.DrawHandle(new System.Windows.Point(rightX, y), textContext);
+                                this.DrawHandle(new System.Windows.Point(leftX, y), textContext);
                             }
                         }
                         else {
@@ -1677,72 +1677,70 @@ namespace Mosaic
                                 System.Windows.Media.Pen pen = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Gray, 1.0) {
                                     DashStyle = System.Windows.Media.DashStyles.Dash
                                 };
-                                drawingContext2.DrawRectangle(null, pen, rect4);
+                                textContext.DrawRectangle(null, pen, paddedRect);
                             }
                         }
                     }
                 }
                 if (item.ShowDropShadow) {
-                    System.Windows.Media.Effects.DropShadowEffect dropShadowEffect = null;
-                    dropShadowEffect = new System.Windows.Media.Effects.DropShadowEffect();
+                    System.Windows.Media.Effects.DropShadowEffect textShadow = new System.Windows.Media.Effects.DropShadowEffect();
                     // Shadow sizes scale with width / 2400, so a shadow keeps its size relative to
                     // the canvas at any render size. Example: at width 1200 the blur is 15 ×
                     // ShadowBlur.
-                    dropShadowEffect.BlurRadius = 30.0 * (width / 2400.0) * item.ShadowBlur;
-                    dropShadowEffect.Opacity = 0.7;
-                    double x = 30.0 * item.ShadowOffsetX * (width * 1.0 / 2400.0);
-                    double y2 = 30.0 * item.ShadowOffsetY * (width * 1.0 / 2400.0);
+                    textShadow.BlurRadius = 30.0 * (width / 2400.0) * item.ShadowBlur;
+                    textShadow.Opacity = 0.7;
+                    double shadowX = 30.0 * item.ShadowOffsetX * (width * 1.0 / 2400.0);
+                    double shadowY = 30.0 * item.ShadowOffsetY * (width * 1.0 / 2400.0);
                     // Direction, in degrees, comes from the offset vector, and ShadowDepth from
                     // its length. Example: offsets 3 and 4 at width 2400 give 90 and 120, a depth
                     // of 150.
-                    dropShadowEffect.Direction = Math.Atan2(y2, x) * 180.0 / 3.141592653589793;
-                    dropShadowEffect.ShadowDepth = Math.Sqrt(x * x + y2 * y2);
+                    textShadow.Direction = Math.Atan2(shadowY, shadowX) * 180.0 / Math.PI;
+                    textShadow.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
                     if (forExport) {
-                        dropShadowEffect.RenderingBias = System.Windows.Media.Effects.RenderingBias.Quality;
+                        textShadow.RenderingBias = System.Windows.Media.Effects.RenderingBias.Quality;
                     }
                     else {
-                        dropShadowEffect.RenderingBias = System.Windows.Media.Effects.RenderingBias.Performance;
+                        textShadow.RenderingBias = System.Windows.Media.Effects.RenderingBias.Performance;
                     }
-                    drawingVisual.Effect = dropShadowEffect;
+                    textVisual.Effect = textShadow;
                     // The background box gets its own effect instance with the same values.
-                    System.Windows.Media.Effects.DropShadowEffect dropShadowEffect2 = null;
-                    dropShadowEffect2 = new System.Windows.Media.Effects.DropShadowEffect();
-                    dropShadowEffect2.BlurRadius = 30.0 * (width / 2400.0) * item.ShadowBlur;
-                    dropShadowEffect2.Opacity = 0.7;
-                    double x2 = item.ShadowOffsetX * (width / 2400.0) * 30.0;
-                    double y3 = item.ShadowOffsetY * (width / 2400.0) * 30.0;
-                    dropShadowEffect2.Direction = Math.Atan2(y3, x2) * 180.0 / 3.141592653589793;
-                    dropShadowEffect2.ShadowDepth = Math.Sqrt(x2 * x2 + y3 * y3);
+                    System.Windows.Media.Effects.DropShadowEffect boxShadow = new System.Windows.Media.Effects.DropShadowEffect();
+                    boxShadow.BlurRadius = 30.0 * (width / 2400.0) * item.ShadowBlur;
+                    boxShadow.Opacity = 0.7;
+                    double boxShadowX = item.ShadowOffsetX * (width / 2400.0) * 30.0;
+                    double boxShadowY = item.ShadowOffsetY * (width / 2400.0) * 30.0;
+                    boxShadow.Direction = Math.Atan2(boxShadowY, boxShadowX) * 180.0 / Math.PI;
+                    boxShadow.ShadowDepth = Math.Sqrt(boxShadowX * boxShadowX + boxShadowY * boxShadowY);
                     if (forExport) {
-                        dropShadowEffect2.RenderingBias = System.Windows.Media.Effects.RenderingBias.Quality;
+                        boxShadow.RenderingBias = System.Windows.Media.Effects.RenderingBias.Quality;
                     }
                     else {
-                        dropShadowEffect2.RenderingBias = System.Windows.Media.Effects.RenderingBias.Performance;
+                        boxShadow.RenderingBias = System.Windows.Media.Effects.RenderingBias.Performance;
                     }
-                    drawingVisual2.Effect = dropShadowEffect2;
+                    boxVisual.Effect = boxShadow;
                 }
-                drawingVisual2.Opacity = item.BackgroundOpacity;
-                container.Children.Add(drawingVisual2);
-                container.Children.Add(drawingVisual);
+                boxVisual.Opacity = item.BackgroundOpacity;
+                container.Children.Add(boxVisual);
+                container.Children.Add(textVisual);
             }
             // Guides span the whole canvas and run 5 pixels past each edge; stored fractions are
             // converted back to pixels.
             if (this.IsMovingItems && this.IsSnapped && !forExport) {
-                System.Windows.Media.DrawingVisual drawingVisual3 = new System.Windows.Media.DrawingVisual();
-                using (System.Windows.Media.DrawingContext drawingContext3 = drawingVisual3.RenderOpen()) {
-                    System.Windows.Media.Pen pen2 = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Yellow, 1.5);
+                System.Windows.Media.DrawingVisual guideVisual = new System.Windows.Media.DrawingVisual();
+                using (System.Windows.Media.DrawingContext guideContext = guideVisual.RenderOpen()) {
+                    System.Windows.Media.Pen guidePen = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Yellow, 1.5);
                     if (this.SnapXCandidates != null) {
-                        foreach (double num in this.SnapXCandidates) {
-                            drawingContext3.DrawLine(pen2, new System.Windows.Point(width * num, -5.0), new System.Windows.Point(width * num, height + 5.0));
+                        foreach (double guideX in this.SnapXCandidates) {
+                            guideContext.DrawLine(guidePen, new System.Windows.Point(width * guideX, -5.0), new System.Windows.Point(width * guideX, height + 5.0));
                         }
                     }
                     if (this.SnapYCandidates != null) {
-                        foreach (double num2 in this.SnapYCandidates) {
-                            drawingContext3.DrawLine(pen2, new System.Windows.Point(-5.0, height * num2), new System.Windows.Point(width + 5.0, height * num2));
+                        foreach (double guideY in this.SnapYCandidates) {
+                            guideContext.DrawLine(guidePen, new System.Windows.Point(-5.0, height * guideY), new System.Windows.Point(width + 5.0, height * guideY));
                         }
                     }
                 }
-                container.Children.Add(drawingVisual3);
+                container.Children.Add(guideVisual);
             }
         }
 
