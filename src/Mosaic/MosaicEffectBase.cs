@@ -47,9 +47,9 @@ namespace Mosaic
             RecalculateLayout(true);
         }
 
-        public override Dictionary<Object, Object> FillSaveData(Dictionary<Object, Object> data, bool includeAll)
+        public override Dictionary<Object, Object> FillSaveData(Dictionary<Object, Object> data, bool excludeSelection)
         {
-            base.FillSaveData(data, includeAll);
+            base.FillSaveData(data, excludeSelection);
             data.Add("grc", RowCount);
             data.Add("gcc", ColumnCount);
             data.Add("cllspa", CellSpacing);
