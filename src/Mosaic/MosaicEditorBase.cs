@@ -1407,14 +1407,14 @@ namespace Mosaic
             }
         }
 
-        public void SetItemOutlineColor(System.Windows.Media.Color color) {
+        public void SetItemBackgroundColor(System.Windows.Media.Color color) {
             CaptionSettings item = this.GetSelectedItem();
             if (item != null) {
                 item.ShadowColor = color;
             }
         }
 
-        public void SetItemOpacity(double value) {
+        public void SetItemBackgroundOpacity(double value) {
             CaptionSettings item = this.GetSelectedItem();
             if (item != null) {
                 item.BackgroundOpacity = value;
