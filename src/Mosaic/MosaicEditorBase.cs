@@ -1264,9 +1264,9 @@ namespace Mosaic
                 }
             }
             if (names != null && names.Count != 0) {
-                foreach (string text in names) {
-                    this.ImageNames.Add(text);
-                    this.LoadedImages[text] = images[text];
+                foreach (string name in names) {
+                    this.ImageNames.Add(name);
+                    this.LoadedImages[name] = images[name];
                 }
                 this.ResetMosaic();
             }
