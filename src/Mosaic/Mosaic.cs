@@ -427,21 +427,21 @@ namespace Mosaic {
 			if (Rect.Equals(this.ImageBounds, new Rect(0.0, 0.0, 0.0, 0.0)))
 			{
 				Rect area = GeometryHelpers.InsetRect(bounds, 3.0, 3.0);
-				Rect rect;
+				Rect cropTarget;
 				// This fits the image inside the area without distortion. A wider image fills the
 				// width and is centred vertically. Example: an 800x400 image in a 600x600 area
 				// gets height 300 and is moved down by 150.
 				if (this.SourceImage.Width / this.SourceImage.Height > area.Width / area.Height)
 				{
-					double num = (double)this.SourceImage.Height / (double)this.SourceImage.Width;
-					double height = area.Width * num;
+					double heightPerWidth = this.SourceImage.Height / this.SourceImage.Width;
+					double height = area.Width * heightPerWidth;
 					this.ImageOffset = new Point(area.X, area.Y + (area.Height - height) * 0.5);
 					this.ImageBounds = new Rect(0.0, 0.0, area.Width, height);
 				}
 				else
 				{
-					double num2 = (double)this.SourceImage.Width / (double)this.SourceImage.Height;
-					double width = area.Height * num2;
+					double widthPerHeight = this.SourceImage.Width / this.SourceImage.Height;
+					double width = area.Height * widthPerHeight;
 					this.ImageOffset = new Point(area.X + (area.Width - width) * 0.5, area.Y);
 					this.ImageBounds = new Rect(0.0, 0.0, width, area.Height);
 				}
@@ -449,17 +449,17 @@ namespace Mosaic {
 				// starting crop even in free-ratio mode.
 				if (this.FixedAspect > 0.0)
 				{
-					rect = new Rect(0.0, 0.0, this.FixedAspect, 1.0);
+					cropTarget = new Rect(0.0, 0.0, this.FixedAspect, 1.0);
 				}
 				else
 				{
-					rect = this.ImageBounds;
+					cropTarget = this.ImageBounds;
 				}
-				Rect rect2 = MosaicEditorBase.ComputeImageRect(this.SourceImage, rect, this.CropRegion);
+				Rect imageCrop = MosaicEditorBase.ComputeImageRect(this.SourceImage, cropTarget, this.CropRegion);
 				// This is the factor from image units to on-screen units. Example: an image 800
 				// wide shown 600 wide gives 0.75.
-				double num3 = this.ImageBounds.Width / (double)this.SourceImage.Width;
-				this.CropRect = new Rect(rect2.X * num3, rect2.Y * num3, rect2.Width * num3, rect2.Height * num3);
+				double scale = this.ImageBounds.Width / this.SourceImage.Width;
+				this.CropRect = new Rect(imageCrop.X * scale, imageCrop.Y * scale, imageCrop.Width * scale, imageCrop.Height * scale);
 			}
 			DrawingVisual drawingVisual = new DrawingVisual();
 			using (DrawingContext drawingContext = drawingVisual.RenderOpen())
@@ -469,12 +469,12 @@ namespace Mosaic {
 				// points and the crop stay in one space.
 				drawingContext.PushTransform(new TranslateTransform(this.ImageOffset.X, this.ImageOffset.Y));
 				drawingContext.DrawImage(this.SourceImage, this.ImageBounds);
-				Geometry geometry = new RectangleGeometry(this.ImageBounds);
-				Geometry geometry2 = GeometryHelpers.CreateShapeGeometry(this.CropRect, this.ShapeMode);
+				Geometry imageGeometry = new RectangleGeometry(this.ImageBounds);
+				Geometry cropGeometry = GeometryHelpers.CreateShapeGeometry(this.CropRect, this.ShapeMode);
 				// This darkens everything outside the crop shape, leaving the crop area fully
 				// visible.
-				Geometry geometry3 = new CombinedGeometry(GeometryCombineMode.Exclude, geometry, geometry2);
-				drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(180, 0, 0, 0)), null, geometry3);
+				Geometry outsideGeometry = new CombinedGeometry(GeometryCombineMode.Exclude, imageGeometry, cropGeometry);
+				drawingContext.DrawGeometry(new SolidColorBrush(Color.FromArgb(180, 0, 0, 0)), null, outsideGeometry);
 				drawingContext.DrawRectangle(null, new Pen(Brushes.Yellow, 3.0), this.CropRect);
 			}
 			container.Children.Add(drawingVisual);
@@ -506,7 +506,7 @@ namespace Mosaic {
 			double y = this.CurrentPoint.Y - this.PreviousPoint.Y;
 			// Holding Shift in free mode keeps the current ratio. Each step keeps the width/height
 			// of the rect before it, so the ratio from the start of the drag holds.
-			bool flag = this.IsFixedRatio || System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift);
+			bool keepRatio = this.IsFixedRatio || System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift);
 			Rect rect = new Rect(0.0, 0.0, 0.0, 0.0);
 			if (this.ActiveHandle == LayoutMode.Move)
 			{
@@ -515,43 +515,43 @@ namespace Mosaic {
 			else if (this.ActiveHandle == LayoutMode.LeftEdge)
 			{
 				rect = new Rect(this.CropRect.X + x, this.CropRect.Y, this.CropRect.Width - x, this.CropRect.Height);
-				if (flag)
+				if (keepRatio)
 				{
 					// Dragging the left edge takes the height from the width and keeps the bottom
 					// edge in place.
-					double num = rect.Width * (1.0 / this.GetAspectRatio());
-					rect = new Rect(rect.X, rect.Y + rect.Height - num, rect.Width, num);
+					double height = rect.Width * (1.0 / this.GetAspectRatio());
+					rect = new Rect(rect.X, rect.Y + rect.Height - height, rect.Width, height);
 				}
 			}
 			else if (this.ActiveHandle == LayoutMode.RightEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width + x, this.CropRect.Height);
-				if (flag)
+				if (keepRatio)
 				{
 					// Dragging the right edge keeps the top-left corner in place.
-					double num2 = rect.Width * (1.0 / this.GetAspectRatio());
-					rect = new Rect(rect.X, rect.Y, rect.Width, num2);
+					double height = rect.Width * (1.0 / this.GetAspectRatio());
+					rect = new Rect(rect.X, rect.Y, rect.Width, height);
 				}
 			}
 			else if (this.ActiveHandle == LayoutMode.BottomEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width, this.CropRect.Height + y);
-				if (flag)
+				if (keepRatio)
 				{
 					// Dragging the bottom edge takes the width from the height and keeps the left
 					// edge in place.
-					double num3 = rect.Height * this.GetAspectRatio();
-					rect = new Rect(rect.X, rect.Y, num3, rect.Height);
+					double width = rect.Height * this.GetAspectRatio();
+					rect = new Rect(rect.X, rect.Y, width, rect.Height);
 				}
 			}
 			else if (this.ActiveHandle == LayoutMode.TopEdge)
 			{
 				rect = new Rect(this.CropRect.X, this.CropRect.Y + y, this.CropRect.Width, this.CropRect.Height - y);
-				if (flag)
+				if (keepRatio)
 				{
-					double num4 = rect.Height * this.GetAspectRatio();
+					double width = rect.Height * this.GetAspectRatio();
 					// Dragging the top edge keeps the right edge in place.
-					rect = new Rect(rect.X + rect.Width - num4, rect.Y, num4, rect.Height);
+					rect = new Rect(rect.X + rect.Width - width, rect.Y, width, rect.Height);
 				}
 			}
 			// A rejected candidate leaves CropRect unchanged. The crop only moves while all four
