@@ -567,23 +567,23 @@ namespace Mosaic {
 			Point point = this.GetLocalPosition(args);
 			// This mirrors the hit tests in onScreenDrawingView_MouseLeftButtonDown; keep the two
 			// in step.
-			if (GeometryHelpers.InsetRect(this.CropRect, 4.0, 4.0).Contains(point))
+			if (GeometryHelpers.InsetRect(this.CropRect, HandleSize, HandleSize).Contains(point))
 			{
 				this.PreviewView.Cursor = Cursors.Hand;
 			}
-			else if (System.Math.Abs(point.X - this.CropRect.X) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
+			else if (System.Math.Abs(point.X - this.CropRect.X) < HandleSize && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
-			else if (System.Math.Abs(point.X - (this.CropRect.X + this.CropRect.Width)) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
+			else if (System.Math.Abs(point.X - (this.CropRect.X + this.CropRect.Width)) < HandleSize && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
-			else if (System.Math.Abs(point.Y - this.CropRect.Y) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
+			else if (System.Math.Abs(point.Y - this.CropRect.Y) < HandleSize && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
 				this.PreviewView.Cursor = Cursors.SizeNS;
 			}
-			else if (System.Math.Abs(point.Y - (this.CropRect.Y + this.CropRect.Height)) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
+			else if (System.Math.Abs(point.Y - (this.CropRect.Y + this.CropRect.Height)) < HandleSize && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
 				this.PreviewView.Cursor = Cursors.SizeNS;
 			}
@@ -600,29 +600,29 @@ namespace Mosaic {
 			this.PreviousPoint = point;
 			this.CurrentPoint = point;
 			// The interior test comes first, so a point matching both it and an edge test starts a
-			// move. This order and the 4.0 tolerance must match UpdateCursor, so the cursor always
+			// move. This order and the HandleSize tolerance must match UpdateCursor, so the cursor always
 			// shows what a press will do.
-			if (GeometryHelpers.InsetRect(this.CropRect, 4.0, 4.0).Contains(point))
+			if (GeometryHelpers.InsetRect(this.CropRect, HandleSize, HandleSize).Contains(point))
 			{
 				this.ActiveHandle = LayoutMode.Move;
 				this.PreviewView.Cursor = Cursors.Hand;
 			}
-			else if (System.Math.Abs(point.X - this.CropRect.X) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
+			else if (System.Math.Abs(point.X - this.CropRect.X) < HandleSize && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
 				this.ActiveHandle = LayoutMode.LeftEdge;
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
-			else if (System.Math.Abs(point.X - (this.CropRect.X + this.CropRect.Width)) < 4.0 && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
+			else if (System.Math.Abs(point.X - (this.CropRect.X + this.CropRect.Width)) < HandleSize && point.Y < this.CropRect.Y + this.CropRect.Height && point.Y > this.CropRect.Y)
 			{
 				this.ActiveHandle = LayoutMode.RightEdge;
 				this.PreviewView.Cursor = Cursors.SizeWE;
 			}
-			else if (System.Math.Abs(point.Y - this.CropRect.Y) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
+			else if (System.Math.Abs(point.Y - this.CropRect.Y) < HandleSize && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
 				this.ActiveHandle = LayoutMode.TopEdge;
 				this.PreviewView.Cursor = Cursors.SizeNS;
 			}
-			else if (System.Math.Abs(point.Y - (this.CropRect.Y + this.CropRect.Height)) < 4.0 && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
+			else if (System.Math.Abs(point.Y - (this.CropRect.Y + this.CropRect.Height)) < HandleSize && point.X < this.CropRect.X + this.CropRect.Width && point.X > this.CropRect.X)
 			{
 				this.ActiveHandle = LayoutMode.BottomEdge;
 				this.PreviewView.Cursor = Cursors.SizeNS;
