@@ -6,10 +6,10 @@ namespace Mosaic
     class ImageState
     {
         /// <summary>
-        /// Fields have no initializers, so ImageCache starts null until assigned.
+        /// Fields have no initializers, so LoadedImages starts null until assigned.
         /// </summary>
-        public string SourceKey;
-        public Dictionary<string, BitmapImage> ImageCache;
-        public BitmapImage CurrentImage;
+        public string CollageJson;
+        public Dictionary<string, BitmapImage> LoadedImages;
+        public BitmapImage BackgroundImage;
     }
 }

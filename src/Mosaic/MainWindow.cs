@@ -2471,13 +2471,13 @@ namespace Mosaic {
             if ((this.collage != null)) {
                 ImageState state = new ImageState();
                 string json = this.collage.SerializeToJson(false);
-                state.SourceKey = json;
+                state.CollageJson = json;
                 System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> images = new System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage>();
                 foreach (System.Collections.Generic.KeyValuePair<string, System.Windows.Media.Imaging.BitmapImage> p in this.collage.LoadedImages) {
                     images.Add(p.Key, p.Value);
                 }
-                state.ImageCache = images;
-                state.CurrentImage = this.collage.BackgroundImage;
+                state.LoadedImages = images;
+                state.BackgroundImage = this.collage.BackgroundImage;
                 return state;
             }
             return null;
@@ -2489,13 +2489,13 @@ namespace Mosaic {
                 this.redoStates.Add(currentState);
                 ImageState previousState = this.undoStates[(this.undoStates.Count - 1)];
                 this.undoStates.RemoveAt((this.undoStates.Count - 1));
-                System.Collections.Generic.Dictionary<System.Object, System.Object> saveData = ((System.Collections.Generic.Dictionary<System.Object, System.Object>)(Newtonsoft.Json.JsonConvert.DeserializeObject(previousState.SourceKey, typeof(System.Collections.Generic.Dictionary<System.Object, System.Object>))));
+                System.Collections.Generic.Dictionary<System.Object, System.Object> saveData = ((System.Collections.Generic.Dictionary<System.Object, System.Object>)(Newtonsoft.Json.JsonConvert.DeserializeObject(previousState.CollageJson, typeof(System.Collections.Generic.Dictionary<System.Object, System.Object>))));
                 string layoutType = ((System.String)(saveData["cs"]));
                 MosaicEditorBase restoredCollage = this.CreateCollageFor(layoutType);
                 restoredCollage.OwnerWindow = this;
                 restoredCollage.LoadSaveData(saveData);
-                restoredCollage.LoadedImages = previousState.ImageCache;
-                restoredCollage.BackgroundImage = previousState.CurrentImage;
+                restoredCollage.LoadedImages = previousState.LoadedImages;
+                restoredCollage.BackgroundImage = previousState.BackgroundImage;
                 this.SetCollage(restoredCollage);
                 this.collage.IsFrameLocked = true;
                 this.UpdateTitle();
@@ -2514,13 +2514,13 @@ namespace Mosaic {
                 this.undoStates.Add(currentState);
                 ImageState nextState = this.redoStates[(this.redoStates.Count - 1)];
                 this.redoStates.RemoveAt((this.redoStates.Count - 1));
-                System.Collections.Generic.Dictionary<System.Object, System.Object> saveData = ((System.Collections.Generic.Dictionary<System.Object, System.Object>)(Newtonsoft.Json.JsonConvert.DeserializeObject(nextState.SourceKey, typeof(System.Collections.Generic.Dictionary<System.Object, System.Object>))));
+                System.Collections.Generic.Dictionary<System.Object, System.Object> saveData = ((System.Collections.Generic.Dictionary<System.Object, System.Object>)(Newtonsoft.Json.JsonConvert.DeserializeObject(nextState.CollageJson, typeof(System.Collections.Generic.Dictionary<System.Object, System.Object>))));
                 string layoutType = ((System.String)(saveData["cs"]));
                 MosaicEditorBase restoredCollage = this.CreateCollageFor(layoutType);
                 restoredCollage.OwnerWindow = this;
                 restoredCollage.LoadSaveData(saveData);
-                restoredCollage.LoadedImages = nextState.ImageCache;
-                restoredCollage.BackgroundImage = nextState.CurrentImage;
+                restoredCollage.LoadedImages = nextState.LoadedImages;
+                restoredCollage.BackgroundImage = nextState.BackgroundImage;
                 this.SetCollage(restoredCollage);
                 this.collage.IsFrameLocked = true;
                 this.UpdateTitle();
