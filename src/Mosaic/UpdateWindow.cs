@@ -5,22 +5,22 @@ namespace Mosaic
 {
     public partial class UpdateWindow : System.Windows.Window
     {
-        public UpdateWindow(string ver,string ver2,string donAImg)
+        public UpdateWindow(string onlineVersion,string currentVersion,string releaseNotesLink)
         {
 
             InitializeComponent();
             // string.Concat treats a null version as empty text.
             descriptionText.Text = string.Concat(new string[] {
                 PackedStringReader.ReadString(7485),
-                ver,
+                onlineVersion,
                 PackedStringReader.ReadString(7510),
-                ver2,
+                currentVersion,
                 PackedStringReader.ReadString(7571)
             });
 
             // A non-null value must be an absolute URI, or the Uri constructor throws.
-            if (donAImg!=null) {
-                releaseNotesBrowser.Source = new Uri(donAImg);
+            if (releaseNotesLink!=null) {
+                releaseNotesBrowser.Source = new Uri(releaseNotesLink);
             }
 
 
