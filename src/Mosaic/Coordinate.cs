@@ -12,10 +12,10 @@ namespace Mosaic
         /// <summary>
         /// X and Y are stored as given, without range checks.
         /// </summary>
-        public Coordinate(int column, int row)
+        public Coordinate(int row, int column)
         {
-            this.X = column;
-            this.Y = row;
+            this.X = row;
+            this.Y = column;
         }
     }
 }
