@@ -8,15 +8,15 @@ namespace Mosaic
 		public PreferencesWindow()
 		{
 			InitializeComponent();
-			bool flag = PersistentStore.GetBool(AppConstants.GettingStartedHiddenKey);
-			showAtStartupCheckBox.IsChecked = !flag;
+			bool gettingStartedHidden = PersistentStore.GetBool(AppConstants.GettingStartedHiddenKey);
+			showAtStartupCheckBox.IsChecked = !gettingStartedHidden;
 			clearedMessage.Visibility = Visibility.Hidden;
 		}
 
 		private void changeGettingStartedCheckbox(object sender, RoutedEventArgs e)
 		{
-			bool flag = showAtStartupCheckBox.IsChecked != true;
-			PersistentStore.SetBool(AppConstants.GettingStartedHiddenKey, flag);
+			bool gettingStartedHidden = showAtStartupCheckBox.IsChecked != true;
+			PersistentStore.SetBool(AppConstants.GettingStartedHiddenKey, gettingStartedHidden);
 		}
 
 		private void deleteAllCustomSizesButton_Click(object sender, RoutedEventArgs e)
