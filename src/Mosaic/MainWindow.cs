@@ -1560,7 +1560,7 @@ namespace Mosaic {
             visuals.Add(canvasWantedOnScreenDrawingVisual);
         }
         
-        public void DrawMosaicPreview(System.Windows.Media.VisualCollection visuals, double width, double height) {
+        public void DrawBackgroundView(System.Windows.Media.VisualCollection visuals, double width, double height) {
             visuals.Clear();
             // Draw the bigger canvas background.
             System.Windows.Media.DrawingVisual canvasWantedOnScreenDrawingVisual = new System.Windows.Media.DrawingVisual();
@@ -1581,7 +1581,7 @@ namespace Mosaic {
             visuals.Add(canvasWantedOnScreenDrawingVisual);
         }
         
-        public void DrawCropOverlay(System.Windows.Media.VisualCollection visuals, double width, double height) {
+        public void DrawZoomView(System.Windows.Media.VisualCollection visuals, double width, double height) {
             visuals.Clear();
             System.Windows.Media.DrawingVisual canvasWantedOnScreenDrawingVisual = new System.Windows.Media.DrawingVisual();
             Rect transformedOnScreenCanvasRect = ComputeFitRect(new System.Windows.Rect(0, 0, width, height));

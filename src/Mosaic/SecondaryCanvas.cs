@@ -18,7 +18,7 @@ namespace Mosaic
 		{
 			if (Renderer != null)
 			{
-				Renderer.DrawMosaicPreview(visuals, base.ActualWidth, base.ActualHeight);
+				Renderer.DrawBackgroundView(visuals, base.ActualWidth, base.ActualHeight);
 			}
 		}
 

@@ -18,7 +18,7 @@ namespace Mosaic
 		{
 			if (Renderer != null)
 			{
-				Renderer.DrawCropOverlay(visuals, base.ActualWidth, base.ActualHeight);
+				Renderer.DrawZoomView(visuals, base.ActualWidth, base.ActualHeight);
 			}
 		}
 
