@@ -1636,8 +1636,8 @@ namespace Mosaic {
             Rect transformedOnScreenCanvasRect = ComputeFitRect(new System.Windows.Rect(0, 0, mosaicView.ActualWidth, mosaicView.ActualHeight));
             double widthAfterTranslateZooming = transformedOnScreenCanvasRect.Width * zoomFactor;
             double heightAfterTranslateZooming = transformedOnScreenCanvasRect.Height * zoomFactor;
-            Point dropPosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
-            this.collage.HandleMouseDown(mosaicView, dropPosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming, e);
+            Point mousePosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
+            this.collage.HandleMouseDown(mosaicView, mousePosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming, e);
             this.mosaicView.InvalidateVisual();
             this.SyncControlsFromCollage();
             this.RefreshPlaceholder();
@@ -1649,14 +1649,14 @@ namespace Mosaic {
             Rect transformedOnScreenCanvasRect = ComputeFitRect(new System.Windows.Rect(0, 0, mosaicView.ActualWidth, mosaicView.ActualHeight));
             double widthAfterTranslateZooming = transformedOnScreenCanvasRect.Width * zoomFactor;
             double heightAfterTranslateZooming = transformedOnScreenCanvasRect.Height * zoomFactor;
-            Point dropPosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
+            Point mousePosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
             if ((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)) {
                 this.MarkDocumentDirty(false, true, "onScreenDrawingView_MouseMove");
-                this.collage.HandleMouseMove(mosaicView, dropPosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming);
+                this.collage.HandleMouseMove(mosaicView, mousePosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming);
                 this.mosaicView.InvalidateVisual();
             }
             else {
-                this.collage.TryHandleHover(mosaicView, dropPosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming);
+                this.collage.TryHandleHover(mosaicView, mousePosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming);
             }
         }
         
@@ -1667,8 +1667,8 @@ namespace Mosaic {
             Rect transformedOnScreenCanvasRect = ComputeFitRect(new System.Windows.Rect(0, 0, mosaicView.ActualWidth, mosaicView.ActualHeight));
             double widthAfterTranslateZooming = transformedOnScreenCanvasRect.Width * zoomFactor;
             double heightAfterTranslateZooming = transformedOnScreenCanvasRect.Height * zoomFactor;
-            Point dropPosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
-            this.collage.HandleMouseUp(mosaicView, dropPosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming, e);
+            Point mousePosition_effective = new System.Windows.Point((relativeToOnScreenCanvasPoint.X + defaultOffsetPoint.X), (relativeToOnScreenCanvasPoint.Y + defaultOffsetPoint.Y));
+            this.collage.HandleMouseUp(mosaicView, mousePosition_effective, widthAfterTranslateZooming, heightAfterTranslateZooming, e);
             this.mosaicView.InvalidateVisual();
             this.SyncControlsFromCollage();
             this.RefreshPlaceholder();
@@ -2040,29 +2040,29 @@ namespace Mosaic {
         }
         
         private bool ExportJpegInStrips(int width, int height, int dpi, string filename, double quality, System.ComponentModel.BackgroundWorker worker) {
-            int maxStripHeightRate = height;
+            int maxStripHeightForImages = height;
             if ((collage.CountDistinctImageNames() > 200)) {
-                maxStripHeightRate = ((height / 4) 
+                maxStripHeightForImages = ((height / 4) 
                             + 1);
             }
-            int maxStripHeightOrientation = height;
+            int maxStripHeightForPixels = height;
             if (((width 
                         * height) 
                         > 104857600)) {
-                maxStripHeightOrientation = 0;
-                while (((maxStripHeightOrientation 
+                maxStripHeightForPixels = 0;
+                while (((maxStripHeightForPixels 
                                 * width) 
                                 <= 104857600)) {
-                    maxStripHeightOrientation = (maxStripHeightOrientation + 16);
+                    maxStripHeightForPixels = (maxStripHeightForPixels + 16);
                 }
-                maxStripHeightOrientation = (maxStripHeightOrientation - 16);
+                maxStripHeightForPixels = (maxStripHeightForPixels - 16);
             }
             int maxStripHeight = 0;
-            if ((maxStripHeightRate < maxStripHeightOrientation)) {
-                maxStripHeight = maxStripHeightRate;
+            if ((maxStripHeightForImages < maxStripHeightForPixels)) {
+                maxStripHeight = maxStripHeightForImages;
             }
             else {
-                maxStripHeight = maxStripHeightOrientation;
+                maxStripHeight = maxStripHeightForPixels;
             }
             int clippingRegionsCount = (height / maxStripHeight);
             if (((height 
