@@ -301,8 +301,7 @@ namespace Mosaic {
         
         private System.String GetSetupFilePath() {
             System.String localAppDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            System.String fileLocation = System.IO.Path.Combine(localAppDataFolder, "TurboMosaicSetup.exe");
-            return fileLocation;
+            return System.IO.Path.Combine(localAppDataFolder, "TurboMosaicSetup.exe");
         }
         
         private void DownloadSetupFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
@@ -919,8 +918,7 @@ namespace Mosaic {
                     maxPixels = 32;
                 }
             }
-            System.Windows.Media.Imaging.BitmapImage tilePicture = GeometryHelpers.LoadBitmap(file, false, maxPixels);
-            return tilePicture;
+            return GeometryHelpers.LoadBitmap(file, false, maxPixels);
         }
         
         private void removeImageButtonClicked(object sender, System.Windows.RoutedEventArgs e) {
@@ -1521,8 +1519,7 @@ namespace Mosaic {
             double halfWidth = (fitRect.Width / 2D);
             double halfHeight = (fitRect.Height / 2D);
             System.Windows.Point zoomedCenter = new System.Windows.Point((zoomedWidth * this.zoomCenter.X), (zoomedHeight * this.zoomCenter.Y));
-            System.Windows.Point offset = new System.Windows.Point(((-(halfWidth - zoomedCenter.X)) - fitRect.X), ((-(halfHeight - zoomedCenter.Y)) - fitRect.Y));
-            return offset;
+            return new System.Windows.Point(((-(halfWidth - zoomedCenter.X)) - fitRect.X), ((-(halfHeight - zoomedCenter.Y)) - fitRect.Y));
         }
         
         public void DrawMosaicView(System.Windows.Media.VisualCollection visuals, double width, double height) {
@@ -1803,8 +1800,7 @@ namespace Mosaic {
             System.String caption = "TurboMosaic";
             System.Windows.MessageBoxButton messageBoxButton = System.Windows.MessageBoxButton.YesNoCancel;
             System.Windows.MessageBoxImage messageBoxImage = System.Windows.MessageBoxImage.Exclamation;
-            System.Windows.MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show(this, message, caption, messageBoxButton, messageBoxImage);
-            return messageBoxResult;
+            return System.Windows.MessageBox.Show(this, message, caption, messageBoxButton, messageBoxImage);
         }
         
         private void NewCmdExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e) {
