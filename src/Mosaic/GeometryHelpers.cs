@@ -104,7 +104,7 @@ internal static class GeometryHelpers
 			return System.Windows.Media.Color.FromArgb((byte)(System.Convert.ToDouble(map["a"]) * 255.0), (byte)(System.Convert.ToDouble(map["r"]) * 255.0), (byte)(System.Convert.ToDouble(map["g"]) * 255.0), (byte)(System.Convert.ToDouble(map["b"]) * 255.0));
 		}
 
-		return System.Windows.Media.Color.FromArgb((byte)0xFF, (byte)0, (byte)0, (byte)0);
+		return System.Windows.Media.Color.FromArgb(0xFF, 0, 0, 0);
 	}
 
 	public static System.Windows.Point PointFromDictionary(System.Collections.Generic.Dictionary<object, object> map)
