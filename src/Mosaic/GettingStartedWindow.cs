@@ -23,7 +23,7 @@ namespace Mosaic
 
 		private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
 		{
-			PersistentStore.SetBool("dontShowGettingStarted-41AFC5F0-66C8-4A3A-B10E-AE51A876B021", dontShowCheckBox.IsChecked.Value);
+			PersistentStore.SetBool(AppConstants.GettingStartedHiddenKey, dontShowCheckBox.IsChecked.Value);
 		}
 	}
 }
