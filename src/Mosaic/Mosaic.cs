@@ -502,19 +502,19 @@ namespace Mosaic {
 			Point point = this.GetLocalPosition(args);
 			this.PreviousPoint = this.CurrentPoint;
 			this.CurrentPoint = point;
-			double x = this.CurrentPoint.X - this.PreviousPoint.X;
-			double y = this.CurrentPoint.Y - this.PreviousPoint.Y;
+			double deltaX = this.CurrentPoint.X - this.PreviousPoint.X;
+			double deltaY = this.CurrentPoint.Y - this.PreviousPoint.Y;
 			// Holding Shift in free mode keeps the current ratio. Each step keeps the width/height
 			// of the rect before it, so the ratio from the start of the drag holds.
 			bool keepRatio = this.IsFixedRatio || System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift);
 			Rect rect = new Rect(0.0, 0.0, 0.0, 0.0);
 			if (this.ActiveHandle == LayoutMode.Move)
 			{
-				rect = new Rect(this.CropRect.X + x, this.CropRect.Y + y, this.CropRect.Width, this.CropRect.Height);
+				rect = new Rect(this.CropRect.X + deltaX, this.CropRect.Y + deltaY, this.CropRect.Width, this.CropRect.Height);
 			}
 			else if (this.ActiveHandle == LayoutMode.LeftEdge)
 			{
-				rect = new Rect(this.CropRect.X + x, this.CropRect.Y, this.CropRect.Width - x, this.CropRect.Height);
+				rect = new Rect(this.CropRect.X + deltaX, this.CropRect.Y, this.CropRect.Width - deltaX, this.CropRect.Height);
 				if (keepRatio)
 				{
 					// Dragging the left edge takes the height from the width and keeps the bottom
@@ -525,7 +525,7 @@ namespace Mosaic {
 			}
 			else if (this.ActiveHandle == LayoutMode.RightEdge)
 			{
-				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width + x, this.CropRect.Height);
+				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width + deltaX, this.CropRect.Height);
 				if (keepRatio)
 				{
 					// Dragging the right edge keeps the top-left corner in place.
@@ -535,7 +535,7 @@ namespace Mosaic {
 			}
 			else if (this.ActiveHandle == LayoutMode.BottomEdge)
 			{
-				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width, this.CropRect.Height + y);
+				rect = new Rect(this.CropRect.X, this.CropRect.Y, this.CropRect.Width, this.CropRect.Height + deltaY);
 				if (keepRatio)
 				{
 					// Dragging the bottom edge takes the width from the height and keeps the left
@@ -546,7 +546,7 @@ namespace Mosaic {
 			}
 			else if (this.ActiveHandle == LayoutMode.TopEdge)
 			{
-				rect = new Rect(this.CropRect.X, this.CropRect.Y + y, this.CropRect.Width, this.CropRect.Height - y);
+				rect = new Rect(this.CropRect.X, this.CropRect.Y + deltaY, this.CropRect.Width, this.CropRect.Height - deltaY);
 				if (keepRatio)
 				{
 					double width = rect.Height * this.GetAspectRatio();
