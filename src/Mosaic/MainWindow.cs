@@ -1827,10 +1827,10 @@ namespace Mosaic {
                 String exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 GeometryHelpers.Log("exepath:" + exePath);
                 String arguments = string.Format("\"{0}\"", dlg.FileName);
-                System.Diagnostics.ProcessStartInfo p = new System.Diagnostics.ProcessStartInfo();
-                p.FileName = exePath;
-                p.Arguments = arguments;
-                System.Diagnostics.Process.Start(p);
+                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+                startInfo.FileName = exePath;
+                startInfo.Arguments = arguments;
+                System.Diagnostics.Process.Start(startInfo);
             }
         }
         
@@ -2469,8 +2469,8 @@ namespace Mosaic {
                 string json = this.collage.SerializeToJson(false);
                 state.CollageJson = json;
                 System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> images = new System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage>();
-                foreach (System.Collections.Generic.KeyValuePair<string, System.Windows.Media.Imaging.BitmapImage> p in this.collage.LoadedImages) {
-                    images.Add(p.Key, p.Value);
+                foreach (System.Collections.Generic.KeyValuePair<string, System.Windows.Media.Imaging.BitmapImage> entry in this.collage.LoadedImages) {
+                    images.Add(entry.Key, entry.Value);
                 }
                 state.LoadedImages = images;
                 state.BackgroundImage = this.collage.BackgroundImage;
