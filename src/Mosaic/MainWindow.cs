@@ -1418,7 +1418,7 @@ namespace Mosaic {
             this.tileCountLabel.Content = (this.collage.ImageNames.Count + " Tile Pictures");
         }
         
-        public void CropSelectedTo(double tileScale, ImageCropRegion cropRegion, System.Collections.Generic.Dictionary<string, object> options) {
+        public void CropSelectedTo(double ratio, ImageCropRegion cropRegion, System.Collections.Generic.Dictionary<string, object> options) {
             if (((options != null) 
                         && options.ContainsKey("TC_CROP_MAIN_PHOTO_KEY"))) {
                 this.MarkDocumentDirty(true, false, "cropSelectedTo");
@@ -1432,7 +1432,7 @@ namespace Mosaic {
             }
             if ((this.collage.SelectedCellIndex >= 0)) {
                 this.MarkDocumentDirty(true, false, "cropSelectedTo");
-                this.collage.SetTileStyle(tileScale, cropRegion);
+                this.collage.SetTileStyle(ratio, cropRegion);
                 this.mosaicView.InvalidateVisual();
                 this.SyncControlsFromCollage();
                 this.RefreshPlaceholder();
