@@ -209,55 +209,55 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// Offset along the height for a row index, used in column layout. It grows with index when
+        /// Height spanned by rowCount rows, used in column layout. It grows with rowCount when
         /// cellSize is positive, which is what ends the row loops in GrowGrid and ShrinkGrid.
         /// </summary>
-        public static double GetColumnOffset(int index, double cellSize, TileShape shape)
+        public static double GetGridHeight(int rowCount, double cellSize, TileShape shape)
         {
-            double offset = 0.0;
+            double height = 0.0;
             if (shape == TileShape.Hexagon || shape == TileShape.Circle)
             {
-                offset = cellSize * Math.Sqrt(3) / 2 * (1 + index);
+                height = cellSize * Math.Sqrt(3) / 2 * (1 + rowCount);
             }
             else if (shape == TileShape.RotatedHexagon)
             {
-                offset = cellSize * 1 / 2 * (1 + 3 * index);
+                height = cellSize * 1 / 2 * (1 + 3 * rowCount);
             }
             else if (shape == TileShape.Diamond)
             {
-                offset = cellSize * 1 / 2 * Math.Sqrt(2) * (1 + index);
+                height = cellSize * 1 / 2 * Math.Sqrt(2) * (1 + rowCount);
             }
             else if (shape == TileShape.CircledHexagon)
             {
-                offset = cellSize * Math.Sqrt(3) / 2 * index;
+                height = cellSize * Math.Sqrt(3) / 2 * rowCount;
             }
-            return offset;
+            return height;
         }
 
         /// <summary>
-        /// Offset along the width for a column index, used in row layout. The same rule about a
+        /// Width spanned by columnCount columns, used in row layout. The same rule about a
         /// positive cellSize applies.
         /// </summary>
-        public static double GetRowOffset(int index, double cellSize, TileShape shape)
+        public static double GetGridWidth(int columnCount, double cellSize, TileShape shape)
         {
-            double offset = 0.0;
+            double width = 0.0;
             if (shape == TileShape.Hexagon || shape == TileShape.Circle)
             {
-                offset = cellSize * (0.5 + 1.5 * index);
+                width = cellSize * (0.5 + 1.5 * columnCount);
             }
             else if (shape == TileShape.RotatedHexagon)
             {
-                offset = cellSize * Math.Sqrt(3)/2*(1+index);
+                width = cellSize * Math.Sqrt(3)/2*(1+columnCount);
             }
             else if (shape == TileShape.Diamond)
             {
-                offset = cellSize * 1 / 2 * Math.Sqrt(2) * (1 + index);
+                width = cellSize * 1 / 2 * Math.Sqrt(2) * (1 + columnCount);
             }
             else if (shape == TileShape.CircledHexagon)
             {
-                offset = cellSize * 0.5 * (1 + index);
+                width = cellSize * 0.5 * (1 + columnCount);
             }
-            return offset;
+            return width;
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Mosaic
                     ++this.ColumnCount;
                 }
                 cellSize = this.GetCellSize(this.MosaicWidth, this.MosaicHeight);
-                while (MosaicGenerator.GetColumnOffset(this.RowCount + 1, cellSize, this.Shape) < this.MosaicHeight)
+                while (MosaicGenerator.GetGridHeight(this.RowCount + 1, cellSize, this.Shape) < this.MosaicHeight)
                 {
                     ++this.RowCount;
                 }
@@ -317,7 +317,7 @@ namespace Mosaic
                     ++this.RowCount;
                 }
                 cellSize = this.GetCellSize(this.MosaicWidth, this.MosaicHeight);
-                while (MosaicGenerator.GetRowOffset(this.ColumnCount + 1, cellSize, this.Shape) < this.MosaicWidth)
+                while (MosaicGenerator.GetGridWidth(this.ColumnCount + 1, cellSize, this.Shape) < this.MosaicWidth)
                 {
                     ++this.ColumnCount;
                 }
@@ -341,7 +341,7 @@ namespace Mosaic
                     columns = this.ColumnCount;
                     columns--;
                     double cellWidth = this.ComputeCellWidth(this.MosaicWidth, columns);
-                    while (MosaicGenerator.GetColumnOffset(rows + 1, cellWidth, this.Shape) < this.MosaicHeight)
+                    while (MosaicGenerator.GetGridHeight(rows + 1, cellWidth, this.Shape) < this.MosaicHeight)
                     {
                         ++rows;
                     }
@@ -351,7 +351,7 @@ namespace Mosaic
                     rows = this.RowCount;
                     rows--;
                     double cellHeight = this.ComputeCellHeight(this.MosaicHeight, rows);
-                    while (MosaicGenerator.GetRowOffset(columns + 1, cellHeight, this.Shape) < this.MosaicWidth)
+                    while (MosaicGenerator.GetGridWidth(columns + 1, cellHeight, this.Shape) < this.MosaicWidth)
                     {
                         ++columns;
                     }

@@ -21,12 +21,12 @@ return GeometryHelpers.GetBoundingRect(GetVertices(size,width,height,rowCount,co
 }
 /// <summary>
 /// Each branch places the tile's first vertex, then adds half the gap between width and the
-/// MosaicGenerator.GetRowOffset value (height and GetColumnOffset for y), so every tile shifts by
+/// MosaicGenerator.GetGridWidth value (height and GetGridHeight for y), so every tile shifts by
 /// one shared margin. A shape matching no branch keeps x and y at 0 and gets an empty list.
 /// </summary>
 public static ArrayList GetVertices(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-double gridHeight=MosaicGenerator.GetColumnOffset(rowCount,size,shape);
-double gridWidth=MosaicGenerator.GetRowOffset(columnCount,size,shape);
+double gridHeight=MosaicGenerator.GetGridHeight(rowCount,size,shape);
+double gridWidth=MosaicGenerator.GetGridWidth(columnCount,size,shape);
 double x=0;
 double y=0;
 if(shape==TileShape.Hexagon){
