@@ -195,17 +195,17 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// Drawn tile size: the grid size scaled by CellSpacing, and by a further 0.7 for
+        /// Inset between tiles: the grid size scaled by CellSpacing, and by a further 0.7 for
         /// CircledHexagon.
         /// </summary>
-        public double GetScaledCellSize(double width, double height)
+        public double GetSpacingInset(double width, double height)
         {
-            double size = this.GetCellSize(width, height) * this.CellSpacing;
+            double inset = this.GetCellSize(width, height) * this.CellSpacing;
             if (this.Shape == TileShape.CircledHexagon)
             {
-                size = 0.7 * size;//for hexagon with circumference
+                inset = 0.7 * inset;//for hexagon with circumference
             }
-            return size;
+            return inset;
         }
 
         /// <summary>
@@ -507,8 +507,8 @@ namespace Mosaic
         /// </summary>
         public override int HitTest(Point point, double width, double height)
         {
-            double offset = 0.0;
-            double scaledCellSize = this.GetScaledCellSize(width, height);
+            double cornerRadius = 0.0;
+            double spacingInset = this.GetSpacingInset(width, height);
             double inset = 0.0;
             double cellSize = this.GetCellSize(width, height);
             int result;
@@ -526,7 +526,7 @@ namespace Mosaic
                                 TilePattern tile = (TilePattern)this.MosaicCells[key];
                                 if (tile != null && !tile.HasNoPath())
                                 {
-                                    Geometry geometry = TilePattern.CreateShapeGeometry(scaledCellSize, inset, cellSize, offset, width, height, this.RowCount, this.ColumnCount, i, j, this.Shape);
+                                    Geometry geometry = TilePattern.CreateShapeGeometry(spacingInset, inset, cellSize, cornerRadius, width, height, this.RowCount, this.ColumnCount, i, j, this.Shape);
                                     if (geometry.FillContains(point))
                                     {
                                         result = key;
@@ -647,10 +647,10 @@ namespace Mosaic
             DrawingVisual drawingVisual = new DrawingVisual();
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
             {
-                double offset = 0.0;
-                double scaledCellSize = this.GetScaledCellSize(width, height);
+                double cornerRadius = 0.0;
+                double spacingInset = this.GetSpacingInset(width, height);
                 double inset = 0.0;
-                double zoom = 1.0;
+                double opacity = 1.0;
                 double cellSize = this.GetCellSize(width, height);
                 if (this.MosaicCells.Count > 0 && !this.IsRegionLocked)
                 {
@@ -701,12 +701,12 @@ namespace Mosaic
                                 int row = MosaicGenerator.GetRowFromKey(key);
                                 int column = MosaicGenerator.GetColumnFromKey(key);
                                 TilePattern tile = (TilePattern)this.MosaicCells[key];
-                                Rect tileRect = TilePattern.GetInsetBounds(scaledCellSize, inset, cellSize, width, height, this.RowCount, this.ColumnCount, row, column, this.Shape);
+                                Rect tileRect = TilePattern.GetInsetBounds(spacingInset, inset, cellSize, width, height, this.RowCount, this.ColumnCount, row, column, this.Shape);
                                 // Skips tiles outside the visible band, with 1 pixel of slack on
                                 // each side.
                                 if (tileRect.Y + tileRect.Height >= visibleTop - 1.0 && tileRect.Y <= visibleTop + visibleHeight + 1.0 && !tile.HasNoPath())
                                 {
-                                    Geometry geometry = TilePattern.CreateShapeGeometry(scaledCellSize, inset, cellSize, offset, width, height, this.RowCount, this.ColumnCount, row, column, this.Shape);
+                                    Geometry geometry = TilePattern.CreateShapeGeometry(spacingInset, inset, cellSize, cornerRadius, width, height, this.RowCount, this.ColumnCount, row, column, this.Shape);
                                     TransformGroup transformGroup = new TransformGroup();
                                     if (tile.CenterMultiImage)
                                     {
@@ -728,7 +728,7 @@ namespace Mosaic
                                     {
                                         crop = this.ImageCrops[tile.PagePath];
                                     }
-                                    this.DrawMainImage(drawingContext, tile.PagePath, isExport, false, new Rect(0.0, 0.0, tileRect.Width, tileRect.Height), crop, zoom, offset - inset);
+                                    this.DrawMainImage(drawingContext, tile.PagePath, isExport, false, new Rect(0.0, 0.0, tileRect.Width, tileRect.Height), crop, opacity, cornerRadius - inset);
                                     // Pops only the transform. The tint below is drawn in mosaic
                                     // coordinates at tileRect but is still clipped to the tile
                                     // shape. The second Pop removes the clip.
