@@ -542,9 +542,9 @@ namespace Mosaic
             return result;
         }
 
-        public override Dictionary<object, object> FillSaveData(Dictionary<object, object> data, bool forExport)
+        public override Dictionary<object, object> FillSaveData(Dictionary<object, object> data, bool excludeSelection)
         {
-            base.FillSaveData(data, forExport);
+            base.FillSaveData(data, excludeSelection);
             data.Add("hxexsh", (int)Shape);
             return data;
         }

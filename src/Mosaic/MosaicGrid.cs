@@ -99,9 +99,9 @@ namespace Mosaic
 			return -1;
 		}
 
-		public override Dictionary<object, object> FillSaveData(Dictionary<object, object> data, bool option)
+		public override Dictionary<object, object> FillSaveData(Dictionary<object, object> data, bool excludeSelection)
 		{
-			base.FillSaveData(data, option);
+			base.FillSaveData(data, excludeSelection);
 			// The key must match the one LoadSaveData reads.
 			data.Add("cwbh", this.AspectRatio);
 			return data;
