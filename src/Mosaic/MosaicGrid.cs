@@ -1113,12 +1113,12 @@ namespace Mosaic
 			{
 				if (crop != null)
 				{
-					Size thumbnailSize = new Size((double)pixelWidth, (double)pixelHeight);
-					Rect thumbnailRect = MosaicEditorBase.ComputeCropRect(thumbnailSize, new Size(1000.0 * aspectRatio, 1000.0), crop);
-					left = (int)thumbnailRect.X;
-					top = (int)thumbnailRect.Y;
-					width = (int)thumbnailRect.Width;
-					height = (int)thumbnailRect.Height;
+					Size imageSize = new Size((double)pixelWidth, (double)pixelHeight);
+					Rect cropRect = MosaicEditorBase.ComputeCropRect(imageSize, new Size(1000.0 * aspectRatio, 1000.0), crop);
+					left = (int)cropRect.X;
+					top = (int)cropRect.Y;
+					width = (int)cropRect.Width;
+					height = (int)cropRect.Height;
 				}
 				else if ((double)pixelWidth / (double)pixelHeight >= aspectRatio)
 				{
