@@ -893,15 +893,15 @@ namespace Mosaic
         {
             int start = this.FindInsertIndex((double)luminance, sortedNames, 0, sortedNames.Count);
             int maxCandidates = 100;
-            List<string> list = new List<string>();
-            string text = sortedNames[start];
-            if (this.IsFarFromDuplicates(text, row, column, assignments))
+            List<string> candidates = new List<string>();
+            string nearestName = sortedNames[start];
+            if (this.IsFarFromDuplicates(nearestName, row, column, assignments))
             {
-                list.Add(text);
+                candidates.Add(nearestName);
             }
             int lower = start - 1;
             int upper = start + 1;
-            while (list.Count < maxCandidates)
+            while (candidates.Count < maxCandidates)
             {
                 if (lower < 0 && upper >= sortedNames.Count)
                 {
@@ -912,7 +912,7 @@ namespace Mosaic
                     string upperName = sortedNames[upper];
                     if (this.IsFarFromDuplicates(upperName, row, column, assignments))
                     {
-                        list.Add(upperName);
+                        candidates.Add(upperName);
                     }
                     upper++;
                 }
@@ -921,7 +921,7 @@ namespace Mosaic
                     string lowerName = sortedNames[lower];
                     if (this.IsFarFromDuplicates(lowerName, row, column, assignments))
                     {
-                        list.Add(lowerName);
+                        candidates.Add(lowerName);
                     }
                     lower--;
                 }
@@ -934,7 +934,7 @@ namespace Mosaic
                         string lowerName = sortedNames[lower];
                         if (this.IsFarFromDuplicates(lowerName, row, column, assignments))
                         {
-                            list.Add(lowerName);
+                            candidates.Add(lowerName);
                         }
                         lower--;
                     }
@@ -943,13 +943,13 @@ namespace Mosaic
                         string upperName = sortedNames[upper];
                         if (this.IsFarFromDuplicates(upperName, row, column, assignments))
                         {
-                            list.Add(upperName);
+                            candidates.Add(upperName);
                         }
                         upper++;
                     }
                 }
             }
-            return list;
+            return candidates;
         }
 
         /// <summary>
@@ -963,10 +963,10 @@ namespace Mosaic
             Dictionary<string, string> result;
             if (this.BackgroundImage == null)
             {
-                Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                dictionary["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Main Picture";
-                dictionary["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please add a Main Picture.";
-                result = dictionary;
+                Dictionary<string, string> error = new Dictionary<string, string>();
+                error["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "No Main Picture";
+                error["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = "Please add a Main Picture.";
+                result = error;
                 return result;
             }
             // Each cell keeps the four nearest palettes among its luminance candidates. Each
@@ -999,9 +999,9 @@ namespace Mosaic
             }
             if (this.ImageNames.Count < requiredPictures)
             {
-                Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-                dictionary2["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "Add Tile Pictures or Reduce Duplicate Spacing.";
-                dictionary2["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = string.Concat(new object[]
+                Dictionary<string, string> error = new Dictionary<string, string>();
+                error["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "Add Tile Pictures or Reduce Duplicate Spacing.";
+                error["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = string.Concat(new object[]
                 {
                     "Need atleast ",
                     requiredPictures,
@@ -1011,7 +1011,7 @@ namespace Mosaic
                     this.ImageNames.Count,
                     " Tile Pictures."
                 });
-                result = dictionary2;
+                result = error;
             }
             else
             {
@@ -1020,9 +1020,9 @@ namespace Mosaic
                 // must be at least one cell per picture.
                 if (this.UseEdgeAlignment && cellCount < this.ImageNames.Count)
                 {
-                    Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
-                    dictionary3["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "Increase the number of cells.";
-                    dictionary3["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = string.Concat(new object[]
+                    Dictionary<string, string> error = new Dictionary<string, string>();
+                    error["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "Increase the number of cells.";
+                    error["GENERATE_MOSAIC_ERROR_MESSAGE_KEY"] = string.Concat(new object[]
                     {
                         "Your mosaic has ",
                         cellCount,
@@ -1030,7 +1030,7 @@ namespace Mosaic
                         this.ImageNames.Count,
                         " tile pictures.\n\nIf you're looking to use each tile picture at least once, please increase the number of cells."
                     });
-                    result = dictionary3;
+                    result = error;
                 }
                 else
                 {
@@ -1148,11 +1148,11 @@ namespace Mosaic
                             }
                         }
                         HashSet<string> unusedNames = new HashSet<string>();
-                        foreach (string item in this.ImageNames)
+                        foreach (string imageName in this.ImageNames)
                         {
-                            if (!usedNames.Contains(item))
+                            if (!usedNames.Contains(imageName))
                             {
-                                unusedNames.Add(item);
+                                unusedNames.Add(imageName);
                             }
                         }
                         GeometryHelpers.Log(string.Concat(new object[]
@@ -1304,11 +1304,11 @@ namespace Mosaic
                         }
                     }
                     HashSet<string> finalUnusedNames = new HashSet<string>();
-                    foreach (string item in this.ImageNames)
+                    foreach (string imageName in this.ImageNames)
                     {
-                        if (!finalUsedNames.Contains(item))
+                        if (!finalUsedNames.Contains(imageName))
                         {
-                            finalUnusedNames.Add(item);
+                            finalUnusedNames.Add(imageName);
                         }
                     }
                     GeometryHelpers.Log(string.Concat(new object[]
@@ -1441,13 +1441,13 @@ namespace Mosaic
             while (hasUnvisited)
             {
                 hasUnvisited = false;
-                for (int n = -2; n <= this.RowCount + 1; n++)
+                for (int row = -2; row <= this.RowCount + 1; row++)
                 {
                     for (int column = -2; column <= this.ColumnCount + 1; column++)
                     {
-                        if (this.IsPosition(n, column))
+                        if (this.IsPosition(row, column))
                         {
-                            int key = MosaicGenerator.ToCellKey(n, column);
+                            int key = MosaicGenerator.ToCellKey(row, column);
                             if (!this.CellVisibility.ContainsKey(key))
                             {
                                 hasUnvisited = true;
@@ -1468,50 +1468,50 @@ namespace Mosaic
                 {
                     int row = MosaicGenerator.GetRowFromKey(cellKey);
                     int column = MosaicGenerator.GetColumnFromKey(cellKey);
-                    List<Coordinate> list = new List<Coordinate>();
+                    List<Coordinate> adjacent = new List<Coordinate>();
                     // Neighbour offsets in checkerboard coordinates. Every offset keeps row and
                     // column parity equal. Hexagons and circles have six neighbours and diamonds
                     // have eight.
                     if (this.Shape == TileShape.Hexagon || this.Shape == TileShape.Circle)
                     {
-                        list.Add(new Coordinate(row - 1, column - 1));
-                        list.Add(new Coordinate(row + 1, column - 1));
-                        list.Add(new Coordinate(row + 2, column));
-                        list.Add(new Coordinate(row + 1, column + 1));
-                        list.Add(new Coordinate(row - 1, column + 1));
-                        list.Add(new Coordinate(row - 2, column));
+                        adjacent.Add(new Coordinate(row - 1, column - 1));
+                        adjacent.Add(new Coordinate(row + 1, column - 1));
+                        adjacent.Add(new Coordinate(row + 2, column));
+                        adjacent.Add(new Coordinate(row + 1, column + 1));
+                        adjacent.Add(new Coordinate(row - 1, column + 1));
+                        adjacent.Add(new Coordinate(row - 2, column));
                     }
                     else if (this.Shape == TileShape.RotatedHexagon)
                     {
-                        list.Add(new Coordinate(row, column - 2));
-                        list.Add(new Coordinate(row + 1, column - 1));
-                        list.Add(new Coordinate(row + 1, column + 1));
-                        list.Add(new Coordinate(row, column + 2));
-                        list.Add(new Coordinate(row - 1, column + 1));
-                        list.Add(new Coordinate(row - 1, column - 1));
+                        adjacent.Add(new Coordinate(row, column - 2));
+                        adjacent.Add(new Coordinate(row + 1, column - 1));
+                        adjacent.Add(new Coordinate(row + 1, column + 1));
+                        adjacent.Add(new Coordinate(row, column + 2));
+                        adjacent.Add(new Coordinate(row - 1, column + 1));
+                        adjacent.Add(new Coordinate(row - 1, column - 1));
                     }
                     else if (this.Shape == TileShape.Diamond)
                     {
-                        list.Add(new Coordinate(row, column - 2));
-                        list.Add(new Coordinate(row + 1, column - 1));
-                        list.Add(new Coordinate(row + 2, column));
-                        list.Add(new Coordinate(row + 1, column + 1));
-                        list.Add(new Coordinate(row, column + 2));
-                        list.Add(new Coordinate(row - 1, column + 1));
-                        list.Add(new Coordinate(row - 2, column));
-                        list.Add(new Coordinate(row - 1, column - 1));
+                        adjacent.Add(new Coordinate(row, column - 2));
+                        adjacent.Add(new Coordinate(row + 1, column - 1));
+                        adjacent.Add(new Coordinate(row + 2, column));
+                        adjacent.Add(new Coordinate(row + 1, column + 1));
+                        adjacent.Add(new Coordinate(row, column + 2));
+                        adjacent.Add(new Coordinate(row - 1, column + 1));
+                        adjacent.Add(new Coordinate(row - 2, column));
+                        adjacent.Add(new Coordinate(row - 1, column - 1));
                     }
                     else if (this.Shape == TileShape.CircledHexagon)
                     {
                         throw new Exception("Needs implementation");
                     }
-                    foreach (Coordinate current in list)
+                    foreach (Coordinate coordinate in adjacent)
                     {
-                        if (this.IsPosition(current.X, current.Y))
+                        if (this.IsPosition(coordinate.X, coordinate.Y))
                         {
-                            if (!this.CellVisibility.ContainsKey(MosaicGenerator.ToCellKey(current.X, current.Y)))
+                            if (!this.CellVisibility.ContainsKey(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y)))
                             {
-                                neighbours.Add(MosaicGenerator.ToCellKey(current.X, current.Y));
+                                neighbours.Add(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y));
                             }
                         }
                     }
