@@ -332,7 +332,7 @@ namespace Mosaic
         /// </summary>
         public void ShrinkGrid()
         {
-            if (this.RowCount > 8 && this.ColumnCount > 8)
+            if (this.RowCount > InitialGridSize && this.ColumnCount > InitialGridSize)
             {
                 int rows = InitialGridSize;
                 int columns = InitialGridSize;
@@ -891,7 +891,7 @@ namespace Mosaic
         /// </summary>
         private List<string> FindCandidateImages(List<string> sortedNames, double luminance, Dictionary<int, string> assignments, int row, int column)
         {
-            int start = this.FindInsertIndex((double)luminance, sortedNames, 0, sortedNames.Count);
+            int start = this.FindInsertIndex(luminance, sortedNames, 0, sortedNames.Count);
             int maxCandidates = 100;
             List<string> candidates = new List<string>();
             string nearestName = sortedNames[start];
@@ -1127,7 +1127,7 @@ namespace Mosaic
                         TilePattern tile = new TilePattern(bestName);
                         tile.PointsOfInterest = bestScores;
                         tile.CenterMultiImage = mirrored;
-                        this.MosaicCells[key] = (PageSettings)tile;
+                        this.MosaicCells[key] = tile;
                         // Every later cell reads assignments through IsFarFromDuplicates, so it is
                         // updated right after each choice.
                         assignments[key] = bestName;
@@ -1284,7 +1284,7 @@ namespace Mosaic
                                         " column:",
                                         MosaicGenerator.GetColumnFromKey(bestCell)
                                     }));
-                                    this.MosaicCells[bestCell] = (PageSettings)tile;
+                                    this.MosaicCells[bestCell] = tile;
                                     assignments[bestCell] = unusedName;
                                     replacedCells.Add(bestCell);
                                     replacedCount++;
@@ -1674,7 +1674,7 @@ namespace Mosaic
                 {
                     throw new Exception("Needs implementation");
                 }
-                vertices = TilePattern.BuildVertices((double)size, originX, originY, this.Shape);
+                vertices = TilePattern.BuildVertices(size, originX, originY, this.Shape);
             }
             Rect bounds = GeometryHelpers.GetBoundingRect(vertices);
             int left = (int)Math.Floor(bounds.X);
@@ -2053,8 +2053,8 @@ namespace Mosaic
                         if (!selectedTile.HasNoPath())
                         {
                             TilePattern targetTile = (TilePattern)this.MosaicCells[key];
-                            this.MosaicCells[key] = (PageSettings)selectedTile;
-                            this.MosaicCells[this.SelectedCellIndex] = (PageSettings)targetTile;
+                            this.MosaicCells[key] = selectedTile;
+                            this.MosaicCells[this.SelectedCellIndex] = targetTile;
                             this.RefreshCellScore(this.SelectedCellIndex);
                             this.RefreshCellScore(key);
                             this.SelectedCellIndex = key;
@@ -2109,7 +2109,7 @@ namespace Mosaic
                 if (!tile.HasNoPath())
                 {
                     CropWindow cropWindow = new CropWindow();
-                    cropWindow.Owner = (Window)(OwnerWindow);
+                    cropWindow.Owner = OwnerWindow;
                     ImageCropRegion crop = null;
                     if (this.ImageCrops.ContainsKey(tile.PagePath))
                     {
