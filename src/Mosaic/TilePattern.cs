@@ -124,29 +124,29 @@ return InsetVertices(secondInset,InsetVertices(firstInset,arrayList));
 /// bisector divides by zero. An empty list gives an empty list.
 /// </summary>
 public static ArrayList InsetVertices(double distance,ArrayList vertices){
-ArrayList arrayList=new ArrayList();
+ArrayList insetVertices=new ArrayList();
 for(int i=0;i<vertices.Count;i++){
 // Adding Count before the modulo keeps the index at i = 0 from going negative.
-System.Windows.Point point=(System.Windows.Point)vertices[(i-1+vertices.Count)%vertices.Count];
-System.Windows.Point point2=(System.Windows.Point)vertices[i%vertices.Count];
-System.Windows.Point point3=(System.Windows.Point)vertices[(i+1)%vertices.Count];
-double previousLength=GeometryHelpers.Distance(point,point2);
-double nextLength=GeometryHelpers.Distance(point2,point3);
-double spanLength=GeometryHelpers.Distance(point,point3);
+System.Windows.Point previous=(System.Windows.Point)vertices[(i-1+vertices.Count)%vertices.Count];
+System.Windows.Point current=(System.Windows.Point)vertices[i%vertices.Count];
+System.Windows.Point next=(System.Windows.Point)vertices[(i+1)%vertices.Count];
+double previousLength=GeometryHelpers.Distance(previous,current);
+double nextLength=GeometryHelpers.Distance(current,next);
+double spanLength=GeometryHelpers.Distance(previous,next);
 double halfAngle=Math.Acos(((previousLength*previousLength)+(nextLength*nextLength)-(spanLength*spanLength))/(2*previousLength*nextLength))/2;
-double directionX=(point.X-point2.X)/previousLength;
-double directionY=(point.Y-point2.Y)/previousLength;
-double nextDirectionX=(point3.X-point2.X)/nextLength;
-double nextDirectionY=(point3.Y-point2.Y)/nextLength;
+double directionX=(previous.X-current.X)/previousLength;
+double directionY=(previous.Y-current.Y)/previousLength;
+double nextDirectionX=(next.X-current.X)/nextLength;
+double nextDirectionY=(next.Y-current.Y)/nextLength;
 // The sum of the two unit vectors toward the neighbours points along the bisector.
 directionX+=nextDirectionX;
 directionY+=nextDirectionY;
 double directionLength=Math.Sqrt((directionX*directionX)+(directionY*directionY));
 directionX=directionX/directionLength*(distance/Math.Sin(halfAngle));
 directionY=directionY/directionLength*(distance/Math.Sin(halfAngle));
-arrayList.Add(new System.Windows.Point(point2.X+directionX,point2.Y+directionY));
+insetVertices.Add(new System.Windows.Point(current.X+directionX,current.Y+directionY));
 }
-return arrayList;
+return insetVertices;
 }
 public static Geometry CreateShapeGeometry(double firstInset,double secondInset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
 ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
