@@ -51,70 +51,70 @@ throw new Exception("Needs implementation");
 return BuildVertices(size,x,y,shape);
 }
 public static ArrayList BuildVertices(double size,double x,double y,TileShape shape){
-ArrayList arrayList=new ArrayList();
+ArrayList vertices=new ArrayList();
 // Six vertices with a flat top of length size and a height of √3·size.
 if(shape==TileShape.Hexagon){
-System.Windows.Point point=new System.Windows.Point(x,y);
-System.Windows.Point point2=new System.Windows.Point(x+size,y);
-System.Windows.Point point3=new System.Windows.Point(x+1.5*size,y+0.5*Math.Sqrt(3)*size);
-System.Windows.Point point4=new System.Windows.Point(x+size,y+Math.Sqrt(3)*size);
-System.Windows.Point point5=new System.Windows.Point(x,y+Math.Sqrt(3)*size);
-System.Windows.Point point6=new System.Windows.Point(x-0.5*size,y+0.5*Math.Sqrt(3)*size);
-arrayList.Add(point);
-arrayList.Add(point2);
-arrayList.Add(point3);
-arrayList.Add(point4);
-arrayList.Add(point5);
-arrayList.Add(point6);
+System.Windows.Point topLeft=new System.Windows.Point(x,y);
+System.Windows.Point topRight=new System.Windows.Point(x+size,y);
+System.Windows.Point right=new System.Windows.Point(x+1.5*size,y+0.5*Math.Sqrt(3)*size);
+System.Windows.Point bottomRight=new System.Windows.Point(x+size,y+Math.Sqrt(3)*size);
+System.Windows.Point bottomLeft=new System.Windows.Point(x,y+Math.Sqrt(3)*size);
+System.Windows.Point left=new System.Windows.Point(x-0.5*size,y+0.5*Math.Sqrt(3)*size);
+vertices.Add(topLeft);
+vertices.Add(topRight);
+vertices.Add(right);
+vertices.Add(bottomRight);
+vertices.Add(bottomLeft);
+vertices.Add(left);
 }else if(shape==TileShape.RotatedHexagon){
-System.Windows.Point point7=new System.Windows.Point(x,y);
-System.Windows.Point point8=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+0.5*size);
-System.Windows.Point point9=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+1.5*size);
-System.Windows.Point point10=new System.Windows.Point(x,y+2*size);
-System.Windows.Point point11=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+1.5*size);
-System.Windows.Point point12=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+0.5*size);
-arrayList.Add(point7);
-arrayList.Add(point8);
-arrayList.Add(point9);
-arrayList.Add(point10);
-arrayList.Add(point11);
-arrayList.Add(point12);
+System.Windows.Point top=new System.Windows.Point(x,y);
+System.Windows.Point upperRight=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+0.5*size);
+System.Windows.Point lowerRight=new System.Windows.Point(x+size*Math.Sqrt(3)*0.5,y+1.5*size);
+System.Windows.Point bottom=new System.Windows.Point(x,y+2*size);
+System.Windows.Point lowerLeft=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+1.5*size);
+System.Windows.Point upperLeft=new System.Windows.Point(x-size*Math.Sqrt(3)*0.5,y+0.5*size);
+vertices.Add(top);
+vertices.Add(upperRight);
+vertices.Add(lowerRight);
+vertices.Add(bottom);
+vertices.Add(lowerLeft);
+vertices.Add(upperLeft);
 }else if(shape==TileShape.Circle){
 // A square of side √3·size, moved left by (side − size)/2 so its centre and height match the
 // six-point outline the Hexagon branch builds at the same x,y. Size 10 gives side 17.32, shifted
 // 3.66.
 double side=Math.Sqrt(3)*size;
 x-=(side-size)/2;
-System.Windows.Point point13=new System.Windows.Point(x,y);
-System.Windows.Point point14=new System.Windows.Point(x+side,y);
-System.Windows.Point point15=new System.Windows.Point(x+side,y+side);
-System.Windows.Point point16=new System.Windows.Point(x,y+side);
-arrayList.Add(point13);
-arrayList.Add(point14);
-arrayList.Add(point15);
-arrayList.Add(point16);
+System.Windows.Point topLeft=new System.Windows.Point(x,y);
+System.Windows.Point topRight=new System.Windows.Point(x+side,y);
+System.Windows.Point bottomRight=new System.Windows.Point(x+side,y+side);
+System.Windows.Point bottomLeft=new System.Windows.Point(x,y+side);
+vertices.Add(topLeft);
+vertices.Add(topRight);
+vertices.Add(bottomRight);
+vertices.Add(bottomLeft);
 }else if(shape==TileShape.Diamond){
 // A diamond starting from the top point, with both diagonals √2·size, so each side is size.
-System.Windows.Point point17=new System.Windows.Point(x,y);
-System.Windows.Point point18=new System.Windows.Point(x+size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
-System.Windows.Point point19=new System.Windows.Point(x,y+size*Math.Sqrt(2));
-System.Windows.Point point20=new System.Windows.Point(x-size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
-arrayList.Add(point17);
-arrayList.Add(point18);
-arrayList.Add(point19);
-arrayList.Add(point20);
+System.Windows.Point top=new System.Windows.Point(x,y);
+System.Windows.Point right=new System.Windows.Point(x+size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
+System.Windows.Point bottom=new System.Windows.Point(x,y+size*Math.Sqrt(2));
+System.Windows.Point left=new System.Windows.Point(x-size*Math.Sqrt(2)*0.5,y+size*Math.Sqrt(2)*0.5);
+vertices.Add(top);
+vertices.Add(right);
+vertices.Add(bottom);
+vertices.Add(left);
 }else if(shape==TileShape.CircledHexagon){
 throw new Exception("Needs implementation");
 }
-return arrayList;
+return vertices;
 }
 public static ArrayList GetOffsetVertices(double offset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
-return InsetVertices(offset,arrayList);
+ArrayList vertices=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+return InsetVertices(offset,vertices);
 }
 public static ArrayList GetInsetVertices(double firstInset,double secondInset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
-return InsetVertices(secondInset,InsetVertices(firstInset,arrayList));
+ArrayList vertices=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+return InsetVertices(secondInset,InsetVertices(firstInset,vertices));
 }
 /// <summary>
 /// Moves every vertex along its corner bisector by distance/sin(half the corner angle), which puts
@@ -149,33 +149,33 @@ insetVertices.Add(new System.Windows.Point(current.X+directionX,current.Y+direct
 return insetVertices;
 }
 public static Geometry CreateShapeGeometry(double firstInset,double secondInset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
+ArrayList vertices=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
 // Circle is drawn as the ellipse filling the inset square's bounds, which is a circle, so the
 // corner radius does not apply.
 if(shape==TileShape.Circle){
-return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(vertices));
 }
 // Passes cornerRadius minus secondInset; 6 and 2 pass 4. Nothing here keeps this value from going
 // below zero.
-return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius-secondInset);
+return GeometryHelpers.CreatePolygonGeometry(vertices,cornerRadius-secondInset);
 }
 public static Geometry CreateOffsetGeometry(double offset,double size,double cornerRadius,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetOffsetVertices(offset,size,width,height,rowCount,columnCount,row,column,shape);
+ArrayList vertices=GetOffsetVertices(offset,size,width,height,rowCount,columnCount,row,column,shape);
 if(shape==TileShape.Circle){
-return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(vertices));
 }
-return GeometryHelpers.CreatePolygonGeometry(arrayList,cornerRadius);
+return GeometryHelpers.CreatePolygonGeometry(vertices,cornerRadius);
 }
 public static Geometry CreateGeometry(double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
+ArrayList vertices=GetVertices(size,width,height,rowCount,columnCount,row,column,shape);
 if(shape==TileShape.Circle){
-return new EllipseGeometry(GeometryHelpers.GetBoundingRect(arrayList));
+return new EllipseGeometry(GeometryHelpers.GetBoundingRect(vertices));
 }
-return GeometryHelpers.CreatePolygonGeometry(arrayList,0);
+return GeometryHelpers.CreatePolygonGeometry(vertices,0);
 }
 public static Rect GetInsetBounds(double firstInset,double secondInset,double size,double width,double height,int rowCount,int columnCount,int row,int column,TileShape shape){
-ArrayList arrayList=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
-return GeometryHelpers.GetBoundingRect(arrayList);
+ArrayList vertices=GetInsetVertices(firstInset,secondInset,size,width,height,rowCount,columnCount,row,column,shape);
+return GeometryHelpers.GetBoundingRect(vertices);
 }
 /// <summary>
 /// Adds no keys of its own; all saved data comes from PageSettings.
