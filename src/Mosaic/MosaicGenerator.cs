@@ -43,7 +43,7 @@ namespace Mosaic
         /// <summary>
         /// Crop mode for the crop window. CircledHexagon maps to None.
         /// </summary>
-        public CropAspectMode GetRotation()
+        public CropAspectMode GetCropMode()
         {
             CropAspectMode mode = CropAspectMode.None;
             if (this.Shape == TileShape.Hexagon)
@@ -2122,7 +2122,7 @@ namespace Mosaic
                     {
                         image = this.GetImage(tile.PagePath, false, -1);
                     }
-                    cropWindow.ShowFor(image, this.GetAspectRatio(), crop, true, this.GetRotation(), null);
+                    cropWindow.ShowFor(image, this.GetAspectRatio(), crop, true, this.GetCropMode(), null);
                 }
             }
         }
