@@ -143,7 +143,7 @@ namespace Mosaic
     public const string TextStrokeField = "tstr";
     public const string TextStrokeColorField = "tstrc";
     /// <summary>
-    /// Holds CaptionSettings.ShadowColor.
+    /// Holds CaptionSettings.BackgroundColor.
     /// </summary>
     public const string TextBackgroundColorField = "tbaco";
     public const string TextBackgroundOpacityField = "tbaop";

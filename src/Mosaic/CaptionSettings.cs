@@ -33,7 +33,7 @@ namespace Mosaic
     public double ShadowOffsetX;
     public double ShadowOffsetY;
     public double ShadowBlur;
-    public Color ShadowColor;
+    public Color BackgroundColor;
     public double BackgroundOpacity;
     public bool HasFixedWidth;
 
@@ -56,7 +56,7 @@ namespace Mosaic
       ShadowBlur = 0.5;
       ShowDropShadow = true;
       // This colour is saved under the background colour field "tbaco".
-      ShadowColor = Color.FromArgb(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+      BackgroundColor = Color.FromArgb(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
       BackgroundOpacity = 0.0;
       HasFixedWidth = true;
     }
@@ -149,7 +149,7 @@ namespace Mosaic
     /// </summary>
     public CaptionSettings Clone()
     {
-      return new CaptionSettings() { Opacity = this.Opacity, TextColor = Color.FromArgb(this.TextColor.A, this.TextColor.R, this.TextColor.G, this.TextColor.B), FontFamilyName = this.FontFamilyName, FontStyle = this.FontStyle, FontWeight = this.FontWeight, FontStretch = this.FontStretch, FontSize = this.FontSize, Alignment = this.Alignment, ShadowOffsetX = this.ShadowOffsetX, ShadowOffsetY = this.ShadowOffsetY, ShadowBlur = this.ShadowBlur, ShowDropShadow = this.ShowDropShadow, ShadowColor = this.ShadowColor, BackgroundOpacity = this.BackgroundOpacity };
+      return new CaptionSettings() { Opacity = this.Opacity, TextColor = Color.FromArgb(this.TextColor.A, this.TextColor.R, this.TextColor.G, this.TextColor.B), FontFamilyName = this.FontFamilyName, FontStyle = this.FontStyle, FontWeight = this.FontWeight, FontStretch = this.FontStretch, FontSize = this.FontSize, Alignment = this.Alignment, ShadowOffsetX = this.ShadowOffsetX, ShadowOffsetY = this.ShadowOffsetY, ShadowBlur = this.ShadowBlur, ShowDropShadow = this.ShowDropShadow, BackgroundColor = this.BackgroundColor, BackgroundOpacity = this.BackgroundOpacity };
     }
 
     /// <summary>
@@ -189,7 +189,7 @@ namespace Mosaic
       dictionary.Add("tsy", this.ShadowOffsetY);
       dictionary.Add("tsb", this.ShadowBlur);
       dictionary.Add("tbaop", this.BackgroundOpacity);
-      dictionary.Add("tbaco", GeometryHelpers.ColorToDictionary(this.ShadowColor));
+      dictionary.Add("tbaco", GeometryHelpers.ColorToDictionary(this.BackgroundColor));
       return dictionary;
     }
 
@@ -278,7 +278,7 @@ namespace Mosaic
         this.BackgroundOpacity = this.GetMaxBackgroundOpacity();
       if (!dictionary.ContainsKey("tbaco"))
         return;
-      this.ShadowColor = GeometryHelpers.ColorFromDictionary(((JObject) dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
+      this.BackgroundColor = GeometryHelpers.ColorFromDictionary(((JObject) dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
     }
 
     /// <summary>
@@ -298,7 +298,7 @@ namespace Mosaic
     /// Repeats until narrowing the width would change the text height. This leaves the tightest
     /// width that keeps the same line wrapping.
     /// </summary>
-    public void FitFontSize(double canvasWidth, int imageWidth, int imageHeight)
+    public void FitWidth(double canvasWidth, int imageWidth, int imageHeight)
     {
       do
         ;
@@ -391,7 +391,7 @@ namespace Mosaic
     /// Normalises the angle into [0, 2π] and buckets it in π/8 (22.5°) bands. Example: 30° gives
     /// Diagonal and 90° falls through to Vertical.
     /// </summary>
-    public ResizeDirection GetQuadrant()
+    public ResizeDirection GetResizeDirection()
     {
       double angle = this.Rotation;
       if (angle > 6.283185307179586)

@@ -1124,7 +1124,7 @@ internal static class GeometryHelpers
 		throw new System.Exception("Unknown shape type");
 	}
 
-	public static System.Windows.Input.Cursor CursorForQuadrant(ResizeDirection direction)
+	public static System.Windows.Input.Cursor CursorForDirection(ResizeDirection direction)
 	{
 		switch (direction)
 		{

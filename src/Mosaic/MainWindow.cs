@@ -157,7 +157,7 @@ namespace Mosaic {
         
         public void CheckForUpdates(bool isManual) {
             this.isManualUpdateCheck = isManual;
-            if ((this.collage.IsFrameLocked == false)) {
+            if ((this.collage.HasUnsavedChanges == false)) {
                 bool isCheckDue = false;
                 System.TimeSpan markerAge = TrialMarker.GetMarkerAge();
                 if ((markerAge.CompareTo(new System.TimeSpan(0, 20, 0, 0)) > 0)) {
@@ -177,7 +177,7 @@ namespace Mosaic {
                 }
             }
             else {
-                if ((this.collage.IsFrameLocked && this.isManualUpdateCheck)) {
+                if ((this.collage.HasUnsavedChanges && this.isManualUpdateCheck)) {
                     System.String caption = "Save";
                     System.String message = "Please save your mosaic and try again.";
                     System.Windows.MessageBoxButton messageBoxButton = System.Windows.MessageBoxButton.OK;
@@ -357,7 +357,7 @@ namespace Mosaic {
         
         private void UpdateTitle() {
             this.Title = ("TurboMosaic - " 
-                        + (this.GetDocumentDisplayName() + ((this.collage.IsFrameLocked == true) ? "*" : "")));
+                        + (this.GetDocumentDisplayName() + ((this.collage.HasUnsavedChanges == true) ? "*" : "")));
         }
         
         private void imageBrowser_Drop(object sender, System.Windows.DragEventArgs e) {
@@ -773,7 +773,7 @@ namespace Mosaic {
                                     this.picturesNotFoundWindow.ShowDialog();
                                     this.picturesNotFoundShown = true;
                                 }
-                                loadedCollage.IsFrameLocked = true;
+                                loadedCollage.HasUnsavedChanges = true;
                             }
                             if (((loadedCollage.MosaicWidth >= 64) 
                                         && ((loadedCollage.MosaicWidth <= 45000) 
@@ -1078,7 +1078,7 @@ namespace Mosaic {
                         GeometryHelpers.CollectGarbage();
                         Dictionary<System.String, System.String> errors = ((Dictionary<System.String, System.String>)(completedArgs.Result));
                         if ((errors == null)) {
-                            this.collage.IsRegionLocked = false;
+                            this.collage.NeedsGeneration = false;
                             this.collage.IsModified = false;
                             this.HideBusy("Mosaic Generated.");
                         }
@@ -1146,7 +1146,7 @@ namespace Mosaic {
                 return;
             }
             this.MarkDocumentDirty(true, true, "changeCellColorization");
-            this.collage.ColorZoomLevel = this.cellColorizationSlider.Value;
+            this.collage.CellColorization = this.cellColorizationSlider.Value;
             this.mosaicView.InvalidateVisual();
         }
         
@@ -1155,7 +1155,7 @@ namespace Mosaic {
                 return;
             }
             this.MarkDocumentDirty(true, true, "changeMainPhotoOverlay");
-            this.collage.MosaicOverlayLevel = this.mainPhotoOverlaySlider.Value;
+            this.collage.MainImageOverlay = this.mainPhotoOverlaySlider.Value;
             this.mosaicView.InvalidateVisual();
         }
         
@@ -1164,7 +1164,7 @@ namespace Mosaic {
                 return;
             }
             this.MarkDocumentDirty(true, false, "changeAllowCellMirroring");
-            this.collage.AutoCenter = allowCellMirroringCheck.IsChecked == true;
+            this.collage.AllowCellMirroring = allowCellMirroringCheck.IsChecked == true;
             this.collage.ResetMosaic();
             this.InvalidateZoomView();
             this.mosaicView.InvalidateVisual();
@@ -1177,7 +1177,7 @@ namespace Mosaic {
                 return;
             }
             this.MarkDocumentDirty(true, false, "changeUseAllPictures");
-            this.collage.UseEdgeAlignment = useAllPicturesCheck.IsChecked == true;
+            this.collage.UseAllPictures = useAllPicturesCheck.IsChecked == true;
             this.collage.ResetMosaic();
             this.InvalidateZoomView();
             this.mosaicView.InvalidateVisual();
@@ -1432,7 +1432,7 @@ namespace Mosaic {
             }
             if ((this.collage.SelectedCellIndex >= 0)) {
                 this.MarkDocumentDirty(true, false, "cropSelectedTo");
-                this.collage.SetTileStyle(ratio, cropRegion);
+                this.collage.SetSelectedTileCrop(ratio, cropRegion);
                 this.mosaicView.InvalidateVisual();
                 this.SyncControlsFromCollage();
                 this.RefreshPlaceholder();
@@ -1607,7 +1607,7 @@ namespace Mosaic {
         }
         
         private void PlaceDraggedImages(System.Collections.Generic.List<int> imagesViewCollectionSelectedIndexes, System.Windows.Point dropPosition, double width, double height) {
-            if ((this.collage.IsRegionLocked == false)) {
+            if ((this.collage.NeedsGeneration == false)) {
                 this.MarkDocumentDirty(true, false, "imageDraggedFromImagesCollectionViewIndexes");
                 // Find the offset point using current zoom.
                 Point defaultOffsetPoint = ComputeZoomOffset(new System.Windows.Rect(0, 0, mosaicView.ActualWidth, mosaicView.ActualHeight));
@@ -1760,18 +1760,18 @@ namespace Mosaic {
             if (this.collage.LayoutType.Equals("hexagon")) {
                 this.hexagonModeLabel.Content = ((MosaicGenerator)(this.collage)).GetCellCount();
             }
-            if ((this.cellColorizationSlider.Value != this.collage.ColorZoomLevel)) {
-                this.cellColorizationSlider.Value = this.collage.ColorZoomLevel;
+            if ((this.cellColorizationSlider.Value != this.collage.CellColorization)) {
+                this.cellColorizationSlider.Value = this.collage.CellColorization;
             }
-            if ((this.allowCellMirroringCheck.IsChecked != this.collage.AutoCenter)) {
-                this.allowCellMirroringCheck.IsChecked = this.collage.AutoCenter;
+            if ((this.allowCellMirroringCheck.IsChecked != this.collage.AllowCellMirroring)) {
+                this.allowCellMirroringCheck.IsChecked = this.collage.AllowCellMirroring;
             }
-            if ((this.useAllPicturesCheck.IsChecked != this.collage.UseEdgeAlignment)) {
-                this.useAllPicturesCheck.IsChecked = this.collage.UseEdgeAlignment;
+            if ((this.useAllPicturesCheck.IsChecked != this.collage.UseAllPictures)) {
+                this.useAllPicturesCheck.IsChecked = this.collage.UseAllPictures;
             }
             this.duplicateSpacingLabel.Content = this.collage.DuplicateSpacing.ToString();
-            if ((this.mainPhotoOverlaySlider.Value != this.collage.MosaicOverlayLevel)) {
-                this.mainPhotoOverlaySlider.Value = this.collage.MosaicOverlayLevel;
+            if ((this.mainPhotoOverlaySlider.Value != this.collage.MainImageOverlay)) {
+                this.mainPhotoOverlaySlider.Value = this.collage.MainImageOverlay;
             }
             if ((this.cellSpacingSlider.Value != ((MosaicEffectBase)(this.collage)).CellSpacing)) {
                 this.cellSpacingSlider.Value = ((MosaicEffectBase)(this.collage)).CellSpacing;
@@ -1781,7 +1781,7 @@ namespace Mosaic {
             }
             this.backgroundColorButton.IsEnabled = (this.collage.BackgroundMode == BackgroundKind.SolidColor);
             this.backgroundColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(this.collage.BackgroundColor);
-            if ((this.collage.IsRegionLocked == true)) {
+            if ((this.collage.NeedsGeneration == true)) {
                 this.mosaicBorder.Visibility = System.Windows.Visibility.Visible;
                 this.previewBorder.Visibility = System.Windows.Visibility.Collapsed;
             }
@@ -1912,10 +1912,10 @@ namespace Mosaic {
                         if (saveType.Equals("Mosaic Design (.turbomosaic)")) {
                             if (saveSuccess) {
                                 this.documentPath = fileName;
-                                this.collage.IsFrameLocked = false;
+                                this.collage.HasUnsavedChanges = false;
                             }
                             else {
-                                this.collage.IsFrameLocked = true;
+                                this.collage.HasUnsavedChanges = true;
                             }
                         }
                         if (saveSuccess) {
@@ -2216,7 +2216,7 @@ namespace Mosaic {
                 System.Diagnostics.Process.Start("https://licensing.photo-tiles.example/pr?app=tmwin");
                 return;
             }
-            if ((this.collage.IsRegionLocked == true)) {
+            if ((this.collage.NeedsGeneration == true)) {
                 System.Windows.MessageBox.Show(this, "Please Generate Mosaic before Export.", "Generate Mosaic", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 return;
             }
@@ -2277,7 +2277,7 @@ namespace Mosaic {
                 return;
             }
             GeometryHelpers.CollectGarbage();
-            if ((this.collage.IsRegionLocked == true)) {
+            if ((this.collage.NeedsGeneration == true)) {
                 System.Windows.MessageBox.Show(this, "Please Generate Mosaic before Print.", "Generate Mosaic", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 return;
             }
@@ -2312,7 +2312,7 @@ namespace Mosaic {
                 e.Cancel = true;
                 return;
             }
-            if ((this.collage.IsFrameLocked == true)) {
+            if ((this.collage.HasUnsavedChanges == true)) {
                 System.Windows.MessageBoxResult result = this.AskSaveChanges();
                 switch (result) {
                     case System.Windows.MessageBoxResult.Yes:
@@ -2333,7 +2333,7 @@ namespace Mosaic {
                 e.Cancel = true;
                 return;
             }
-            if ((this.collage.IsFrameLocked == true)) {
+            if ((this.collage.HasUnsavedChanges == true)) {
                 System.Windows.MessageBoxResult result = this.AskSaveChanges();
                 switch (result) {
                     case System.Windows.MessageBoxResult.Yes:
@@ -2437,10 +2437,10 @@ namespace Mosaic {
                             + source));
             this.redoStates.Clear();
             bool wasClean = false;
-            if ((this.collage.IsFrameLocked == false)) {
+            if ((this.collage.HasUnsavedChanges == false)) {
                 wasClean = true;
             }
-            this.collage.IsFrameLocked = true;
+            this.collage.HasUnsavedChanges = true;
             if (wasClean) {
                 this.UpdateTitle();
             }
@@ -2493,7 +2493,7 @@ namespace Mosaic {
                 restoredCollage.LoadedImages = previousState.LoadedImages;
                 restoredCollage.BackgroundImage = previousState.BackgroundImage;
                 this.SetCollage(restoredCollage);
-                this.collage.IsFrameLocked = true;
+                this.collage.HasUnsavedChanges = true;
                 this.UpdateTitle();
                 GeometryHelpers.Log(("undoDone undo current count = " + this.undoStates.Count));
                 GeometryHelpers.Log(("undoDone redo current count = " + this.redoStates.Count));
@@ -2518,7 +2518,7 @@ namespace Mosaic {
                 restoredCollage.LoadedImages = nextState.LoadedImages;
                 restoredCollage.BackgroundImage = nextState.BackgroundImage;
                 this.SetCollage(restoredCollage);
-                this.collage.IsFrameLocked = true;
+                this.collage.HasUnsavedChanges = true;
                 this.UpdateTitle();
                 GeometryHelpers.Log(("redoDone undo current count = " + this.undoStates.Count));
                 GeometryHelpers.Log(("redoDone redo current count = " + this.redoStates.Count));

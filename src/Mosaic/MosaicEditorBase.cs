@@ -54,31 +54,31 @@ namespace Mosaic
 
         public Dictionary<int, PageSettings> MosaicCells;
 
-        public double MosaicOverlayLevel;
+        public double MainImageOverlay;
 
-        public bool AutoCenter;
+        public bool AllowCellMirroring;
 
         public int DuplicateSpacing;
 
-        public double ColorZoomLevel;
+        public double CellColorization;
 
         public bool AllowEditing;
 
-        public bool UseEdgeAlignment;
+        public bool UseAllPictures;
 
-        public Dictionary<string, ColorPalette> ImageInfos;
+        public Dictionary<string, ColorPalette> ImagePalettes;
 
-        public Dictionary<int, ColorPalette> ImageAnnotations;
+        public Dictionary<int, ColorPalette> CellPalettes;
 
-        public List<int> SelectedIndices;
+        public List<int> FillOrder;
 
-        public Dictionary<int, bool> CellVisibility;
+        public Dictionary<int, bool> ListedCells;
 
-        public bool IsRegionLocked;
+        public bool NeedsGeneration;
 
         public bool IsModified;
 
-        public bool IsFrameLocked;
+        public bool HasUnsavedChanges;
 
         public int SelectedCellIndex;
 
@@ -159,18 +159,18 @@ namespace Mosaic
             BackgroundMode = BackgroundKind.SolidColor;
             OverlayItems = new ArrayList();
             MosaicCells = new Dictionary<int, PageSettings>();
-            AutoCenter = true;
+            AllowCellMirroring = true;
             AllowEditing = true;
-            UseEdgeAlignment = false;
+            UseAllPictures = false;
             DuplicateSpacing = 3;
-            ColorZoomLevel = 0.3;
-            MosaicOverlayLevel = 0d;
-            ImageAnnotations = new Dictionary<int, ColorPalette>();
-            SelectedIndices = new List<int>();
-            CellVisibility = new Dictionary<int, bool>();
-            IsRegionLocked = true;
+            CellColorization = 0.3;
+            MainImageOverlay = 0d;
+            CellPalettes = new Dictionary<int, ColorPalette>();
+            FillOrder = new List<int>();
+            ListedCells = new Dictionary<int, bool>();
+            NeedsGeneration = true;
             IsModified = false;
-            IsFrameLocked = false;
+            HasUnsavedChanges = false;
             SelectedCellIndex = -1;
             SelectedItemIndex = -1;
             IsDragging = false;
@@ -223,15 +223,15 @@ namespace Mosaic
 
         /// <summary>
         /// Keeps images and captions but drops cell assignments, annotations and palettes.
-        /// ImageInfos may still be null here.
+        /// ImagePalettes may still be null here.
         /// </summary>
         public virtual void ResetMosaic() {
-            IsRegionLocked = true;
+            NeedsGeneration = true;
             ClearSelection();
             MosaicCells.Clear();
-            ImageAnnotations.Clear();
-            if (ImageInfos != null) {
-                ImageInfos.Clear();
+            CellPalettes.Clear();
+            if (ImagePalettes != null) {
+                ImagePalettes.Clear();
             }
         }
 
@@ -314,7 +314,7 @@ namespace Mosaic
         /// <summary>
         /// Binary search, within [low, high), over names sorted by ascending luminance, for where
         /// luminance belongs. Ranges of one or two entries return low. Each probed name must be a
-        /// key in ImageInfos. Example: low 0 and high 10 probe index 5, then continue in [0, 6) or
+        /// key in ImagePalettes. Example: low 0 and high 10 probe index 5, then continue in [0, 6) or
         /// [5, 10).
         /// </summary>
         public int FindInsertIndex(double luminance, List<string> sortedNames, int low, int high) {
@@ -326,7 +326,7 @@ namespace Mosaic
             }
             int middle = low + (high - low) / 2;
             string key = sortedNames[middle];
-            ColorPalette palette = ImageInfos[key];
+            ColorPalette palette = ImagePalettes[key];
             int result;
             if (luminance <= palette.Luminance()) {
                 // The upper bound is middle + 1 so the probed entry stays in range.
@@ -339,8 +339,8 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// Orders image names by ascending luminance from the editor's ImageInfos. Equal luminance,
-        /// or a null editor, compares as equal. The constructor does not create ImageInfos, so it
+        /// Orders image names by ascending luminance from the editor's ImagePalettes. Equal luminance,
+        /// or a null editor, compares as equal. The constructor does not create ImagePalettes, so it
         /// must be assigned and must hold every name being sorted.
         /// </summary>
         public class ImageWeightComparer : IComparer<string> {
@@ -353,8 +353,8 @@ namespace Mosaic
             public int Compare(string image1, string image2) {
                 int result;
                 if (this.editor != null) {
-                    ColorPalette palette1 = this.editor.ImageInfos[image1];
-                    ColorPalette palette2 = this.editor.ImageInfos[image2];
+                    ColorPalette palette1 = this.editor.ImagePalettes[image1];
+                    ColorPalette palette2 = this.editor.ImagePalettes[image2];
                     if (palette1.Luminance() < palette2.Luminance()) {
                         result = -1;
                     }
@@ -695,19 +695,19 @@ namespace Mosaic
                 cells[current.Key + ""] = current.Value.ToDictionary();
             }
             data["ppdict"] = cells;
-            data.Add("miol", this.MosaicOverlayLevel);
-            data.Add("acm", this.AutoCenter);
-            data.Add("uepao", this.UseEdgeAlignment);
+            data.Add("miol", this.MainImageOverlay);
+            data.Add("acm", this.AllowCellMirroring);
+            data.Add("uepao", this.UseAllPictures);
             data.Add("dupsp", this.DuplicateSpacing);
-            data.Add("colzl", this.ColorZoomLevel);
-            if (this.ImageAnnotations != null) {
-                Dictionary<string, Dictionary<object, object>> annotations = new Dictionary<string, Dictionary<object, object>>(this.ImageAnnotations.Count);
-                foreach (KeyValuePair<int, ColorPalette> current in this.ImageAnnotations) {
+            data.Add("colzl", this.CellColorization);
+            if (this.CellPalettes != null) {
+                Dictionary<string, Dictionary<object, object>> annotations = new Dictionary<string, Dictionary<object, object>>(this.CellPalettes.Count);
+                foreach (KeyValuePair<int, ColorPalette> current in this.CellPalettes) {
                     annotations[current.Key + ""] = current.Value.ToDictionary();
                 }
                 data["maimgana"] = annotations;
             }
-            data.Add("nmreg", this.IsRegionLocked);
+            data.Add("nmreg", this.NeedsGeneration);
             Dictionary<string, Dictionary<object, object>> crops = new Dictionary<string, Dictionary<object, object>>(this.ImageCrops.Count);
             foreach (KeyValuePair<string, ImageCropRegion> current in this.ImageCrops) {
                 crops[current.Key] = GeometryHelpers.CropRegionToDictionary(current.Value);
@@ -779,42 +779,42 @@ namespace Mosaic
                 }
             }
             if (data.ContainsKey("miol")) {
-                this.MosaicOverlayLevel = Convert.ToDouble(data["miol"]);
+                this.MainImageOverlay = Convert.ToDouble(data["miol"]);
             }
             // Clamped to 0–0.5 whether or not the key was present, so an out-of-range current
             // value is corrected too.
-            if (this.MosaicOverlayLevel > 0.5) {
-                this.MosaicOverlayLevel = 0.5;
+            if (this.MainImageOverlay > 0.5) {
+                this.MainImageOverlay = 0.5;
             }
-            if (this.MosaicOverlayLevel < 0.0) {
-                this.MosaicOverlayLevel = 0.0;
+            if (this.MainImageOverlay < 0.0) {
+                this.MainImageOverlay = 0.0;
             }
             if (data.ContainsKey("acm")) {
-                this.AutoCenter = (bool)data["acm"];
+                this.AllowCellMirroring = (bool)data["acm"];
             }
             if (data.ContainsKey("uepao")) {
-                this.UseEdgeAlignment = (bool)data["uepao"];
+                this.UseAllPictures = (bool)data["uepao"];
             }
             else {
-                this.UseEdgeAlignment = false;
+                this.UseAllPictures = false;
             }
             if (data.ContainsKey("dupsp")) {
                 this.DuplicateSpacing = (int)(long)data["dupsp"];
             }
             if (data.ContainsKey("colzl")) {
-                this.ColorZoomLevel = Convert.ToDouble(data["colzl"]);
+                this.CellColorization = Convert.ToDouble(data["colzl"]);
             }
-            this.ImageAnnotations.Clear();
+            this.CellPalettes.Clear();
             if (data.ContainsKey("maimgana")) {
                 Newtonsoft.Json.Linq.JObject annotationsObject = (Newtonsoft.Json.Linq.JObject)data["maimgana"];
                 if (annotationsObject != null) {
                     foreach (var current in annotationsObject) {
-                        this.ImageAnnotations[int.Parse(current.Key)] = ColorPalette.FromDictionary(((Newtonsoft.Json.Linq.JToken)((Newtonsoft.Json.Linq.JObject)current.Value)).ToObject<Dictionary<object, object>>());
+                        this.CellPalettes[int.Parse(current.Key)] = ColorPalette.FromDictionary(((Newtonsoft.Json.Linq.JToken)((Newtonsoft.Json.Linq.JObject)current.Value)).ToObject<Dictionary<object, object>>());
                     }
                 }
             }
             if (data.ContainsKey("nmreg")) {
-                this.IsRegionLocked = (bool)data["nmreg"];
+                this.NeedsGeneration = (bool)data["nmreg"];
             }
             if (data.ContainsKey("selectedimagepos")) {
                 this.SelectedCellIndex = (int)(long)data["selectedimagepos"];
@@ -844,7 +844,7 @@ namespace Mosaic
         /// in the other. Both editors must be MosaicEffectBase, or the cast throws.
         /// </summary>
         public void CopyFrom(MosaicEditorBase source) {
-            this.IsFrameLocked = source.IsFrameLocked;
+            this.HasUnsavedChanges = source.HasUnsavedChanges;
             this.BackgroundColor = source.BackgroundColor;
             this.BackgroundImagePath = source.BackgroundImagePath;
             this.BackgroundImage = source.BackgroundImage;
@@ -855,11 +855,11 @@ namespace Mosaic
             this.Resolution = source.Resolution;
             this.OverlayItems = source.OverlayItems;
             ((MosaicEffectBase)this).CellSpacing = ((MosaicEffectBase)source).CellSpacing;
-            this.MosaicOverlayLevel = source.MosaicOverlayLevel;
-            this.AutoCenter = source.AutoCenter;
-            this.UseEdgeAlignment = source.UseEdgeAlignment;
+            this.MainImageOverlay = source.MainImageOverlay;
+            this.AllowCellMirroring = source.AllowCellMirroring;
+            this.UseAllPictures = source.UseAllPictures;
             this.DuplicateSpacing = source.DuplicateSpacing;
-            this.ColorZoomLevel = source.ColorZoomLevel;
+            this.CellColorization = source.CellColorization;
         }
 
         /// <summary>
@@ -927,11 +927,11 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// Works only while IsRegionLocked is off. The first entry of imageIndices is used and must
+        /// Works only while NeedsGeneration is off. The first entry of imageIndices is used and must
         /// exist. Any cell already at the hit index is replaced, and the new cell is selected.
         /// </summary>
         public void AddCellAt(System.Windows.Point point, double width, double height, List<int> imageIndices) {
-            if (!this.IsRegionLocked) {
+            if (!this.NeedsGeneration) {
                 int cellIndex = this.HitTest(point, width, height);
                 if (cellIndex >= 0) {
                     this.ClearCellSelection();
@@ -1070,7 +1070,7 @@ namespace Mosaic
         public abstract Dictionary<string, string> GenerateMosaic(System.ComponentModel.BackgroundWorker worker);
 
         /// <summary>
-        /// Transparent mode draws no background. While IsRegionLocked is set, the on-screen view
+        /// Transparent mode draws no background. While NeedsGeneration is set, the on-screen view
         /// also draws the main image at full opacity over whatever background was drawn; exports
         /// skip this.
         /// </summary>
@@ -1089,7 +1089,7 @@ namespace Mosaic
                     }
                 }
             }
-            if (this.IsRegionLocked && !forExport && this.BackgroundImage != null) {
+            if (this.NeedsGeneration && !forExport && this.BackgroundImage != null) {
                 this.DrawMainImageLayer(container, width, height, 1.0, forExport);
             }
         }
@@ -1125,7 +1125,7 @@ namespace Mosaic
 
         /// <summary>
         /// Children added later draw on top. The order is background, tiles, main image at
-        /// MosaicOverlayLevel, on-screen grid lines, then trial marks for exports.
+        /// MainImageOverlay, on-screen grid lines, then trial marks for exports.
         /// </summary>
         public void DrawMosaic(System.Windows.Media.ContainerVisual container, double width, double height, double offsetX, double offsetY, bool forExport, BackgroundWorker worker, double scaleX, double scaleY) {
             if (forExport) {
@@ -1133,8 +1133,8 @@ namespace Mosaic
             }
             this.DrawBackground(container, width, height, forExport);
             this.DrawTiles(container, width, height, offsetX, offsetY, forExport, worker, scaleX, scaleY);
-            this.DrawMainImageLayer(container, width, height, this.MosaicOverlayLevel, forExport);
-            if (this.IsRegionLocked && !forExport) {
+            this.DrawMainImageLayer(container, width, height, this.MainImageOverlay, forExport);
+            if (this.NeedsGeneration && !forExport) {
                 this.DrawGridLines(container, width, height, forExport);
             }
             if (forExport && LicenseChecker.GetDefaultStatus() == LicenseState2.Trial) {
@@ -1410,7 +1410,7 @@ namespace Mosaic
         public void SetItemBackgroundColor(System.Windows.Media.Color color) {
             CaptionSettings item = this.GetSelectedItem();
             if (item != null) {
-                item.ShadowColor = color;
+                item.BackgroundColor = color;
             }
         }
 
@@ -1446,7 +1446,7 @@ namespace Mosaic
         public void FitItemToCanvas() {
             CaptionSettings item = this.GetSelectedItem();
             if (item != null) {
-                item.FitFontSize(this.MosaicWidth, this.MosaicWidth, this.MosaicHeight);
+                item.FitWidth(this.MosaicWidth, this.MosaicWidth, this.MosaicHeight);
             }
         }
 
@@ -1461,7 +1461,7 @@ namespace Mosaic
                 CaptionSettings item = (CaptionSettings)this.OverlayItems[this.SelectedItemIndex];
                 this.ActiveDragMode = item.GetHandleAt(point, width, height, this.MosaicWidth, this.MosaicHeight);
                 if (this.ActiveDragMode != DragMode.None) {
-                    canvas.Cursor = GeometryHelpers.CursorForQuadrant(item.GetQuadrant());
+                    canvas.Cursor = GeometryHelpers.CursorForDirection(item.GetResizeDirection());
                 }
             }
             // Only single clicks change the caption selection; a double click on a caption leaves
@@ -1654,7 +1654,7 @@ namespace Mosaic
                         boxContext.PushTransform(transform);
                         FormattedText formattedText = item.CreateFormattedText(width, this.MosaicWidth, this.MosaicHeight);
                         textContext.DrawText(formattedText, new Point(rect.X, rect.Y));
-                        boxContext.DrawRectangle(new SolidColorBrush(item.ShadowColor), null, boxRect);
+                        boxContext.DrawRectangle(new SolidColorBrush(item.BackgroundColor), null, boxRect);
                         Rect paddedRect = item.GetPaddedBounds(rect);
                         if (!forExport && this.SelectedItemIndex == i) {
                             textContext.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.DarkGray, 2.5), paddedRect);
@@ -1789,6 +1789,6 @@ namespace Mosaic
 
         public abstract void OpenPreview();
 
-        public abstract void SetTileStyle(double value, ImageCropRegion crop);
+        public abstract void SetSelectedTileCrop(double value, ImageCropRegion crop);
     }
 }

@@ -13,8 +13,8 @@ namespace Mosaic
     /// <summary>
     /// Lays tiles on a checkerboard of rows and columns: a slot is a cell only where row and column
     /// share parity, so hexagons, circles and diamonds interlock. Positions run two beyond each
-    /// edge, from -2 to count + 1, to hold tiles cut by the border. MosaicCells, ImageAnnotations
-    /// and CellVisibility are keyed by ToCellKey.
+    /// edge, from -2 to count + 1, to hold tiles cut by the border. MosaicCells, CellPalettes
+    /// and ListedCells are keyed by ToCellKey.
     /// </summary>
     class MosaicGenerator : MosaicEffectBase
     {
@@ -512,7 +512,7 @@ namespace Mosaic
             double inset = 0.0;
             double cellSize = this.GetCellSize(width, height);
             int result;
-            if (this.MosaicCells.Count > 0 && !this.IsRegionLocked)
+            if (this.MosaicCells.Count > 0 && !this.NeedsGeneration)
             {
                 for (int i = -2; i <= this.RowCount + 1; i++)
                 {
@@ -652,7 +652,7 @@ namespace Mosaic
                 double inset = 0.0;
                 double opacity = 1.0;
                 double cellSize = this.GetCellSize(width, height);
-                if (this.MosaicCells.Count > 0 && !this.IsRegionLocked)
+                if (this.MosaicCells.Count > 0 && !this.NeedsGeneration)
                 {
                     // Tiles are grouped by picture path, so all tiles of one picture are drawn one
                     // after another.
@@ -708,7 +708,7 @@ namespace Mosaic
                                 {
                                     Geometry geometry = TilePattern.CreateShapeGeometry(spacingInset, inset, cellSize, cornerRadius, width, height, this.RowCount, this.ColumnCount, row, column, this.Shape);
                                     TransformGroup transformGroup = new TransformGroup();
-                                    if (tile.CenterMultiImage)
+                                    if (tile.IsMirrored)
                                     {
                                         // Flips horizontally inside the tile: x maps to X + Width
                                         // - x, so the picture's left edge lands on the tile's
@@ -733,13 +733,13 @@ namespace Mosaic
                                     // coordinates at tileRect but is still clipped to the tile
                                     // shape. The second Pop removes the clip.
                                     drawingContext.Pop();
-                                    if (tile.PointsOfInterest != null)
+                                    if (tile.PaletteDistances != null)
                                     {
-                                        ColorPalette cellPalette = this.ImageAnnotations[key];
+                                        ColorPalette cellPalette = this.CellPalettes[key];
                                         // Tint opacity grows with the tile's first score component
                                         // and is capped at ThumbnailRatio. The colour is the
                                         // cell's average from the main picture.
-                                        double overlay = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / ScaleConstant);
+                                        double overlay = 4.0 * this.CellColorization * (tile.PaletteDistances[0] / ScaleConstant);
                                         if (overlay > ThumbnailRatio)
                                         {
                                             overlay = ThumbnailRatio;
@@ -927,8 +927,8 @@ namespace Mosaic
                 }
                 else
                 {
-                    ColorPalette lowerPalette = this.ImageInfos[sortedNames[lower]];
-                    ColorPalette upperPalette = this.ImageInfos[sortedNames[upper]];
+                    ColorPalette lowerPalette = this.ImagePalettes[sortedNames[lower]];
+                    ColorPalette upperPalette = this.ImagePalettes[sortedNames[upper]];
                     if (Math.Abs(lowerPalette.Luminance() - luminance) < Math.Abs(upperPalette.Luminance() - luminance))
                     {
                         string lowerName = sortedNames[lower];
@@ -1016,9 +1016,9 @@ namespace Mosaic
             else
             {
                 int cellCount = this.CountCells();
-                // With UseEdgeAlignment every tile picture must appear at least once, so there
+                // With UseAllPictures every tile picture must appear at least once, so there
                 // must be at least one cell per picture.
-                if (this.UseEdgeAlignment && cellCount < this.ImageNames.Count)
+                if (this.UseAllPictures && cellCount < this.ImageNames.Count)
                 {
                     Dictionary<string, string> error = new Dictionary<string, string>();
                     error["GENERATE_MOSAIC_ERROR_TITLE_KEY"] = "Increase the number of cells.";
@@ -1046,14 +1046,14 @@ namespace Mosaic
                     // Maps each position key to its chosen picture name, for the spacing checks.
                     Dictionary<int, string> assignments = new Dictionary<int, string>(this.RowCount * this.ColumnCount);
                     List<string> sortedNames = this.GetSortedImageNames();
-                    // Cells are filled in SelectedIndices order. Cells found at the highest edge
+                    // Cells are filled in FillOrder. Cells found at the highest edge
                     // threshold come first, then rings spreading outward. Earlier cells get first
                     // choice, and later cells must avoid their pictures within the spacing.
-                    foreach (int key in this.SelectedIndices)
+                    foreach (int key in this.FillOrder)
                     {
                         int row = MosaicGenerator.GetRowFromKey(key);
                         int column = MosaicGenerator.GetColumnFromKey(key);
-                        ColorPalette cellPalette = this.ImageAnnotations[key];
+                        ColorPalette cellPalette = this.CellPalettes[key];
                         List<string> candidates = this.FindCandidateImages(sortedNames, cellPalette.Luminance(), assignments, row, column);
                         List<string> bestCandidates = new List<string>();
                         HashSet<int> usedIndices = new HashSet<int>();
@@ -1067,7 +1067,7 @@ namespace Mosaic
                             {
                                 if (!usedIndices.Contains(j) && this.IsFarFromDuplicates(candidates[j], row, column, assignments))
                                 {
-                                    double distance = this.ImageInfos[candidates[j]].DistanceTo(cellPalette);
+                                    double distance = this.ImagePalettes[candidates[j]].DistanceTo(cellPalette);
                                     if (distance < bestDistance)
                                     {
                                         bestDistance = distance;
@@ -1083,7 +1083,7 @@ namespace Mosaic
                             usedIndices.Add(bestIndex);
                             bestCandidates.Add(candidates[bestIndex]);
                         }
-                        double[] bestScores = cellPalette.ComponentDistances(this.ImageInfos[bestCandidates[0]]);
+                        double[] bestScores = cellPalette.ComponentDistances(this.ImagePalettes[bestCandidates[0]]);
                         string bestName = bestCandidates[0];
                         bool mirrored = false;
                         // The nearest name by DistanceTo is the baseline. Another name, or its
@@ -1093,12 +1093,12 @@ namespace Mosaic
                         int bestWins = 2;
                         foreach (string name in bestCandidates)
                         {
-                            // With AutoCenter each name is also tried with its palette permuted. A
+                            // With AllowCellMirroring each name is also tried with its palette permuted. A
                             // win with the permuted palette marks the tile mirrored, and DrawTiles
                             // then shows it flipped.
-                            for (int i = 0; i < (this.AutoCenter ? 2 : 1); i++)
+                            for (int i = 0; i < (this.AllowCellMirroring ? 2 : 1); i++)
                             {
-                                ColorPalette imagePalette = this.ImageInfos[name];
+                                ColorPalette imagePalette = this.ImagePalettes[name];
                                 if (i == 1)
                                 {
                                     imagePalette = imagePalette.Permuted();
@@ -1125,22 +1125,22 @@ namespace Mosaic
                             }
                         }
                         TilePattern tile = new TilePattern(bestName);
-                        tile.PointsOfInterest = bestScores;
-                        tile.CenterMultiImage = mirrored;
+                        tile.PaletteDistances = bestScores;
+                        tile.IsMirrored = mirrored;
                         this.MosaicCells[key] = tile;
                         // Every later cell reads assignments through IsFarFromDuplicates, so it is
                         // updated right after each choice.
                         assignments[key] = bestName;
-                        // Maps fill progress to 40-90. ImageAnnotations holds one palette per
+                        // Maps fill progress to 40-90. CellPalettes holds one palette per
                         // position.
-                        worker.ReportProgress((int)Math.Floor(40.0 + 50 * (1.0 * this.MosaicCells.Count / this.ImageAnnotations.Count)));
+                        worker.ReportProgress((int)Math.Floor(40.0 + 50 * (1.0 * this.MosaicCells.Count / this.CellPalettes.Count)));
                     }
-                    if (this.UseEdgeAlignment)
+                    if (this.UseAllPictures)
                     {
                         // Only cells count as use, not border positions. A picture seen only in a
                         // partial border tile is therefore still unused.
                         HashSet<string> usedNames = new HashSet<string>();
-                        foreach (int key in this.SelectedIndices)
+                        foreach (int key in this.FillOrder)
                         {
                             if (!this.IsBorderPosition(MosaicGenerator.GetRowFromKey(key), MosaicGenerator.GetColumnFromKey(key)))
                             {
@@ -1168,10 +1168,10 @@ namespace Mosaic
                         {
                             Dictionary<string, int> usageCounts = new Dictionary<string, int>();
                             // duplicateCells collects every cell whose picture already appeared on
-                            // an earlier cell in SelectedIndices order. Replacing only these keeps
+                            // an earlier cell in FillOrder. Replacing only these keeps
                             // each used picture on its first cell, so no used picture drops out.
                             List<int> duplicateCells = new List<int>();
-                            foreach (int key in this.SelectedIndices)
+                            foreach (int key in this.FillOrder)
                             {
                                 if (!this.IsBorderPosition(MosaicGenerator.GetRowFromKey(key), MosaicGenerator.GetColumnFromKey(key)))
                                 {
@@ -1198,7 +1198,7 @@ namespace Mosaic
                                 {
                                     // For each unused picture, in HashSet order, the duplicate
                                     // cells nearest by DistanceTo are shortlisted.
-                                    ColorPalette imagePalette = this.ImageInfos[unusedName];
+                                    ColorPalette imagePalette = this.ImagePalettes[unusedName];
                                     List<int> bestCells = new List<int>();
                                     HashSet<int> usedIndices = new HashSet<int>();
                                     while (bestCells.Count < candidateCount)
@@ -1212,7 +1212,7 @@ namespace Mosaic
                                             // unused picture.
                                             if (!usedIndices.Contains(l) && !replacedCells.Contains(cellKey))
                                             {
-                                                ColorPalette cellPalette = this.ImageAnnotations[cellKey];
+                                                ColorPalette cellPalette = this.CellPalettes[cellKey];
                                                 double distance = imagePalette.DistanceTo(cellPalette);
                                                 if (distance < bestDistance)
                                                 {
@@ -1232,7 +1232,7 @@ namespace Mosaic
                                     // Same 3-of-4 vote as in the first fill, here picking the cell
                                     // for a fixed picture. The mirrored try permutes the cell
                                     // palette instead of the picture's.
-                                    double[] bestScores = imagePalette.ComponentDistances(this.ImageAnnotations[bestCells[0]]);
+                                    double[] bestScores = imagePalette.ComponentDistances(this.CellPalettes[bestCells[0]]);
                                     int bestCell = bestCells[0];
                                     bool mirrored = false;
                                     int bestWins = 2;
@@ -1240,9 +1240,9 @@ namespace Mosaic
                                     int chosenIndex = 0;
                                     foreach (int cellKey in bestCells)
                                     {
-                                        for (int m = 0; m < (this.AutoCenter ? 2 : 1); m++)
+                                        for (int m = 0; m < (this.AllowCellMirroring ? 2 : 1); m++)
                                         {
-                                            ColorPalette cellPalette = this.ImageAnnotations[cellKey];
+                                            ColorPalette cellPalette = this.CellPalettes[cellKey];
                                             if (m == 1)
                                             {
                                                 cellPalette = cellPalette.Permuted();
@@ -1271,9 +1271,9 @@ namespace Mosaic
                                         candidateIndex++;
                                     }
                                     TilePattern tile = new TilePattern(unusedName);
-                                    tile.PointsOfInterest = bestScores;
-                                    tile.CenterMultiImage = mirrored;
-                                    string mirrorText = tile.CenterMultiImage ? "mirror" : "no mirror";
+                                    tile.PaletteDistances = bestScores;
+                                    tile.IsMirrored = mirrored;
+                                    string mirrorText = tile.IsMirrored ? "mirror" : "no mirror";
                                     GeometryHelpers.Log(string.Concat(new object[]
                                     {
                                         "cid used:",
@@ -1296,7 +1296,7 @@ namespace Mosaic
                     }
                     // Use is recounted after the replacement step, only for the log.
                     HashSet<string> finalUsedNames = new HashSet<string>();
-                    foreach (int key in this.SelectedIndices)
+                    foreach (int key in this.FillOrder)
                     {
                         if (!this.IsBorderPosition(MosaicGenerator.GetRowFromKey(key), MosaicGenerator.GetColumnFromKey(key)))
                         {
@@ -1327,15 +1327,15 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// Builds the fill order in SelectedIndices and one palette per position from the rendered
+        /// Builds the fill order in FillOrder and one palette per position from the rendered
         /// main picture.
         /// </summary>
         private void AnalyseBackgroundImage(BackgroundWorker worker)
         {
-            // Rebuilt on every run. SelectedIndices gives the fill order, and CellVisibility marks
+            // Rebuilt on every run. FillOrder gives the fill order, and ListedCells marks
             // positions already placed in it.
-            this.SelectedIndices = new List<int>(this.RowCount * this.ColumnCount);
-            this.CellVisibility = new Dictionary<int, bool>(this.RowCount * this.ColumnCount);
+            this.FillOrder = new List<int>(this.RowCount * this.ColumnCount);
+            this.ListedCells = new Dictionary<int, bool>(this.RowCount * this.ColumnCount);
             RenderTargetBitmap renderTargetBitmap = this.RenderToBitmap(1000);
             if (this.AllowEditing)
             {
@@ -1345,7 +1345,7 @@ namespace Mosaic
                 // Six Canny passes, with high thresholds 240, 200, 160, 120, 80 and 40 and each
                 // low threshold 5 below. A cell is appended in the first pass that finds an edge
                 // pixel inside its shape, so cells with stronger edges come earlier in
-                // SelectedIndices.
+                // FillOrder.
                 int passes = 6;
                 for (int i = 0; i < passes; i++)
                 {
@@ -1359,7 +1359,7 @@ namespace Mosaic
                             if (this.IsPosition(j, k))
                             {
                                 int key = MosaicGenerator.ToCellKey(j, k);
-                                if (!this.CellVisibility.ContainsKey(key))
+                                if (!this.ListedCells.ContainsKey(key))
                                 {
                                     ArrayList vertices = TilePattern.GetVertices(cellSize, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight, this.RowCount, this.ColumnCount, j, k, this.Shape);
                                     Rect rect = GeometryHelpers.GetBoundingRect(vertices);
@@ -1406,8 +1406,8 @@ namespace Mosaic
                                     }
                                     if (hasEdge)
                                     {
-                                        this.CellVisibility[key] = true;
-                                        this.SelectedIndices.Add(key);
+                                        this.ListedCells[key] = true;
+                                        this.FillOrder.Add(key);
                                     }
                                 }
                             }
@@ -1417,12 +1417,12 @@ namespace Mosaic
                     worker.ReportProgress((int)Math.Floor(5.0 + (double)(15 * i) / (double)passes));
                 }
             }
-            GeometryHelpers.Log("cells alloted as per edge detection: " + this.SelectedIndices.Count);
+            GeometryHelpers.Log("cells alloted as per edge detection: " + this.FillOrder.Count);
             // With no edge cells, or with AllowEditing off, growth starts from the centre. The
             // centre may have mixed parity and so not be a position; then the slot one column left
             // is used. Example: 10 rows and 9 columns give (5,4), which is mixed, so (5,3) is
             // used.
-            if (this.SelectedIndices.Count <= 0)
+            if (this.FillOrder.Count <= 0)
             {
                 int centerRow = this.RowCount / 2;
                 int centerColumn = this.ColumnCount / 2;
@@ -1431,12 +1431,12 @@ namespace Mosaic
                     centerColumn--;
                 }
                 int centerKey = MosaicGenerator.ToCellKey(centerRow, centerColumn);
-                this.CellVisibility[centerKey] = true;
-                this.SelectedIndices.Add(centerKey);
+                this.ListedCells[centerKey] = true;
+                this.FillOrder.Add(centerKey);
             }
-            // Grows SelectedIndices in rings. Each round adds every unvisited neighbour of every
-            // selected cell, until every position is in CellVisibility. Each position enters
-            // SelectedIndices once.
+            // Grows FillOrder in rings. Each round adds every unvisited neighbour of every
+            // selected cell, until every position is in ListedCells. Each position enters
+            // FillOrder once.
             bool hasUnvisited = true;
             while (hasUnvisited)
             {
@@ -1448,7 +1448,7 @@ namespace Mosaic
                         if (this.IsPosition(row, column))
                         {
                             int key = MosaicGenerator.ToCellKey(row, column);
-                            if (!this.CellVisibility.ContainsKey(key))
+                            if (!this.ListedCells.ContainsKey(key))
                             {
                                 hasUnvisited = true;
                             }
@@ -1464,7 +1464,7 @@ namespace Mosaic
                     }
                 }
                 HashSet<int> neighbours = new HashSet<int>();
-                foreach (int cellKey in this.SelectedIndices)
+                foreach (int cellKey in this.FillOrder)
                 {
                     int row = MosaicGenerator.GetRowFromKey(cellKey);
                     int column = MosaicGenerator.GetColumnFromKey(cellKey);
@@ -1509,7 +1509,7 @@ namespace Mosaic
                     {
                         if (this.IsPosition(coordinate.X, coordinate.Y))
                         {
-                            if (!this.CellVisibility.ContainsKey(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y)))
+                            if (!this.ListedCells.ContainsKey(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y)))
                             {
                                 neighbours.Add(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y));
                             }
@@ -1518,13 +1518,13 @@ namespace Mosaic
                 }
                 foreach (int neighbour in neighbours)
                 {
-                    this.CellVisibility[neighbour] = true;
-                    this.SelectedIndices.Add(neighbour);
+                    this.ListedCells[neighbour] = true;
+                    this.FillOrder.Add(neighbour);
                 }
             }
             // Second pass: one palette per position from the same bitmap, stored in
-            // ImageAnnotations under the position key. Border positions are included because
-            // SelectedIndices holds them and the fill reads their palettes.
+            // CellPalettes under the position key. Border positions are included because
+            // FillOrder holds them and the fill reads their palettes.
             byte[] pixels = GeometryHelpers.GetPixelBytes(renderTargetBitmap);
             double pixelCellSize = this.GetCellSize(renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight);
             for (int row = -2; row <= this.RowCount + 1; row++)
@@ -1538,13 +1538,13 @@ namespace Mosaic
                         ColorPalette palette = this.ComputeColorPalette(pixels, vertices, false, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight, null);
                         if (palette != null)
                         {
-                            this.ImageAnnotations[key] = palette;
+                            this.CellPalettes[key] = palette;
                         }
                         else
                         {
-                            if (this.ImageAnnotations.ContainsKey(key))
+                            if (this.CellPalettes.ContainsKey(key))
                             {
-                                this.ImageAnnotations.Remove(key);
+                                this.CellPalettes.Remove(key);
                             }
                         }
                     }
@@ -1555,15 +1555,15 @@ namespace Mosaic
         }
 
         /// <summary>
-        /// A picture listed twice is analysed once. A null palette leaves no ImageInfos entry.
+        /// A picture listed twice is analysed once. A null palette leaves no ImagePalettes entry.
         /// Progress runs 30 to 40.
         /// </summary>
         private void AnalyseLibraryImages(BackgroundWorker worker)
         {
-            this.ImageInfos = new Dictionary<string, ColorPalette>();
+            this.ImagePalettes = new Dictionary<string, ColorPalette>();
             for (int i = 0; i < this.ImageNames.Count; i++)
             {
-                if (!this.ImageInfos.ContainsKey((string)this.ImageNames[i]))
+                if (!this.ImagePalettes.ContainsKey((string)this.ImageNames[i]))
                 {
                     BitmapImage image = this.GetImage((string)this.ImageNames[i], false, -1);
                     RenderTargetBitmap renderTargetBitmap = GeometryHelpers.ToRenderTargetBitmap(image);
@@ -1576,7 +1576,7 @@ namespace Mosaic
                     ColorPalette palette = this.ComputeColorPalette(pixels, null, true, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight, crop);
                     if (palette != null)
                     {
-                        this.ImageInfos[(string)this.ImageNames[i]] = palette;
+                        this.ImagePalettes[(string)this.ImageNames[i]] = palette;
                     }
                 }
                 worker.ReportProgress((int)Math.Floor(30.0 + 10 * (1.0 * i / this.ImageNames.Count)));
@@ -2072,30 +2072,30 @@ namespace Mosaic
         /// </summary>
         public override void RefreshCellScore(int key)
         {
-            if (this.MosaicCells != null && this.MosaicCells.Count > 0 && this.MosaicCells.ContainsKey(key) && this.ImageInfos != null && this.ImageInfos.Count > 0 && this.ImageAnnotations != null && this.ImageAnnotations.Count > 0)
+            if (this.MosaicCells != null && this.MosaicCells.Count > 0 && this.MosaicCells.ContainsKey(key) && this.ImagePalettes != null && this.ImagePalettes.Count > 0 && this.CellPalettes != null && this.CellPalettes.Count > 0)
             {
                 TilePattern tile = (TilePattern)this.MosaicCells[key];
                 if (tile != null && !tile.HasNoPath())
                 {
                     ColorPalette cellPalette = null;
-                    if (this.ImageAnnotations.ContainsKey(key))
+                    if (this.CellPalettes.ContainsKey(key))
                     {
-                        cellPalette = this.ImageAnnotations[key];
+                        cellPalette = this.CellPalettes[key];
                     }
                     ColorPalette imagePalette = null;
-                    if (this.ImageInfos.ContainsKey(tile.PagePath))
+                    if (this.ImagePalettes.ContainsKey(tile.PagePath))
                     {
-                        imagePalette = this.ImageInfos[tile.PagePath];
+                        imagePalette = this.ImagePalettes[tile.PagePath];
                     }
                     // A mirrored tile is scored against the permuted palette, matching how it was
                     // chosen.
-                    if (tile.CenterMultiImage && imagePalette != null)
+                    if (tile.IsMirrored && imagePalette != null)
                     {
                         imagePalette = imagePalette.Permuted();
                     }
                     if (cellPalette != null && imagePalette != null)
                     {
-                        tile.PointsOfInterest = cellPalette.ComponentDistances(imagePalette);
+                        tile.PaletteDistances = cellPalette.ComponentDistances(imagePalette);
                     }
                 }
             }
@@ -2127,7 +2127,7 @@ namespace Mosaic
             }
         }
 
-        public override void SetTileStyle(double value, ImageCropRegion crop)
+        public override void SetSelectedTileCrop(double value, ImageCropRegion crop)
         {
             if (this.SelectedCellIndex >= 0)
             {

@@ -74,7 +74,7 @@ namespace Mosaic
 			double margin = this.ComputeCellMargin(width, height);
 			// Returns a cell key, not a linear index. Returns −1 when the grid is locked or empty,
 			// or when no cell with a picture contains the point.
-			if (this.MosaicCells.Count > 0 && !this.IsRegionLocked)
+			if (this.MosaicCells.Count > 0 && !this.NeedsGeneration)
 			{
 				for (int i = 0; i < this.RowCount; i++)
 				{
@@ -130,7 +130,7 @@ namespace Mosaic
 		private static int CellKey(int row, int column)
 		{
 			// Keys stay decodable by RowOf and ColumnOf only while column < MaxPixelCount. Every
-			// dictionary here (MosaicCells, ImageAnnotations, placed, CellVisibility) uses this
+			// dictionary here (MosaicCells, CellPalettes, placed, ListedCells) uses this
 			// key form.
 			return row * MosaicGrid.MaxPixelCount + column;
 		}
@@ -185,7 +185,7 @@ namespace Mosaic
 						double margin = this.ComputeCellMargin(width, height);
 						double inset = 0.0;
 						double opacity = 1.0;
-						if (this.MosaicCells.Count > 0 && !this.IsRegionLocked)
+						if (this.MosaicCells.Count > 0 && !this.NeedsGeneration)
 						{
 							Dictionary<string, List<int>> cellsByImage = new Dictionary<string, List<int>>();
 							for (int i = 0; i < this.RowCount; i++)
@@ -241,7 +241,7 @@ namespace Mosaic
 												{
 													tileRect = GeometryHelpers.InsetRect(bounds, inset, inset);
 													TransformGroup transformGroup = new TransformGroup();
-													if (tile.CenterMultiImage)
+													if (tile.IsMirrored)
 													{
 														// Flips the tile horizontally about its own
 														// rectangle: x maps to left + width − x.
@@ -270,13 +270,13 @@ namespace Mosaic
 														drawingContext.DrawRoundedRectangle(null, new Pen(Brushes.White, 2.5), tileRect, cornerRadius, cornerRadius);
 														drawingContext.DrawRoundedRectangle(null, new Pen(Brushes.Blue, 1.5), tileRect, cornerRadius, cornerRadius);
 													}
-													if (tile.PointsOfInterest != null)
+													if (tile.PaletteDistances != null)
 													{
-														ColorPalette target = this.ImageAnnotations[key];
+														ColorPalette target = this.CellPalettes[key];
 														// Tint strength grows with score component 0 and
-														// ColorZoomLevel and is capped at ThumbnailRatio.
+														// CellColorization and is capped at ThumbnailRatio.
 														// The tint colour is the cell's target colour.
-														double overlayAlpha = 4.0 * this.ColorZoomLevel * (tile.PointsOfInterest[0] / ScaleConstant);
+														double overlayAlpha = 4.0 * this.CellColorization * (tile.PaletteDistances[0] / ScaleConstant);
 														if (overlayAlpha > ThumbnailRatio)
 														{
 															overlayAlpha = ThumbnailRatio;
@@ -318,7 +318,7 @@ namespace Mosaic
 
 		public override string ExportArrangement()
 		{
-			if (this.IsRegionLocked)
+			if (this.NeedsGeneration)
 			{
 				return "//Please generate the mosaic before you export the picture arrangement.";
 			}
@@ -514,8 +514,8 @@ namespace Mosaic
 				}
 				else
 				{
-					ColorPalette lowerPalette = this.ImageInfos[sortedNames[lower]];
-					ColorPalette upperPalette = this.ImageInfos[sortedNames[upper]];
+					ColorPalette lowerPalette = this.ImagePalettes[sortedNames[lower]];
+					ColorPalette upperPalette = this.ImagePalettes[sortedNames[upper]];
 					if (Math.Abs(lowerPalette.Luminance() - luminance) < Math.Abs(upperPalette.Luminance() - luminance))
 					{
 						string lowerName = sortedNames[lower];
@@ -585,7 +585,7 @@ namespace Mosaic
 				};
 			}
 			// Using every picture at least once needs at least as many cells as pictures.
-			if (this.UseEdgeAlignment && positionCount < this.ImageNames.Count)
+			if (this.UseAllPictures && positionCount < this.ImageNames.Count)
 			{
 				return new Dictionary<string, string>
 				{
@@ -615,8 +615,8 @@ namespace Mosaic
 			// Progress bands: 5 to 20 edge passes, 20 to 30 cell colours, 30 to 40 tile pictures,
 			// 40 to 90 placement, 90 to 100 the use-all step.
 			worker.ReportProgress(5);
-			// Background analysis must come first. It rebuilds SelectedIndices and
-			// ImageAnnotations, which the placement loop reads.
+			// Background analysis must come first. It rebuilds FillOrder and
+			// CellPalettes, which the placement loop reads.
 			this.AnalyseBackgroundImage(worker);
 			GeometryHelpers.CollectGarbage();
 			GeometryHelpers.Log("analyseBackgroundImage done");
@@ -625,14 +625,14 @@ namespace Mosaic
 			GeometryHelpers.Log("analyseLibraryImages done");
 			Dictionary<int, string> placed = new Dictionary<int, string>(this.RowCount * this.ColumnCount);
 			List<string> sortedNames = base.GetSortedImageNames();
-			// Cells are filled in SelectedIndices order: edge cells from the strictest pass first,
+			// Cells are filled in FillOrder: edge cells from the strictest pass first,
 			// then outward rings. Earlier cells get first pick of pictures and restrict their
 			// later neighbours through placed.
-			foreach (int key in this.SelectedIndices)
+			foreach (int key in this.FillOrder)
 			{
 				int row = MosaicGrid.RowOf(key);
 				int column = MosaicGrid.ColumnOf(key);
-				ColorPalette target = this.ImageAnnotations[key];
+				ColorPalette target = this.CellPalettes[key];
 				List<string> candidates = this.FindCandidates(sortedNames, target.Luminance(), placed, row, column, spacing);
 				List<string> bestCandidates = new List<string>();
 				HashSet<int> taken = new HashSet<int>();
@@ -646,7 +646,7 @@ namespace Mosaic
 					{
 						if (!taken.Contains(i) && this.IsUniqueNeighbour(candidates[i], row, column, placed, spacing))
 						{
-							ColorPalette palette = this.ImageInfos[candidates[i]];
+							ColorPalette palette = this.ImagePalettes[candidates[i]];
 							double distance = palette.DistanceTo(target);
 							if (distance < bestDistance)
 							{
@@ -663,7 +663,7 @@ namespace Mosaic
 					taken.Add(bestIndex);
 					bestCandidates.Add(candidates[bestIndex]);
 				}
-				double[] bestScores = target.ComponentDistances(this.ImageInfos[bestCandidates[0]]);
+				double[] bestScores = target.ComponentDistances(this.ImagePalettes[bestCandidates[0]]);
 				string bestName = bestCandidates[0];
 				bool mirrored = false;
 				// A later candidate, or its mirrored variant, replaces the current best only if it
@@ -675,13 +675,13 @@ namespace Mosaic
 				int bestRampWins = 6;
 				foreach (string candidate in bestCandidates)
 				{
-					// With AutoCenter the permuted palette is also tried. Choosing it sets
-					// CenterMultiImage, which DrawTiles renders flipped horizontally and
+					// With AllowCellMirroring the permuted palette is also tried. Choosing it sets
+					// IsMirrored, which DrawTiles renders flipped horizontally and
 					// RefreshCellScore permutes again.
-					int variants = (!this.AutoCenter) ? 1 : 2;
+					int variants = (!this.AllowCellMirroring) ? 1 : 2;
 					for (int j = 0; j < variants; j++)
 					{
-						ColorPalette palette = this.ImageInfos[candidate];
+						ColorPalette palette = this.ImagePalettes[candidate];
 						if (j == 1)
 						{
 							palette = palette.Permuted();
@@ -721,18 +721,18 @@ namespace Mosaic
 				}
 				this.MosaicCells[key] = new ExtendedPageSettings(bestName)
 				{
-					PointsOfInterest = bestScores,
-					CenterMultiImage = mirrored
+					PaletteDistances = bestScores,
+					IsMirrored = mirrored
 				};
 				// placed must be updated before the next cell so the duplicate-spacing window sees
 				// this choice.
 				placed[key] = bestName;
 				worker.ReportProgress((int)Math.Floor(40.0 + 50.0 * ((double)this.MosaicCells.Count * 1.0 / (double)(this.RowCount * this.ColumnCount))));
 			}
-			if (this.UseEdgeAlignment)
+			if (this.UseAllPictures)
 			{
 				HashSet<string> usedNames = new HashSet<string>();
-				foreach (int usedKey in this.SelectedIndices)
+				foreach (int usedKey in this.FillOrder)
 				{
 					usedNames.Add(placed[usedKey]);
 				}
@@ -757,10 +757,10 @@ namespace Mosaic
 				{
 					Dictionary<string, int> useCounts = new Dictionary<string, int>();
 					// duplicateKeys lists every cell whose picture already appeared earlier in
-					// SelectedIndices order. The first use of each picture is never listed, so
+					// FillOrder. The first use of each picture is never listed, so
 					// overwriting these cells cannot leave a used picture unused.
 					List<int> duplicateKeys = new List<int>();
-					foreach (int cellKey in this.SelectedIndices)
+					foreach (int cellKey in this.FillOrder)
 					{
 						string placedName = placed[cellKey];
 						if (useCounts.ContainsKey(placedName))
@@ -782,7 +782,7 @@ namespace Mosaic
 						HashSet<int> replacedKeys = new HashSet<int>();
 						foreach (string unusedName in unusedNames)
 						{
-							ColorPalette source = this.ImageInfos[unusedName];
+							ColorPalette source = this.ImagePalettes[unusedName];
 							List<int> candidateKeys = new List<int>();
 							HashSet<int> takenIndices = new HashSet<int>();
 							// Up to six duplicate cells closest in colour to this picture, each
@@ -797,7 +797,7 @@ namespace Mosaic
 									int candidateKey = duplicateKeys[m];
 									if (!takenIndices.Contains(m) && !replacedKeys.Contains(candidateKey))
 									{
-										ColorPalette cellPalette = this.ImageAnnotations[candidateKey];
+										ColorPalette cellPalette = this.CellPalettes[candidateKey];
 										double distance = source.DistanceTo(cellPalette);
 										if (distance < bestDistance)
 										{
@@ -814,7 +814,7 @@ namespace Mosaic
 								takenIndices.Add(bestIndex);
 								candidateKeys.Add(duplicateKeys[bestIndex]);
 							}
-							double[] bestScores = source.ComponentDistances(this.ImageAnnotations[candidateKeys[0]]);
+							double[] bestScores = source.ComponentDistances(this.CellPalettes[candidateKeys[0]]);
 							int keyToBeReplaced = candidateKeys[0];
 							bool mirrored = false;
 							int bestQuadrantWins = 2;
@@ -823,10 +823,10 @@ namespace Mosaic
 							int usedCandidateIndex = 0;
 							foreach (int candidateKey in candidateKeys)
 							{
-								int variants = (!this.AutoCenter) ? 1 : 2;
+								int variants = (!this.AllowCellMirroring) ? 1 : 2;
 								for (int n = 0; n < variants; n++)
 								{
-									ColorPalette cellPalette = this.ImageAnnotations[candidateKey];
+									ColorPalette cellPalette = this.CellPalettes[candidateKey];
 									if (n == 1)
 									{
 										cellPalette = cellPalette.Permuted();
@@ -879,8 +879,8 @@ namespace Mosaic
 							}));
 							this.MosaicCells[keyToBeReplaced] = new ExtendedPageSettings(unusedName)
 							{
-								PointsOfInterest = bestScores,
-								CenterMultiImage = mirrored
+								PaletteDistances = bestScores,
+								IsMirrored = mirrored
 							};
 							placed[keyToBeReplaced] = unusedName;
 							replacedKeys.Add(keyToBeReplaced);
@@ -891,7 +891,7 @@ namespace Mosaic
 				}
 			}
 			HashSet<string> finalUsedNames = new HashSet<string>();
-			foreach (int finalKey in this.SelectedIndices)
+			foreach (int finalKey in this.FillOrder)
 			{
 				finalUsedNames.Add(placed[finalKey]);
 			}
@@ -917,14 +917,14 @@ namespace Mosaic
 
 		private void AnalyseBackgroundImage(BackgroundWorker worker)
 		{
-			this.SelectedIndices = new List<int>(this.RowCount * this.ColumnCount);
-			this.CellVisibility = new Dictionary<int, bool>(this.RowCount * this.ColumnCount);
+			this.FillOrder = new List<int>(this.RowCount * this.ColumnCount);
+			this.ListedCells = new Dictionary<int, bool>(this.RowCount * this.ColumnCount);
 			RenderTargetBitmap bitmap = this.RenderToBitmap(1000);
 			if (this.AllowEditing)
 			{
 				// Six Canny passes with upper thresholds 240, 200, 160, 120, 80 and 40, and each
 				// lower threshold 5 below. A cell is listed in the first pass that finds an edge
-				// pixel in it, so SelectedIndices runs from strongest edges to weakest.
+				// pixel in it, so FillOrder runs from strongest edges to weakest.
 				int passes = 6;
 				for (int pass = 0; pass < passes; pass++)
 				{
@@ -936,9 +936,9 @@ namespace Mosaic
 						for (int column = 0; column < this.ColumnCount; column++)
 						{
 							int key = MosaicGrid.CellKey(row, column);
-							// CellVisibility acts as the set of cells already listed, so no cell
+							// ListedCells acts as the set of cells already listed, so no cell
 							// is added twice.
-							if (!this.CellVisibility.ContainsKey(key))
+							if (!this.ListedCells.ContainsKey(key))
 							{
 								double cellHeight = (double)detector.ImageHeight * 1.0 / (double)this.RowCount;
 								double cellWidth = this.AspectRatio * cellHeight;
@@ -964,8 +964,8 @@ namespace Mosaic
 								}
 								if (hasEdge)
 								{
-									this.CellVisibility[key] = true;
-									this.SelectedIndices.Add(key);
+									this.ListedCells[key] = true;
+									this.FillOrder.Add(key);
 								}
 							}
 						}
@@ -973,78 +973,78 @@ namespace Mosaic
 					worker.ReportProgress((int)Math.Floor(5.0 + 15.0 * ((double)pass * 1.0 / (double)passes)));
 				}
 			}
-			GeometryHelpers.Log("cells alloted as per edge detection: " + this.SelectedIndices.Count);
+			GeometryHelpers.Log("cells alloted as per edge detection: " + this.FillOrder.Count);
 			// With no edges found, growth starts from the centre cell so the ring expansion below
 			// has a seed.
-			if (this.SelectedIndices.Count <= 0)
+			if (this.FillOrder.Count <= 0)
 			{
 				int centerKey = MosaicGrid.CellKey(this.RowCount / 2, this.ColumnCount / 2);
-				this.CellVisibility[centerKey] = true;
-				this.SelectedIndices.Add(centerKey);
+				this.ListedCells[centerKey] = true;
+				this.FillOrder.Add(centerKey);
 			}
 			// Each round adds every unlisted 8-neighbour of the listed cells. A grid is connected,
 			// so every round adds cells until all are listed, and later rings lie farther from the
 			// seeds.
-			while (this.SelectedIndices.Count < this.RowCount * this.ColumnCount)
+			while (this.FillOrder.Count < this.RowCount * this.ColumnCount)
 			{
 				HashSet<int> neighbours = new HashSet<int>();
-				foreach (int cellKey in this.SelectedIndices)
+				foreach (int cellKey in this.FillOrder)
 				{
 					int row = MosaicGrid.RowOf(cellKey);
 					int column = MosaicGrid.ColumnOf(cellKey);
 					int neighbourRow = row - 1;
 					int neighbourColumn = column - 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row - 1;
 					neighbourColumn = column;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row - 1;
 					neighbourColumn = column + 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row;
 					neighbourColumn = column - 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row;
 					neighbourColumn = column + 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row + 1;
 					neighbourColumn = column - 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row + 1;
 					neighbourColumn = column;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 					neighbourRow = row + 1;
 					neighbourColumn = column + 1;
-					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.CellVisibility.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
+					if (this.IsInBounds(neighbourRow, neighbourColumn) && !this.ListedCells.ContainsKey(MosaicGrid.CellKey(neighbourRow, neighbourColumn)))
 					{
 						neighbours.Add(MosaicGrid.CellKey(neighbourRow, neighbourColumn));
 					}
 				}
 				foreach (int newKey in neighbours)
 				{
-					this.CellVisibility[newKey] = true;
-					this.SelectedIndices.Add(newKey);
+					this.ListedCells[newKey] = true;
+					this.FillOrder.Add(newKey);
 				}
 			}
 			byte[] pixels = GeometryHelpers.GetPixelBytes(bitmap);
@@ -1059,13 +1059,13 @@ namespace Mosaic
 					int key = MosaicGrid.CellKey(row, column);
 					if (palette != null)
 					{
-						this.ImageAnnotations[key] = palette;
+						this.CellPalettes[key] = palette;
 					}
-					else if (this.ImageAnnotations.ContainsKey(key))
+					else if (this.CellPalettes.ContainsKey(key))
 					{
-						this.ImageAnnotations.Remove(key);
+						this.CellPalettes.Remove(key);
 					}
-					worker.ReportProgress((int)Math.Floor(20.0 + 10.0 * ((double)this.ImageAnnotations.Count * 1.0 / (double)(this.RowCount * this.ColumnCount))));
+					worker.ReportProgress((int)Math.Floor(20.0 + 10.0 * ((double)this.CellPalettes.Count * 1.0 / (double)(this.RowCount * this.ColumnCount))));
 				}
 			}
 		}
@@ -1074,11 +1074,11 @@ namespace Mosaic
 		{
 			// Rebuilt on every generate, so new crops and pictures take effect here. A name listed
 			// twice is analysed once.
-			this.ImageInfos = new Dictionary<string, ColorPalette>();
+			this.ImagePalettes = new Dictionary<string, ColorPalette>();
 			for (int i = 0; i < this.ImageNames.Count; i++)
 			{
 				string imageName = (string)this.ImageNames[i];
-				if (!this.ImageInfos.ContainsKey(imageName))
+				if (!this.ImagePalettes.ContainsKey(imageName))
 				{
 					BitmapImage bitmapImage = this.GetImage(imageName, false, -1);
 					RenderTargetBitmap renderTargetBitmap = GeometryHelpers.ToRenderTargetBitmap(bitmapImage);
@@ -1093,7 +1093,7 @@ namespace Mosaic
 					ColorPalette palette = this.ComputeColorPalette(pixels, 0, 0, 0, 0, this.AspectRatio, true, renderTargetBitmap.PixelWidth, renderTargetBitmap.PixelHeight, crop);
 					if (palette != null)
 					{
-						this.ImageInfos[imageName] = palette;
+						this.ImagePalettes[imageName] = palette;
 					}
 				}
 				worker.ReportProgress((int)Math.Floor(30.0 + 10.0 * ((double)i * 1.0 / (double)this.ImageNames.Count)));
@@ -1552,28 +1552,28 @@ namespace Mosaic
 		{
 			// Does nothing unless both palettes exist for this cell. Mirrored tiles are scored
 			// with the permuted palette, as in GenerateMosaic.
-			if (this.MosaicCells != null && this.MosaicCells.Count > 0 && this.MosaicCells.ContainsKey(key) && this.ImageInfos != null && this.ImageInfos.Count > 0 && this.ImageAnnotations != null && this.ImageAnnotations.Count > 0)
+			if (this.MosaicCells != null && this.MosaicCells.Count > 0 && this.MosaicCells.ContainsKey(key) && this.ImagePalettes != null && this.ImagePalettes.Count > 0 && this.CellPalettes != null && this.CellPalettes.Count > 0)
 			{
 				ExtendedPageSettings cell = (ExtendedPageSettings)this.MosaicCells[key];
 				if (cell != null && !cell.HasNoPath())
 				{
 					ColorPalette cellPalette = null;
-					if (this.ImageAnnotations.ContainsKey(key))
+					if (this.CellPalettes.ContainsKey(key))
 					{
-						cellPalette = this.ImageAnnotations[key];
+						cellPalette = this.CellPalettes[key];
 					}
 					ColorPalette imagePalette = null;
-					if (this.ImageInfos.ContainsKey(cell.PagePath))
+					if (this.ImagePalettes.ContainsKey(cell.PagePath))
 					{
-						imagePalette = this.ImageInfos[cell.PagePath];
+						imagePalette = this.ImagePalettes[cell.PagePath];
 					}
-					if (cell.CenterMultiImage && imagePalette != null)
+					if (cell.IsMirrored && imagePalette != null)
 					{
 						imagePalette = imagePalette.Permuted();
 					}
 					if (cellPalette != null && imagePalette != null)
 					{
-						cell.PointsOfInterest = cellPalette.ComponentDistances(imagePalette);
+						cell.PaletteDistances = cellPalette.ComponentDistances(imagePalette);
 					}
 				}
 			}
@@ -1604,7 +1604,7 @@ namespace Mosaic
 			}
 		}
 
-		public override void SetTileStyle(double value, ImageCropRegion crop)
+		public override void SetSelectedTileCrop(double value, ImageCropRegion crop)
 		{
 			if (this.SelectedCellIndex >= 0)
 			{

@@ -10,21 +10,21 @@ namespace Mosaic
   {
     public string PagePath;
     public ImageCropRegion CropRegion;
-    public bool CenterMultiImage;
-    public double[] PointsOfInterest;
+    public bool IsMirrored;
+    public double[] PaletteDistances;
 
     public PageSettings()
     {
       this.PagePath = null;
       this.CropRegion = null;
-      this.CenterMultiImage = false;
+      this.IsMirrored = false;
     }
 
     public PageSettings(string pagePath)
     {
       this.PagePath = pagePath;
       this.CropRegion = null;
-      this.CenterMultiImage = false;
+      this.IsMirrored = false;
     }
 
     public Dictionary<object, object> ToDictionary()
@@ -46,12 +46,12 @@ namespace Mosaic
         dictionary.Add("panz", GeometryHelpers.CropRegionToDictionary(this.CropRegion));
       else
         dictionary.Remove("panz");
-      dictionary.Add("cepmi", this.CenterMultiImage);
-      if (this.PointsOfInterest != null)
+      dictionary.Add("cepmi", this.IsMirrored);
+      if (this.PaletteDistances != null)
       {
         ArrayList arrayList = new ArrayList();
-        for (int index = 0; index < this.PointsOfInterest.Length; ++index)
-          arrayList.Add(this.PointsOfInterest[index]);
+        for (int index = 0; index < this.PaletteDistances.Length; ++index)
+          arrayList.Add(this.PaletteDistances[index]);
         dictionary.Add("cepoirdwc", arrayList);
       }
       dictionary.Add("psipk", "psipkv");
@@ -72,26 +72,26 @@ namespace Mosaic
       else
         this.CropRegion = null;
       if (dictionary.ContainsKey("cepmi"))
-        this.CenterMultiImage = (bool) dictionary["cepmi"];
+        this.IsMirrored = (bool) dictionary["cepmi"];
       else
-        this.CenterMultiImage = false;
+        this.IsMirrored = false;
       if (dictionary.ContainsKey("cepoirdwc"))
       {
         Newtonsoft.Json.Linq.JArray jarray = (Newtonsoft.Json.Linq.JArray) dictionary["cepoirdwc"];
         if (jarray != null)
         {
           // The saved array may hold at most 14 values, and unfilled slots stay 0.
-          this.PointsOfInterest = new double[14];
+          this.PaletteDistances = new double[14];
           int index = 0;
           foreach (Newtonsoft.Json.Linq.JValue jvalue in jarray)
           {
-            this.PointsOfInterest[index] = jvalue.ToObject<double>();
+            this.PaletteDistances[index] = jvalue.ToObject<double>();
             ++index;
           }
         }
       }
       else
-        this.PointsOfInterest = null;
+        this.PaletteDistances = null;
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ namespace Mosaic
 {
     /// <summary>
     /// The direction of a rotated caption's resize handle: horizontal, vertical, and the two
-    /// diagonals (see CaptionSettings.GetQuadrant).
+    /// diagonals (see CaptionSettings.GetResizeDirection).
     /// </summary>
     public enum ResizeDirection
     {

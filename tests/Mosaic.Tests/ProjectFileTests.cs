@@ -17,8 +17,8 @@ namespace Mosaic.Tests
         {
             ExtendedPageSettings tile = new ExtendedPageSettings("C:\\pictures\\tile.jpg");
             tile.CropRegion = new ImageCropRegion(0.25, 0.75, 0.5);
-            tile.CenterMultiImage = true;
-            tile.PointsOfInterest = new double[] { 1.5, 2.5 };
+            tile.IsMirrored = true;
+            tile.PaletteDistances = new double[] { 1.5, 2.5 };
 
             ExtendedPageSettings loaded = new ExtendedPageSettings();
             loaded.ReadFromDictionary(ThroughJson(tile.ToDictionary()));
@@ -27,8 +27,8 @@ namespace Mosaic.Tests
             Assert.Equal(0.25, loaded.CropRegion.CenterX);
             Assert.Equal(0.75, loaded.CropRegion.CenterY);
             Assert.Equal(0.5, loaded.CropRegion.Scale);
-            Assert.True(loaded.CenterMultiImage);
-            Assert.Equal(new double[] { 1.5, 2.5 }, loaded.PointsOfInterest.Take(2));
+            Assert.True(loaded.IsMirrored);
+            Assert.Equal(new double[] { 1.5, 2.5 }, loaded.PaletteDistances.Take(2));
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Mosaic.Tests
             loaded.ReadFromDictionary(ThroughJson(new ExtendedPageSettings().ToDictionary()));
             Assert.True(loaded.HasNoPath());
             Assert.Null(loaded.CropRegion);
-            Assert.Null(loaded.PointsOfInterest);
+            Assert.Null(loaded.PaletteDistances);
         }
     }
 }
