@@ -6,16 +6,16 @@ namespace Mosaic
 {
     class Coordinate
     {
-        public int X;
-        public int Y;
+        public int Row;
+        public int Column;
 
         /// <summary>
-        /// X and Y are stored as given, without range checks.
+        /// Row and Column are stored as given, without range checks.
         /// </summary>
         public Coordinate(int row, int column)
         {
-            this.X = row;
-            this.Y = column;
+            this.Row = row;
+            this.Column = column;
         }
     }
 }

@@ -1507,11 +1507,11 @@ namespace Mosaic
                     }
                     foreach (Coordinate coordinate in adjacent)
                     {
-                        if (this.IsPosition(coordinate.X, coordinate.Y))
+                        if (this.IsPosition(coordinate.Row, coordinate.Column))
                         {
-                            if (!this.ListedCells.ContainsKey(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y)))
+                            if (!this.ListedCells.ContainsKey(MosaicGenerator.ToCellKey(coordinate.Row, coordinate.Column)))
                             {
-                                neighbours.Add(MosaicGenerator.ToCellKey(coordinate.X, coordinate.Y));
+                                neighbours.Add(MosaicGenerator.ToCellKey(coordinate.Row, coordinate.Column));
                             }
                         }
                     }
