@@ -50,7 +50,7 @@ namespace App.Imaging
 
 
         /// <summary>
-        /// Mode 0 leaves CreatedTicks no greater than DownloadedSize, and mode 1 leaves it no
+        /// Mode 0 leaves MosaicHeight no greater than MosaicWidth, and mode 1 leaves it no
         /// smaller. Other values only reload the view settings.
         /// </summary>
         public virtual void SetRangeMode(int mode)
@@ -58,20 +58,20 @@ namespace App.Imaging
             LoadViewSettings();
             if (mode == 0)
             {
-                if (CreatedTicks > DownloadedSize)
+                if (MosaicHeight > MosaicWidth)
                 {
-                    long temp = CreatedTicks;
-                    CreatedTicks = DownloadedSize;
-                    DownloadedSize = temp;
+                    long temp = MosaicHeight;
+                    MosaicHeight = MosaicWidth;
+                    MosaicWidth = temp;
                 }
             }
             else if (mode == 1)
             {
-                if (CreatedTicks < DownloadedSize)
+                if (MosaicHeight < MosaicWidth)
                 {
-                    long temp = CreatedTicks;
-                    CreatedTicks = DownloadedSize;
-                    DownloadedSize = temp;
+                    long temp = MosaicHeight;
+                    MosaicHeight = MosaicWidth;
+                    MosaicWidth = temp;
                 }
             }
         }
@@ -83,18 +83,18 @@ namespace App.Imaging
             // Percent tiers are copied as they are, with no reordering.
             if (tier.isPercent)
             {
-                DownloadedSize = tier.MinAmount;
-                CreatedTicks = tier.MaxAmount;
+                MosaicWidth = tier.MinAmount;
+                MosaicHeight = tier.MaxAmount;
             }
-            else if (CreatedTicks > DownloadedSize)
+            else if (MosaicHeight > MosaicWidth)
             {
-                CreatedTicks = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
-                DownloadedSize = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
+                MosaicHeight = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
+                MosaicWidth = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
             }
             else
             {
-                CreatedTicks = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
-                DownloadedSize = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
+                MosaicHeight = tier.MaxAmount > tier.MinAmount ? tier.MinAmount : tier.MaxAmount;
+                MosaicWidth = tier.MaxAmount > tier.MinAmount ? tier.MaxAmount : tier.MinAmount;
             }
             // Generation is taken from the tier whichever branch ran.
             Generation = tier.quantity;
@@ -344,8 +344,8 @@ namespace App.Imaging
             RenderItem item = GetCurrentItem();
             if (item != null)
             {
-                // DownloadedSize is passed as both the first and second argument.
-                item.SetRange(DownloadedSize, DownloadedSize, CreatedTicks);
+                // MosaicWidth is passed as both the first and second argument.
+                item.SetRange(MosaicWidth, MosaicWidth, MosaicHeight);
             }
         }
     }

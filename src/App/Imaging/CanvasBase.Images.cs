@@ -16,8 +16,8 @@ namespace App.Imaging
         /// Loaded bitmaps, keyed by their path.
         /// </summary>
         public Dictionary<string, BitmapImage> ImageCache;
-        public long CreatedTicks;
-        public long DownloadedSize;
+        public long MosaicHeight;
+        public long MosaicWidth;
         public long Generation;
         public string ImagePath;
         public BitmapImage CurrentImage;
@@ -44,9 +44,9 @@ namespace App.Imaging
             Dictionary<string, object> outputLayers = new Dictionary<string, object>();
             outputLayers.Add(PackedStringReader.ReadString(14115), PackedStringReader.ReadString(14115));
 
-            // DownloadedSize and CreatedTicks are divided as doubles, so a zero CreatedTicks gives
+            // MosaicWidth and MosaicHeight are divided as doubles, so a zero MosaicHeight gives
             // infinity or NaN rather than throwing.
-            cropWindow.SetImage(CurrentImage, (double)DownloadedSize / (double)CreatedTicks, Fit, PackedDataReader.ReadInt32(12432) != 0, (StatusCode)PackedDataReader.ReadInt32(12436), outputLayers);
+            cropWindow.SetImage(CurrentImage, (double)MosaicWidth / (double)MosaicHeight, Fit, PackedDataReader.ReadInt32(12432) != 0, (StatusCode)PackedDataReader.ReadInt32(12436), outputLayers);
         }
 
         /// <summary>
@@ -250,11 +250,11 @@ namespace App.Imaging
             CurrentImage = source.CurrentImage;
             Fit = source.Fit;
             Mode = source.Mode;
-            CreatedTicks = source.CreatedTicks;
-            DownloadedSize = source.DownloadedSize;
+            MosaicHeight = source.MosaicHeight;
+            MosaicWidth = source.MosaicWidth;
             Generation = source.Generation;
             Items = source.Items;
-            Level = source.Level;
+            CellSpacing = source.CellSpacing;
             Scale = source.Scale;
             IsSnapEnabled = source.IsSnapEnabled;
             IsCached = source.IsCached;

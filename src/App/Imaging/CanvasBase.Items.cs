@@ -37,7 +37,7 @@ namespace App.Imaging {
 				return;
 			for (int i = PackedDataReader.ReadInt32(13384); i < Items.Count; i += PackedDataReader.ReadInt32(13628)) {
 				var element = (RenderItem)Items[i];
-				Rect bbox = element.CalculateBoundingBox(tvWidth, DownloadedSize, CreatedTicks, isMacro);
+				Rect bbox = element.CalculateBoundingBox(tvWidth, MosaicWidth, MosaicHeight, isMacro);
 				TransformGroup transformGroup = element.CreateTransformGroup(tvWidth, tvHeight);
 				// Grows or shrinks the text bounds by an amount proportional to Width + Height, so
 				// the background margin scales with the item's size.
@@ -57,7 +57,7 @@ namespace App.Imaging {
 						// with the text.
 						textContext.PushTransform(transformGroup);
 						backgroundContext.PushTransform(transformGroup);
-						FormattedText ft = element.BuildFormattedText(tvWidth, DownloadedSize, CreatedTicks);
+						FormattedText ft = element.BuildFormattedText(tvWidth, MosaicWidth, MosaicHeight);
 						textContext.DrawText(ft, new Point(bbox.X, bbox.Y));
 						backgroundContext.DrawRectangle(new SolidColorBrush(element.BackgroundColor), null, clipRect);
 

@@ -173,17 +173,17 @@ namespace App.Imaging
         public RenderTargetBitmap RenderThumbnail(int desiredHeight)
         {
             int grabWidth, grabHeight;
-            if (DownloadedSize > CreatedTicks)
+            if (MosaicWidth > MosaicHeight)
             {
                 grabWidth = desiredHeight;
                 // A very thin source can truncate this side to 0, and RenderTargetBitmap does not
                 // accept a zero size.
-                grabHeight = (int)(grabWidth * ((double)CreatedTicks / (double)DownloadedSize));
+                grabHeight = (int)(grabWidth * ((double)MosaicHeight / (double)MosaicWidth));
             }
             else
             {
                 grabHeight = desiredHeight;
-                grabWidth = (int)(grabHeight * ((double)DownloadedSize / (double)CreatedTicks));
+                grabWidth = (int)(grabHeight * ((double)MosaicWidth / (double)MosaicHeight));
             }
 
             var drawingVisual = new DrawingVisual();

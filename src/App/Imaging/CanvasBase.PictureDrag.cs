@@ -17,7 +17,7 @@ namespace App.Imaging {
             this.CursorKind = (SequenceStep)PackedDataReader.ReadInt32(13064);
             if (this.CurrentIndex >= PackedDataReader.ReadInt32(13068)) {
                 RenderItem element = (RenderItem)this.Items[this.CurrentIndex];
-                this.CursorKind = element.HitTest(position, scaleX, scaleY, this.DownloadedSize, this.CreatedTicks);
+                this.CursorKind = element.HitTest(position, scaleX, scaleY, this.MosaicWidth, this.MosaicHeight);
                 // A hit on one of the selected picture's handles swaps the cursor to match that
                 // handle.
                 if (this.CursorKind != (SequenceStep)PackedDataReader.ReadInt32(13072)) {

@@ -15,8 +15,8 @@ namespace App.Imaging {
             }
             data["s"] = Alignment;
             data["f"] = Layers;
-            data["r"] = CreatedTicks;
-            data["t"] = DownloadedSize;
+            data["r"] = MosaicHeight;
+            data["t"] = MosaicWidth;
             data["z"] = Generation;
             if (Fit != null) {
                 data["v"] = DrawingHelper.Point3DToMap(Fit);

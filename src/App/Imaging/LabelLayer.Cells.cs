@@ -31,7 +31,7 @@ namespace App.Imaging
 
         private bool IsCellActive(int x, int y)
         {
-            if (x < PackedDataReader.ReadInt32(8896) || x >= StartFrame || y < PackedDataReader.ReadInt32(8900) || y >= EndFrame)
+            if (x < PackedDataReader.ReadInt32(8896) || x >= RowCount || y < PackedDataReader.ReadInt32(8900) || y >= ColumnCount)
                 return PackedDataReader.ReadInt32(8904) != 0;
 
             // Tile type 0 and three other stored types share the parity rule. One more type has a
@@ -68,9 +68,9 @@ namespace App.Imaging
             if (IsCellActive(x, y))
                 return PackedDataReader.ReadInt32(8960) != 0;
 
-            // These bounds are StartFrame and EndFrame plus stored offsets, so the range can
+            // These bounds are RowCount and ColumnCount plus stored offsets, so the range can
             // differ from the one IsCellActive accepts.
-            if (x < PackedDataReader.ReadInt32(8964) || x >= StartFrame + PackedDataReader.ReadInt32(8968) || y < PackedDataReader.ReadInt32(8972) || y >= EndFrame + PackedDataReader.ReadInt32(8976))
+            if (x < PackedDataReader.ReadInt32(8964) || x >= RowCount + PackedDataReader.ReadInt32(8968) || y < PackedDataReader.ReadInt32(8972) || y >= ColumnCount + PackedDataReader.ReadInt32(8976))
                 return PackedDataReader.ReadInt32(8980) != 0;
 
             bool visible = PackedDataReader.ReadInt32(8984) != 0;
@@ -83,14 +83,14 @@ namespace App.Imaging
                 {
                     // Cells on or inside the frame edge return here before any arc geometry is
                     // built.
-                    if (x >= PackedDataReader.ReadInt32(9028) && x <= StartFrame && y >= PackedDataReader.ReadInt32(9032) && y < EndFrame ||
-                        y >= PackedDataReader.ReadInt32(9036) && y <= EndFrame && x >= PackedDataReader.ReadInt32(9040) && x < StartFrame)
+                    if (x >= PackedDataReader.ReadInt32(9028) && x <= RowCount && y >= PackedDataReader.ReadInt32(9032) && y < ColumnCount ||
+                        y >= PackedDataReader.ReadInt32(9036) && y <= ColumnCount && x >= PackedDataReader.ReadInt32(9040) && x < RowCount)
                     {
                         return PackedDataReader.ReadInt32(9044) != 0;
                     }
-                    double length = Compute(DownloadedSize, CreatedTicks);
-                    Rect shape = ShapeBuilder.GetArcBounds(length, DownloadedSize, CreatedTicks, StartFrame, EndFrame, x, y, Alignment2);
-                    shape.Intersect(new Rect(PackedDataReader.ReadDouble(9048), PackedDataReader.ReadDouble(9056), DownloadedSize, CreatedTicks));
+                    double length = Compute(MosaicWidth, MosaicHeight);
+                    Rect shape = ShapeBuilder.GetArcBounds(length, MosaicWidth, MosaicHeight, RowCount, ColumnCount, x, y, Alignment2);
+                    shape.Intersect(new Rect(PackedDataReader.ReadDouble(9048), PackedDataReader.ReadDouble(9056), MosaicWidth, MosaicHeight));
                     // Intersect changes shape in place, because Rect is a struct. When there is no
                     // overlap, shape becomes Rect.Empty, whose infinite sides would pass the area
                     // test.
@@ -128,9 +128,9 @@ namespace App.Imaging
             {
                 if (!IsInitialized)
                 {
-                    for (int i = PackedDataReader.ReadInt32(9108); i <= StartFrame + PackedDataReader.ReadInt32(9128); i += PackedDataReader.ReadInt32(9124))
+                    for (int i = PackedDataReader.ReadInt32(9108); i <= RowCount + PackedDataReader.ReadInt32(9128); i += PackedDataReader.ReadInt32(9124))
                     {
-                        for (int j = PackedDataReader.ReadInt32(9112); j <= EndFrame + PackedDataReader.ReadInt32(9120); j += PackedDataReader.ReadInt32(9116))
+                        for (int j = PackedDataReader.ReadInt32(9112); j <= ColumnCount + PackedDataReader.ReadInt32(9120); j += PackedDataReader.ReadInt32(9116))
                         {
                             if (IsCellVisible(i, j))
                             {
@@ -147,7 +147,7 @@ namespace App.Imaging
                                     {
                                         if (!element.HasValidName())
                                         {
-                                            Geometry geometry = ShapeBuilder.CreateArcGeometry(triangleLength, inset, size, length, width, height, StartFrame, EndFrame, i, j, Alignment2);
+                                            Geometry geometry = ShapeBuilder.CreateArcGeometry(triangleLength, inset, size, length, width, height, RowCount, ColumnCount, i, j, Alignment2);
                                             if (geometry.FillContains(point))
                                             {
                                                 // Cells are scanned i first, then j, so where
@@ -243,13 +243,13 @@ namespace App.Imaging
                     System.Windows.Media.Color color = DrawingHelper.InvertColor(BackgroundColor);
                     Pen brush = new Pen(new SolidColorBrush(color), PackedDataReader.ReadDouble(9176));
 
-                    for (int i = PackedDataReader.ReadInt32(9184); i <= StartFrame + PackedDataReader.ReadInt32(9204); i += PackedDataReader.ReadInt32(9200))
+                    for (int i = PackedDataReader.ReadInt32(9184); i <= RowCount + PackedDataReader.ReadInt32(9204); i += PackedDataReader.ReadInt32(9200))
                     {
-                        for (int j = PackedDataReader.ReadInt32(9188); j <= EndFrame + PackedDataReader.ReadInt32(9196); j += PackedDataReader.ReadInt32(9192))
+                        for (int j = PackedDataReader.ReadInt32(9188); j <= ColumnCount + PackedDataReader.ReadInt32(9196); j += PackedDataReader.ReadInt32(9192))
                         {
                             if (IsCellVisible(i, j))
                             {
-                                Geometry geometry = ShapeBuilder.CreateCurveGeometry(length, width, height, StartFrame, EndFrame, i, j, Alignment2);
+                                Geometry geometry = ShapeBuilder.CreateCurveGeometry(length, width, height, RowCount, ColumnCount, i, j, Alignment2);
                                 // A null brush draws outlines only, with no fill.
                                 drawingContext.DrawGeometry(null, brush, geometry);
                             }

@@ -86,7 +86,7 @@ namespace App.Imaging
             RenderThumbnails(worker);
             DrawingHelper.EnsureLoaded();
             DrawingHelper.LogMessage("\n");
-            var frameNames = new Dictionary<int, string>(StartFrame*EndFrame);
+            var frameNames = new Dictionary<int, string>(RowCount*ColumnCount);
             var shapeNames = GetShapeNames();
             foreach (var id in RemovedIds)
             {

@@ -29,9 +29,9 @@ double computed = Compute ( zoom , cellSize ) ;
 if ( ElementsById . Count > PackedDataReader . ReadInt32 ( 9232 ) && ! IsInitialized )
 {
 Dictionary<string , List<int> > cellsByName = new Dictionary<string , List<int> > ( ) ;
-for ( int column = PackedDataReader . ReadInt32 ( 9236 ) ; column <= StartFrame + PackedDataReader . ReadInt32 ( 9256 ) ; column += PackedDataReader . ReadInt32 ( 9252 ) )
+for ( int column = PackedDataReader . ReadInt32 ( 9236 ) ; column <= RowCount + PackedDataReader . ReadInt32 ( 9256 ) ; column += PackedDataReader . ReadInt32 ( 9252 ) )
 {
-for ( int row = PackedDataReader . ReadInt32 ( 9240 ) ; row <= EndFrame + PackedDataReader . ReadInt32 ( 9248 ) ; row += PackedDataReader . ReadInt32 ( 9244 ) )
+for ( int row = PackedDataReader . ReadInt32 ( 9240 ) ; row <= ColumnCount + PackedDataReader . ReadInt32 ( 9248 ) ; row += PackedDataReader . ReadInt32 ( 9244 ) )
 {
 if ( IsCellVisible ( column , row ) )
 {
@@ -74,14 +74,14 @@ worker . ReportProgress ( ( int ) ( progressStart + progressRange * ( PackedData
 int halfIndex = ToHalfIndex ( cell ) ;
 int parityOffset = ToParityOffset ( cell ) ;
 ShapeBuilder shape = ( ShapeBuilder ) ElementsById [ cell ] ;
-Rect bounds = ShapeBuilder . GetShapeBounds ( scaled , inset , computed , zoom , cellSize , StartFrame , EndFrame , halfIndex , parityOffset , Alignment2 ) ;
+Rect bounds = ShapeBuilder . GetShapeBounds ( scaled , inset , computed , zoom , cellSize , RowCount , ColumnCount , halfIndex , parityOffset , Alignment2 ) ;
 // Cells wholly above or below the visible band plus margins are skipped. The counter has already
 // advanced, so progress still counts them.
 if ( ! ( bounds . Y + bounds . Height < visibleTop - PackedDataReader . ReadDouble ( 9284 ) ) && ! ( bounds . Y > visibleTop + visibleHeight + PackedDataReader . ReadDouble ( 9292 ) ) )
 {
 if ( ! shape . HasValidName ( ) )
 {
-Geometry clip = ShapeBuilder . CreateArcGeometry ( scaled , inset , computed , arcDepth , zoom , cellSize , StartFrame , EndFrame , halfIndex , parityOffset , Alignment2 ) ;
+Geometry clip = ShapeBuilder . CreateArcGeometry ( scaled , inset , computed , arcDepth , zoom , cellSize , RowCount , ColumnCount , halfIndex , parityOffset , Alignment2 ) ;
 TransformGroup transform = new TransformGroup ( ) ;
 // Locked cells put the origin at the top-right corner of their bounds, not the top-left.
 if ( shape . IsLocked )

@@ -15,10 +15,10 @@ namespace App.Imaging {
 		/// </summary>
 		private void RenderTiles(System.ComponentModel.BackgroundWorker worker)
 {
-			// Both are sized StartFrame * EndFrame, so ComputeIndex must stay below that product
+			// Both are sized RowCount * ColumnCount, so ComputeIndex must stay below that product
 			// or BitArray.Get/Set throws ArgumentOutOfRangeException.
-			RemovedIds = new List<int>(StartFrame * EndFrame);
-			SelectionFlags = new BitArray(StartFrame * EndFrame);
+			RemovedIds = new List<int>(RowCount * ColumnCount);
+			SelectionFlags = new BitArray(RowCount * ColumnCount);
 
 			RenderTargetBitmap thumbnail = RenderThumbnail(PackedDataReader.ReadInt32(10048));
 			// When IsLocked is false, no cell is tested here, so only the centre fallback below
@@ -36,9 +36,9 @@ namespace App.Imaging {
 
 					Tile tile = new Tile(thumbnail, (float)threshold, (float)lowerThreshold, PackedDataReader.ReadInt32(10076), PackedDataReader.ReadSingle(10080));
 
-					for (int column = PackedDataReader.ReadInt32(10084); column <= StartFrame + PackedDataReader.ReadInt32(10148); column += PackedDataReader.ReadInt32(10144))
+					for (int column = PackedDataReader.ReadInt32(10084); column <= RowCount + PackedDataReader.ReadInt32(10148); column += PackedDataReader.ReadInt32(10144))
 					{
-						for (int row = PackedDataReader.ReadInt32(10088); row <= EndFrame + PackedDataReader.ReadInt32(10140); row += PackedDataReader.ReadInt32(10136))
+						for (int row = PackedDataReader.ReadInt32(10088); row <= ColumnCount + PackedDataReader.ReadInt32(10140); row += PackedDataReader.ReadInt32(10136))
 						{
 							if (IsCellVisible(column, row))
 							{
@@ -46,7 +46,7 @@ namespace App.Imaging {
 								//only if not segmented already
 								if (!SelectionFlags.Get(tileId))
 								{
-									ArrayList outline = ShapeBuilder.BuildArcPoints(scale, thumbnail.PixelWidth, thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
+									ArrayList outline = ShapeBuilder.BuildArcPoints(scale, thumbnail.PixelWidth, thumbnail.PixelHeight, RowCount, ColumnCount, column, row, Alignment2);
 									Rect bounds = DrawingHelper.GetBoundingRect(outline);
 									// Floor the origin and ceil the size so partial pixels are
 									// scanned, e.g. X=2.5, Width=3.2 gives left 2, width 4,
@@ -114,8 +114,8 @@ namespace App.Imaging {
 // starting point.
 if (RemovedIds.Count <= PackedDataReader.ReadInt32(10180))
 			{
-				int centerColumn = StartFrame / PackedDataReader.ReadInt32(10184);  
-				int centerRow = EndFrame / PackedDataReader.ReadInt32(10188);
+				int centerColumn = RowCount / PackedDataReader.ReadInt32(10184);  
+				int centerRow = ColumnCount / PackedDataReader.ReadInt32(10188);
 				// The centre of an even grid may not be a visible cell, so the row is shifted
 				// once.
 				if (!IsCellVisible(centerColumn, centerRow)) centerRow -= PackedDataReader.ReadInt32(10192);
@@ -132,9 +132,9 @@ bool changed = PackedDataReader.ReadInt32(10200) != 0;
 				// The scan stops at the first visible cell whose flag is unset, and that cell
 				// decides whether another round runs.
 				changed = PackedDataReader.ReadInt32(10204) != 0;
-				for (int column = PackedDataReader.ReadInt32(10208); column <= StartFrame + PackedDataReader.ReadInt32(10232); column += PackedDataReader.ReadInt32(10228))
+				for (int column = PackedDataReader.ReadInt32(10208); column <= RowCount + PackedDataReader.ReadInt32(10232); column += PackedDataReader.ReadInt32(10228))
 				{
-					for (int row = PackedDataReader.ReadInt32(10212); row <= EndFrame + PackedDataReader.ReadInt32(10224); row += PackedDataReader.ReadInt32(10220))
+					for (int row = PackedDataReader.ReadInt32(10212); row <= ColumnCount + PackedDataReader.ReadInt32(10224); row += PackedDataReader.ReadInt32(10220))
 					{
 						if (IsCellVisible(column, row))
 						{
@@ -215,15 +215,15 @@ bool changed = PackedDataReader.ReadInt32(10200) != 0;
 			// Pixels are read once and shared by every cell below.
 			byte[] pixels = DrawingHelper.GetPixelBytes(thumbnail);
 			double finalScale = Compute(thumbnail.PixelWidth, thumbnail.PixelHeight);
-			for (int column = PackedDataReader.ReadInt32(10384); column <= StartFrame + PackedDataReader.ReadInt32(10424); column += PackedDataReader.ReadInt32(10420))
+			for (int column = PackedDataReader.ReadInt32(10384); column <= RowCount + PackedDataReader.ReadInt32(10424); column += PackedDataReader.ReadInt32(10420))
 			{
 				
-				for (int row = PackedDataReader.ReadInt32(10388); row <= EndFrame + PackedDataReader.ReadInt32(10400); row += PackedDataReader.ReadInt32(10396))
+				for (int row = PackedDataReader.ReadInt32(10388); row <= ColumnCount + PackedDataReader.ReadInt32(10400); row += PackedDataReader.ReadInt32(10396))
 				{
 					if (IsCellVisible(column, row))
 					{
 						int tileId = ComputeIndex(column, row);
-						ArrayList outline = ShapeBuilder.BuildArcPoints(finalScale, thumbnail.PixelWidth, thumbnail.PixelHeight, StartFrame, EndFrame, column, row, Alignment2);
+						ArrayList outline = ShapeBuilder.BuildArcPoints(finalScale, thumbnail.PixelWidth, thumbnail.PixelHeight, RowCount, ColumnCount, column, row, Alignment2);
 						//boundary circle can be null
 						FileEntry entry = ComputeQuadrantSums(pixels, outline, PackedDataReader.ReadInt32(10392) != 0, thumbnail.PixelWidth, thumbnail.PixelHeight, null);
 						// A null entry means the cell has no data, so any entry left from an
@@ -242,7 +242,7 @@ bool changed = PackedDataReader.ReadInt32(10200) != 0;
 					
 				}
 				// Reported once per column.
-				worker.ReportProgress((int)Math.Floor((double)(PackedDataReader.ReadInt32(10404) + PackedDataReader.ReadInt32(10408) * (column + PackedDataReader.ReadInt32(10412)) / (StartFrame + PackedDataReader.ReadInt32(10416)))));
+				worker.ReportProgress((int)Math.Floor((double)(PackedDataReader.ReadInt32(10404) + PackedDataReader.ReadInt32(10408) * (column + PackedDataReader.ReadInt32(10412)) / (RowCount + PackedDataReader.ReadInt32(10416)))));
 			}
 			
 		}

@@ -82,7 +82,7 @@ namespace App.Imaging
         }
         
         /// <summary>
-        /// Compares the canvas ratio DownloadedSize / CreatedTicks, scaled per shape, against a
+        /// Compares the canvas ratio MosaicWidth / MosaicHeight, scaled per shape, against a
         /// per-shape threshold. This decides which axis drives the layout in Compute, Advance and
         /// Rewind.
         /// </summary>
@@ -92,22 +92,22 @@ namespace App.Imaging
             {
                 if ((Int32)Alignment2 == 0 || (Int32)Alignment2 == PackedDataReader.ReadInt32(8204))
                 {
-                    return DownloadedSize * PackedDataReader.ReadDouble(8208) / CreatedTicks < PackedDataReader.ReadDouble(8216) / (PackedDataReader.ReadDouble(8224) * StaticHolder002.Invoke(PackedDataReader.ReadDouble(8232)));
+                    return MosaicWidth * PackedDataReader.ReadDouble(8208) / MosaicHeight < PackedDataReader.ReadDouble(8216) / (PackedDataReader.ReadDouble(8224) * StaticHolder002.Invoke(PackedDataReader.ReadDouble(8232)));
                 }
                 
                 if ((Int32)Alignment2 == PackedDataReader.ReadInt32(8240))
                 {
-                    return DownloadedSize * PackedDataReader.ReadDouble(8244) / CreatedTicks < PackedDataReader.ReadDouble(8252) * StaticHolder002.Invoke(PackedDataReader.ReadDouble(8260)) / PackedDataReader.ReadDouble(8268);
+                    return MosaicWidth * PackedDataReader.ReadDouble(8244) / MosaicHeight < PackedDataReader.ReadDouble(8252) * StaticHolder002.Invoke(PackedDataReader.ReadDouble(8260)) / PackedDataReader.ReadDouble(8268);
                 }
                 
                 if ((Int32)Alignment2 == PackedDataReader.ReadInt32(8276))
                 {
-                    return DownloadedSize * PackedDataReader.ReadDouble(8280) / CreatedTicks < PackedDataReader.ReadDouble(8288);
+                    return MosaicWidth * PackedDataReader.ReadDouble(8280) / MosaicHeight < PackedDataReader.ReadDouble(8288);
                 }
                 
                 if ((Int32)Alignment2 == PackedDataReader.ReadInt32(8296))
                 {
-                    return DownloadedSize * PackedDataReader.ReadDouble(8300) / CreatedTicks < PackedDataReader.ReadDouble(8308) / StaticHolder002.Invoke(PackedDataReader.ReadDouble(8316));
+                    return MosaicWidth * PackedDataReader.ReadDouble(8300) / MosaicHeight < PackedDataReader.ReadDouble(8308) / StaticHolder002.Invoke(PackedDataReader.ReadDouble(8316));
                 }
                 // A shape that matches no branch gets a fixed result from the packed data.
                 return PackedDataReader.ReadInt32(8324) != 0;
@@ -117,22 +117,22 @@ namespace App.Imaging
         }
         
         /// <summary>
-        /// With the limit reached, the tile size follows the width and the row count (EndFrame);
-        /// otherwise it follows the height and the column count (StartFrame). A zero in either
+        /// With the limit reached, the tile size follows the width and the row count (ColumnCount);
+        /// otherwise it follows the height and the column count (RowCount). A zero in either
         /// count means no layout yet, so a fixed value is returned.
         /// </summary>
         public System.Double Compute(System.Double width, System.Double height)
         {
-            if (StartFrame == 0 || EndFrame == 0)
+            if (RowCount == 0 || ColumnCount == 0)
             {
                 return PackedDataReader.ReadDouble(8328);
             }
             
             if (IsLimitReached())
             {
-                return ComputeBySlots(width, EndFrame);
+                return ComputeBySlots(width, ColumnCount);
             }
-            return ComputeByWidth(height, StartFrame);
+            return ComputeByWidth(height, RowCount);
         }
         
         /// <summary>
@@ -191,11 +191,11 @@ namespace App.Imaging
         }
         
         /// <summary>
-        /// Scales the tile size by Level. One shape gets an extra constant factor on top.
+        /// Scales the tile size by CellSpacing. One shape gets an extra constant factor on top.
         /// </summary>
         public System.Double ComputeScaled(System.Double width, System.Double height)
         {
-            System.Double result = Compute(width, height) * Level;
+            System.Double result = Compute(width, height) * CellSpacing;
             if ((Int32)Alignment2 == PackedDataReader.ReadInt32(8536))
             {
                 result = PackedDataReader.ReadDouble(8540) * result;
@@ -205,7 +205,7 @@ namespace App.Imaging
         
         /// <summary>
         /// Extent of a number of columns at a given tile size for each shape. Advance and Rewind
-        /// compare it against CreatedTicks.
+        /// compare it against MosaicHeight.
         /// </summary>
         public static System.Double ShiftedValue(Int32 columns, System.Double size, Level shape)
         {
@@ -233,7 +233,7 @@ namespace App.Imaging
         
         /// <summary>
         /// Extent of a number of rows at a given tile size for each shape. Advance and Rewind
-        /// compare it against DownloadedSize.
+        /// compare it against MosaicWidth.
         /// </summary>
         public static System.Double ShiftedValueAlt(Int32 rows, System.Double size, Level shape)
         {
@@ -262,15 +262,15 @@ namespace App.Imaging
         public override void SetEditMode(System.Boolean preserve)
         {
             Int32 target = PackedDataReader.ReadInt32(8744);
-            // The current area must be read before StartFrame and EndFrame are reset below; read
+            // The current area must be read before RowCount and ColumnCount are reset below; read
             // afterwards, it would only give the area of the reset grid.
             if (preserve)
             {
                 target = GetArea();
             }
             
-            StartFrame = PackedDataReader.ReadInt32(8748);
-            EndFrame = PackedDataReader.ReadInt32(8752);
+            RowCount = PackedDataReader.ReadInt32(8748);
+            ColumnCount = PackedDataReader.ReadInt32(8752);
             // The loop stops at the first grid whose area is at least the target, so the result
             // can be larger than the area before the reset but never smaller.
             while (GetArea() < target)
@@ -292,42 +292,42 @@ namespace App.Imaging
             {
                 // A zero count means no grid has been laid out yet, so both counts are set from
                 // scratch instead of stepped.
-                if (EndFrame == 0)
+                if (ColumnCount == 0)
                 {
-                    EndFrame = PackedDataReader.ReadInt32(8756);
-                    StartFrame = PackedDataReader.ReadInt32(8760);
+                    ColumnCount = PackedDataReader.ReadInt32(8756);
+                    RowCount = PackedDataReader.ReadInt32(8760);
                 }
                 else
                 {
-                    EndFrame += PackedDataReader.ReadInt32(8764);
+                    ColumnCount += PackedDataReader.ReadInt32(8764);
                 }
                 
-                e = Compute(DownloadedSize, CreatedTicks);
+                e = Compute(MosaicWidth, MosaicHeight);
                 // The column count goes up until the extent from ShiftedValue at the new tile size
-                // reaches CreatedTicks. This keeps the columns in step with the new row count.
-                while (ShiftedValue(StartFrame + PackedDataReader.ReadInt32(8772), e, Alignment2) < CreatedTicks)
+                // reaches MosaicHeight. This keeps the columns in step with the new row count.
+                while (ShiftedValue(RowCount + PackedDataReader.ReadInt32(8772), e, Alignment2) < MosaicHeight)
                 {
-                    StartFrame += PackedDataReader.ReadInt32(8768);
+                    RowCount += PackedDataReader.ReadInt32(8768);
                 }
             }
             else
             {
-                if (StartFrame == 0)
+                if (RowCount == 0)
                 {
-                    StartFrame = PackedDataReader.ReadInt32(8776);
-                    EndFrame = PackedDataReader.ReadInt32(8780);
+                    RowCount = PackedDataReader.ReadInt32(8776);
+                    ColumnCount = PackedDataReader.ReadInt32(8780);
                 }
                 else
                 {
-                    StartFrame += PackedDataReader.ReadInt32(8784);
+                    RowCount += PackedDataReader.ReadInt32(8784);
                 }
                 
-                e = Compute(DownloadedSize, CreatedTicks);
+                e = Compute(MosaicWidth, MosaicHeight);
                 // Same as the other branch with the axes swapped: the row count goes up until the
-                // extent from ShiftedValueAlt reaches DownloadedSize.
-                while (ShiftedValueAlt(EndFrame + PackedDataReader.ReadInt32(8792), e, Alignment2) < DownloadedSize)
+                // extent from ShiftedValueAlt reaches MosaicWidth.
+                while (ShiftedValueAlt(ColumnCount + PackedDataReader.ReadInt32(8792), e, Alignment2) < MosaicWidth)
                 {
-                    EndFrame += PackedDataReader.ReadInt32(8788);
+                    ColumnCount += PackedDataReader.ReadInt32(8788);
                 }
             }
             SaveState();
@@ -340,38 +340,38 @@ namespace App.Imaging
         /// </summary>
         public void Rewind()
         {
-            if (StartFrame > PackedDataReader.ReadInt32(8796))
+            if (RowCount > PackedDataReader.ReadInt32(8796))
             {
-                if (EndFrame > PackedDataReader.ReadInt32(8800))
+                if (ColumnCount > PackedDataReader.ReadInt32(8800))
                 {
                     Int32 column = PackedDataReader.ReadInt32(8804);
                     Int32 row = PackedDataReader.ReadInt32(8808);
                     if (IsLimitReached())
                     {
-                        row = EndFrame;
+                        row = ColumnCount;
                         row -= PackedDataReader.ReadInt32(8812);
                         // The tile size comes from the reduced row count, not from Compute,
-                        // because EndFrame still holds the old count here.
-                        System.Double slotSize = ComputeBySlots(DownloadedSize, row);
-                        while (ShiftedValue(column + PackedDataReader.ReadInt32(8820), slotSize, Alignment2) < CreatedTicks)
+                        // because ColumnCount still holds the old count here.
+                        System.Double slotSize = ComputeBySlots(MosaicWidth, row);
+                        while (ShiftedValue(column + PackedDataReader.ReadInt32(8820), slotSize, Alignment2) < MosaicHeight)
                         {
                             column += PackedDataReader.ReadInt32(8816);
                         }
                     }
                     else
                     {
-                        column = StartFrame;
+                        column = RowCount;
                         column -= PackedDataReader.ReadInt32(8824);
-                        // The tile size comes from the reduced column count; StartFrame is only
+                        // The tile size comes from the reduced column count; RowCount is only
                         // overwritten after the row count is rebuilt.
-                        System.Double widthSize = ComputeByWidth(CreatedTicks, column);
-                        while (ShiftedValueAlt(row + PackedDataReader.ReadInt32(8832), widthSize, Alignment2) < DownloadedSize)
+                        System.Double widthSize = ComputeByWidth(MosaicHeight, column);
+                        while (ShiftedValueAlt(row + PackedDataReader.ReadInt32(8832), widthSize, Alignment2) < MosaicWidth)
                         {
                             row += PackedDataReader.ReadInt32(8828);
                         }
                     }
-                    StartFrame = column;
-                    EndFrame = row;
+                    RowCount = column;
+                    ColumnCount = row;
                     SaveState();
                 }
             }
@@ -385,9 +385,9 @@ namespace App.Imaging
         {
             Int32 result = PackedDataReader.ReadInt32(8836);
             
-            for (Int32 column = PackedDataReader.ReadInt32(8840); column <= StartFrame + PackedDataReader.ReadInt32(8864); column += PackedDataReader.ReadInt32(8860))
+            for (Int32 column = PackedDataReader.ReadInt32(8840); column <= RowCount + PackedDataReader.ReadInt32(8864); column += PackedDataReader.ReadInt32(8860))
             {
-                for (Int32 row = PackedDataReader.ReadInt32(8844); row <= EndFrame + PackedDataReader.ReadInt32(8856); row += PackedDataReader.ReadInt32(8852))
+                for (Int32 row = PackedDataReader.ReadInt32(8844); row <= ColumnCount + PackedDataReader.ReadInt32(8856); row += PackedDataReader.ReadInt32(8852))
                 {
                     if (IsCellVisible(column, row))
                     {
@@ -404,7 +404,7 @@ namespace App.Imaging
         /// </summary>
         public System.Int32 GetArea()
         {
-            return CountMatchingTiles(StartFrame, EndFrame);
+            return CountMatchingTiles(RowCount, ColumnCount);
         }
     }
 }

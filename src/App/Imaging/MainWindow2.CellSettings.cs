@@ -157,7 +157,7 @@ namespace App.Imaging {
                 PackedDataReader.ReadInt32(2716) != 0, PackedStringReader.ReadString(13916));
 
             // change the size
-            this.collage.Level = this.CellSpacingSlider.Value;
+            this.collage.CellSpacing = this.CellSpacingSlider.Value;
 
             // refresh all elements in the workspace
             this.HexagonCanvas.InvalidateVisual();
@@ -336,9 +336,9 @@ namespace App.Imaging {
                     PackedDataReader.ReadInt32(2792) != 0, PackedStringReader.ReadString(14189));
 
                 // change the row count
-                int rowCount = this.collage.StartFrame + 1;
-                // The new count is StartFrame plus one, and it is handed to SetColumnCount.
-                this.collage.SetColumnCount(rowCount);
+                int rowCount = this.collage.RowCount + 1;
+                // The new count is RowCount plus one, and it is handed to SetRowCount.
+                this.collage.SetRowCount(rowCount);
 
                 // refresh all elements in the workspace
                 this.ResetStatusPanel();
@@ -367,9 +367,9 @@ namespace App.Imaging {
                     PackedDataReader.ReadInt32(2804) != 0, PackedStringReader.ReadString(14222));
 
                 // change the row count
-                int rowCount = this.collage.StartFrame - 1;
-                // The new count is StartFrame minus one, and it is handed to SetColumnCount.
-                this.collage.SetColumnCount(rowCount);
+                int rowCount = this.collage.RowCount - 1;
+                // The new count is RowCount minus one, and it is handed to SetRowCount.
+                this.collage.SetRowCount(rowCount);
 
                 // refresh all elements in the workspace
                 this.ResetStatusPanel();
@@ -386,8 +386,8 @@ namespace App.Imaging {
         public Rect ComputeFittedRect(Rect innerParent) {
 
             // the proportions of the collage
-            double parentWidth = this.collage.DownloadedSize;
-            double parentHeight = this.collage.CreatedTicks;
+            double parentWidth = this.collage.MosaicWidth;
+            double parentHeight = this.collage.MosaicHeight;
 
             // get the cursor offset
             Point cursorOffset = new Point(0, 0);

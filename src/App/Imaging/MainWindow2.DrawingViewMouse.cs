@@ -99,7 +99,7 @@ namespace App.Imaging
                 PriceTier tier = (PriceTier)this.collageSizeOptions[i];
                 // The two dimensions are compared in either order, so a swapped pair still
                 // matches. Generation must also equal quantity.
-                if ((tier.MaxAmount == this.collage.CreatedTicks && tier.MinAmount == this.collage.DownloadedSize || tier.MaxAmount == this.collage.DownloadedSize && tier.MinAmount == this.collage.CreatedTicks) && tier.quantity == this.collage.Generation)
+                if ((tier.MaxAmount == this.collage.MosaicHeight && tier.MinAmount == this.collage.MosaicWidth || tier.MaxAmount == this.collage.MosaicWidth && tier.MinAmount == this.collage.MosaicHeight) && tier.quantity == this.collage.Generation)
                 {
                     // The first matching option wins, even if later ones also match.
                     return i;

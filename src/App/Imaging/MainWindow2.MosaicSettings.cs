@@ -333,7 +333,7 @@ namespace App.Imaging
 
 		private void ShowCustomSizeDialog()
 		{
-			MainWindow dialog = new MainWindow(collage.DownloadedSize, collage.CreatedTicks, collage.Generation);
+			MainWindow dialog = new MainWindow(collage.MosaicWidth, collage.MosaicHeight, collage.Generation);
 			dialog.Owner = this;
 			// ShowDialog blocks until the dialog closes. Its result is nullable, and only true
 			// counts as OK, so cancelling or closing the window leaves the view as it was.

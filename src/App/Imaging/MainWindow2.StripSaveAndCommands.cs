@@ -205,7 +205,7 @@ namespace App.Imaging
 		private bool CheckDiskSpace()
 		{
 			long availDiskSpace = PriceTier.GetDurationFactor();
-			if (this.collage.CreatedTicks > availDiskSpace || this.collage.DownloadedSize > availDiskSpace)
+			if (this.collage.MosaicHeight > availDiskSpace || this.collage.MosaicWidth > availDiskSpace)
 			{
 				double preMosSizeMB = PriceTier.ComputeRatio(PackedDataReader.ReadInt32(3932), (ChoiceKind)PackedDataReader.ReadInt32(3936), this.collage.Generation);
 				double availDiskSpaceMB = PriceTier.ComputeRatio(availDiskSpace, (ChoiceKind)PackedDataReader.ReadInt32(3940), this.collage.Generation);

@@ -25,9 +25,9 @@ namespace App.Imaging {
             if ((this.ModeComboBox.SelectedIndex != this.FindEntryIndex())) {
                 this.ModeComboBox.SelectedIndex = this.FindEntryIndex();
             }
-            // Left is checked when DownloadedSize is larger, right when CreatedTicks is larger,
+            // Left is checked when MosaicWidth is larger, right when MosaicHeight is larger,
             // and both are cleared when the two are equal.
-            if ((this.collage.DownloadedSize > this.collage.CreatedTicks)) {
+            if ((this.collage.MosaicWidth > this.collage.MosaicHeight)) {
                 var radioChecked = this.LeftAlignRadio.IsChecked;
                 if (radioChecked != (true))
                 {
@@ -39,7 +39,7 @@ namespace App.Imaging {
                     this.RightAlignRadio.IsChecked = ((false));
                 }
             }
-            else if ((this.collage.DownloadedSize < this.collage.CreatedTicks)) {
+            else if ((this.collage.MosaicWidth < this.collage.MosaicHeight)) {
                 var radioChecked = this.LeftAlignRadio.IsChecked;
                 if (radioChecked != (false))
                 {
@@ -65,8 +65,8 @@ namespace App.Imaging {
             }
             // The TileGrid casts are only reached when Alignment is "__SEGMAP__".
             if ((this.collage.Alignment == "__SEGMAP__")) {
-                this.NameLabel.Content = Convert.ToString(((TileGrid)this.collage).StartFrame);
-                this.PathLabel.Content = Convert.ToString(((TileGrid)this.collage).EndFrame);
+                this.NameLabel.Content = Convert.ToString(((TileGrid)this.collage).RowCount);
+                this.PathLabel.Content = Convert.ToString(((TileGrid)this.collage).ColumnCount);
                 if ((this.CellSizeComboBox.SelectedIndex != ((TileGrid)this.collage).GetScaleLevel())) {
                     this.CellSizeComboBox.SelectedIndex = ((TileGrid)this.collage).GetScaleLevel();
                 }
@@ -94,8 +94,8 @@ namespace App.Imaging {
             }
             // The cast has no Alignment check, so every collage reaching this method must be a
             // ClampedRange or the cast throws InvalidCastException.
-            if ((this.CellSpacingSlider.Value != ((ClampedRange)this.collage).Level)) {
-                this.CellSpacingSlider.Value = ((ClampedRange)this.collage).Level;
+            if ((this.CellSpacingSlider.Value != ((ClampedRange)this.collage).CellSpacing)) {
+                this.CellSpacingSlider.Value = ((ClampedRange)this.collage).CellSpacing;
             }
             if ((this.BackgroundComboBox.SelectedIndex != this.collage.GetDefaultCursorId())) {
                 this.BackgroundComboBox.SelectedIndex = this.collage.GetDefaultCursorId();

@@ -246,15 +246,15 @@ namespace App.Imaging
 
                 // Any of the three values outside its stored range ends here, before the tier,
                 // canvas settings, appcast URL and version info are applied.
-                if (request.DownloadedSize < PackedDataReader.ReadInt32(18512) || request.DownloadedSize > PackedDataReader.ReadInt32(18516)
-                    || request.CreatedTicks < PackedDataReader.ReadInt32(18520) || request.CreatedTicks > PackedDataReader.ReadInt32(18524)
+                if (request.MosaicWidth < PackedDataReader.ReadInt32(18512) || request.MosaicWidth > PackedDataReader.ReadInt32(18516)
+                    || request.MosaicHeight < PackedDataReader.ReadInt32(18520) || request.MosaicHeight > PackedDataReader.ReadInt32(18524)
                     || request.Generation < PackedDataReader.ReadInt32(18528) || request.Generation > PackedDataReader.ReadInt32(18532))
                 {
                     owner.ShowMessage2();
                     return;
                 }
 
-                PriceTier tier = new PriceTier(request.DownloadedSize, request.CreatedTicks, (ChoiceKind)PackedDataReader.ReadInt32(18536),
+                PriceTier tier = new PriceTier(request.MosaicWidth, request.MosaicHeight, (ChoiceKind)PackedDataReader.ReadInt32(18536),
                     request.Generation, PackedDataReader.ReadInt32(18540) != 0, null);
                 // The tier is applied before the canvas settings from the same request.
                 owner.HandleSetupRequest(tier);

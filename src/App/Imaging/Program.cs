@@ -19,15 +19,15 @@ namespace App.Imaging
 
     abstract class ClampedRange : CanvasBase
     {
-        public int StartFrame;
-        public int EndFrame;
-        public double Level;
+        public int RowCount;
+        public int ColumnCount;
+        public double CellSpacing;
 
         public ClampedRange()
         {
-            StartFrame = PackedDataReader.ReadInt32(8092);
-            EndFrame = PackedDataReader.ReadInt32(8096);
-            Level = PackedDataReader.ReadDouble(8100);
+            RowCount = PackedDataReader.ReadInt32(8092);
+            ColumnCount = PackedDataReader.ReadInt32(8096);
+            CellSpacing = PackedDataReader.ReadDouble(8100);
         }
 
         public double GetMinimum() // Min
@@ -44,14 +44,14 @@ namespace App.Imaging
         {
             // Settings are reloaded first so the comparison below uses current bounds.
             LoadViewSettings();
-            // Mode 0 swaps so that CreatedTicks <= DownloadedSize. The other matching mode swaps
-            // so that CreatedTicks >= DownloadedSize. When the bounds are equal, nothing happens.
-            if (mode == 0 && CreatedTicks > DownloadedSize
-                || mode == PackedDataReader.ReadInt32(8080) && CreatedTicks < DownloadedSize)
+            // Mode 0 swaps so that MosaicHeight <= MosaicWidth. The other matching mode swaps
+            // so that MosaicHeight >= MosaicWidth. When the bounds are equal, nothing happens.
+            if (mode == 0 && MosaicHeight > MosaicWidth
+                || mode == PackedDataReader.ReadInt32(8080) && MosaicHeight < MosaicWidth)
             {
-                var swap = CreatedTicks;
-                CreatedTicks = DownloadedSize;
-                DownloadedSize = swap;
+                var swap = MosaicHeight;
+                MosaicHeight = MosaicWidth;
+                MosaicWidth = swap;
                 SetEditMode(PackedDataReader.ReadInt32(8084) != 0);
                 SaveState();
             }
@@ -70,11 +70,11 @@ namespace App.Imaging
             base.Serialize(state, full);
 
             Lattice.SetValue(state,
-                PackedStringReader.ReadString(24441), StartFrame);
+                PackedStringReader.ReadString(24441), RowCount);
             Lattice.SetValue(state,
-                PackedStringReader.ReadString(24448), EndFrame);
+                PackedStringReader.ReadString(24448), ColumnCount);
             Lattice.SetValue(state,
-                PackedStringReader.ReadString(24455), Level);
+                PackedStringReader.ReadString(24455), CellSpacing);
 
             return state;
         }
@@ -90,7 +90,7 @@ namespace App.Imaging
             {
                 // The stored value is a boxed Int64, and unboxing needs the exact type, so it is
                 // unboxed to Int64 before narrowing to int.
-                StartFrame =
+                RowCount =
                     (int)
                         (Int64)
                             SingletonHolder035.GetValue(state,
@@ -99,7 +99,7 @@ namespace App.Imaging
             if (InstanceHolder118.ContainsKey(state,
                 PackedStringReader.ReadString(24448)))
             {
-                EndFrame =
+                ColumnCount =
                     (int)
                         (Int64)
                             SingletonHolder035.GetValue(state,
@@ -108,19 +108,19 @@ namespace App.Imaging
             if (InstanceHolder118.ContainsKey(state,
                 PackedStringReader.ReadString(24455)))
             {
-                Level = Ledger.ToDouble(
+                CellSpacing = Ledger.ToDouble(
                     SingletonHolder035.GetValue(state,
                         PackedStringReader.ReadString(24455)));
             }
             // The maximum is applied before the minimum, so if the stored minimum exceeds the
-            // maximum, Level ends up at the minimum.
-            if (Level > GetMaximum())
+            // maximum, CellSpacing ends up at the minimum.
+            if (CellSpacing > GetMaximum())
             {
-                Level = GetMaximum();
+                CellSpacing = GetMaximum();
             }
-            if (Level < GetMinimum())
+            if (CellSpacing < GetMinimum())
             {
-                Level = GetMinimum();
+                CellSpacing = GetMinimum();
             }
         }
     }

@@ -11,8 +11,8 @@ using System.Windows.Media.Imaging;
 namespace App.Imaging
 {
     /// <summary>
-    /// Here StartFrame is used as the row count and EndFrame as the column count: cell height is
-    /// height / StartFrame and cell width is AspectRatio times that. Several casts assume that
+    /// Here RowCount is used as the row count and ColumnCount as the column count: cell height is
+    /// height / RowCount and cell width is AspectRatio times that. Several casts assume that
     /// every element is a CalibrationStateWithName, which CreateElement makes sure of.
     /// </summary>
     internal class TileGrid : ClampedRange
@@ -28,8 +28,8 @@ namespace App.Imaging
         public TileGrid()
         {
             Alignment = PackedStringReader.ReadString(11070);
-            StartFrame = PackedDataReader.ReadInt32(17196);
-            EndFrame = PackedDataReader.ReadInt32(17200);
+            RowCount = PackedDataReader.ReadInt32(17196);
+            ColumnCount = PackedDataReader.ReadInt32(17200);
             AspectRatio = PackedDataReader.ReadDouble(17204);
             SetEditMode(PackedDataReader.ReadInt32(17212) != 0);
         }
@@ -90,9 +90,9 @@ namespace App.Imaging
             double cellSize = ComputeCellSize(width, height);
             if (ElementsById.Count > PackedDataReader.ReadInt32(15192) && !IsInitialized)
             {
-                for (int row = PackedDataReader.ReadInt32(15196); row < StartFrame; row += PackedDataReader.ReadInt32(15212))
+                for (int row = PackedDataReader.ReadInt32(15196); row < RowCount; row += PackedDataReader.ReadInt32(15212))
                 {
-                    for (int column = PackedDataReader.ReadInt32(15200); column < EndFrame; column += PackedDataReader.ReadInt32(15208))
+                    for (int column = PackedDataReader.ReadInt32(15200); column < ColumnCount; column += PackedDataReader.ReadInt32(15208))
                     {
                         int cell = GetCellIndex(row, column);
                         if (ElementsById.ContainsKey(cell))
@@ -142,7 +142,7 @@ namespace App.Imaging
 
         private bool IsCellInRange(int row, int column)
         {
-            if (row < PackedDataReader.ReadInt32(15220) || row >= StartFrame || column < PackedDataReader.ReadInt32(15224) || column >= EndFrame)
+            if (row < PackedDataReader.ReadInt32(15220) || row >= RowCount || column < PackedDataReader.ReadInt32(15224) || column >= ColumnCount)
             {
                 return PackedDataReader.ReadInt32(15228) != 0;
             }
@@ -151,7 +151,7 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// The stride is a fixed value, not EndFrame. GetRow and GetColumn only undo this if all
+        /// The stride is a fixed value, not ColumnCount. GetRow and GetColumn only undo this if all
         /// three read the same stride and column stays below it.
         /// </summary>
         private static int GetCellIndex(int row, int column)
@@ -181,17 +181,17 @@ namespace App.Imaging
                 DrawingVisual visual = new DrawingVisual();
                 using (DrawingContext dc = visual.RenderOpen())
                 {
-                    double cellHeight = height / StartFrame;
+                    double cellHeight = height / RowCount;
                     double cellWidth = AspectRatio * cellHeight;
                     Color lineColor = DrawingHelper.InvertColor(BackgroundColor);
                     Pen pen = new Pen(new SolidColorBrush(lineColor), PackedDataReader.ReadDouble(15248));
 
-                    for (int row = PackedDataReader.ReadInt32(15256); row <= StartFrame; row += PackedDataReader.ReadInt32(15276))
+                    for (int row = PackedDataReader.ReadInt32(15256); row <= RowCount; row += PackedDataReader.ReadInt32(15276))
                     {
                         dc.DrawLine(pen, new Point(PackedDataReader.ReadDouble(15260), cellHeight * row), new Point(width + PackedDataReader.ReadDouble(15268), cellHeight * row));
                     }
 
-                    for (int column = PackedDataReader.ReadInt32(15280); column <= EndFrame; column += PackedDataReader.ReadInt32(15300))
+                    for (int column = PackedDataReader.ReadInt32(15280); column <= ColumnCount; column += PackedDataReader.ReadInt32(15300))
                     {
                         dc.DrawLine(pen, new Point(cellWidth * column, PackedDataReader.ReadDouble(15284)), new Point(cellWidth * column, height + PackedDataReader.ReadDouble(15292)));
                     }
@@ -203,7 +203,7 @@ namespace App.Imaging
 
         public override void RenderContent(ContainerVisual container, double width, double height, double viewTop, double viewHeight, bool isExport, BackgroundWorker worker, double progressStart, double progressRange)
         {
-            if (StartFrame == 0 || EndFrame == 0)
+            if (RowCount == 0 || ColumnCount == 0)
             {
                 return;
             }
@@ -221,9 +221,9 @@ namespace App.Imaging
                     // Cells are grouped by picture name, so every use of one picture is drawn one
                     // after another.
                     Dictionary<string, List<int>> cellsByName = new Dictionary<string, List<int>>();
-                    for (int row = PackedDataReader.ReadInt32(15332); row < StartFrame; row += PackedDataReader.ReadInt32(15344))
+                    for (int row = PackedDataReader.ReadInt32(15332); row < RowCount; row += PackedDataReader.ReadInt32(15344))
                     {
-                        for (int column = PackedDataReader.ReadInt32(15336); column < EndFrame; column += PackedDataReader.ReadInt32(15340))
+                        for (int column = PackedDataReader.ReadInt32(15336); column < ColumnCount; column += PackedDataReader.ReadInt32(15340))
                         {
                             int cell = GetCellIndex(row, column);
                             if (ElementsById.ContainsKey(cell))
@@ -391,9 +391,9 @@ namespace App.Imaging
             text.Append(PackedStringReader.ReadString(29712));
             text.Append(PackedStringReader.ReadString(29842));
             text.Append(PackedStringReader.ReadString(29986));
-            for (int row = PackedDataReader.ReadInt32(15572); row < StartFrame; row += PackedDataReader.ReadInt32(15632))
+            for (int row = PackedDataReader.ReadInt32(15572); row < RowCount; row += PackedDataReader.ReadInt32(15632))
             {
-                for (int column = PackedDataReader.ReadInt32(15576); column < EndFrame; column += PackedDataReader.ReadInt32(15628))
+                for (int column = PackedDataReader.ReadInt32(15576); column < ColumnCount; column += PackedDataReader.ReadInt32(15628))
                 {
                     int cell = GetCellIndex(row, column);
                     if (ElementsById.ContainsKey(cell))
@@ -426,28 +426,28 @@ namespace App.Imaging
             int minimumCells = PackedDataReader.ReadInt32(15636);
             if (keepCellCount)
             {
-                minimumCells = StartFrame * EndFrame;
+                minimumCells = RowCount * ColumnCount;
             }
 
-            StartFrame = PackedDataReader.ReadInt32(15640);
+            RowCount = PackedDataReader.ReadInt32(15640);
             RecalculateRows();
-            while (StartFrame * EndFrame < minimumCells)
+            while (RowCount * ColumnCount < minimumCells)
             {
-                StartFrame += PackedDataReader.ReadInt32(15644);
+                RowCount += PackedDataReader.ReadInt32(15644);
                 RecalculateRows();
             }
         }
 
         /// <summary>
-        /// Despite the name, this sets the column count from the row count. With CreatedTicks 3000,
-        /// DownloadedSize 4000, 20 rows and AspectRatio 1.0, the cell is 150 wide and 4000 / 150 =
+        /// Despite the name, this sets the column count from the row count. With MosaicHeight 3000,
+        /// MosaicWidth 4000, 20 rows and AspectRatio 1.0, the cell is 150 wide and 4000 / 150 =
         /// 26.67 goes to InstanceHolder1.
         /// </summary>
         public void RecalculateRows()
         {
-            double cellHeight = (double)CreatedTicks / StartFrame;
+            double cellHeight = (double)MosaicHeight / RowCount;
             double cellWidth = AspectRatio * cellHeight;
-            EndFrame = (int)InstanceHolder1.Invoke(DownloadedSize / cellWidth);
+            ColumnCount = (int)InstanceHolder1.Invoke(MosaicWidth / cellWidth);
         }
 
         /// <summary>
@@ -455,9 +455,9 @@ namespace App.Imaging
         /// </summary>
         public bool HasWholeRows()
         {
-            double cellHeight = (double)CreatedTicks / StartFrame;
+            double cellHeight = (double)MosaicHeight / RowCount;
             double cellWidth = AspectRatio * cellHeight;
-            if (EndFrame == SelfHolder059.Invoke(DownloadedSize / cellWidth))
+            if (ColumnCount == SelfHolder059.Invoke(MosaicWidth / cellWidth))
             {
                 return PackedDataReader.ReadInt32(15648) != 0;
             }
@@ -469,7 +469,7 @@ namespace App.Imaging
         /// count sets the row count. Rows are added until the column count passes a fixed minimum,
         /// so a tall aspect cannot leave too few columns.
         /// </summary>
-        public void SetColumnCount(int count)
+        public void SetRowCount(int count)
         {
             if (count <= PackedDataReader.ReadInt32(15656))
             {
@@ -477,11 +477,11 @@ namespace App.Imaging
             }
 
             LoadViewSettings();
-            StartFrame = count;
+            RowCount = count;
             RecalculateRows();
-            while (EndFrame <= PackedDataReader.ReadInt32(15664))
+            while (ColumnCount <= PackedDataReader.ReadInt32(15664))
             {
-                StartFrame += PackedDataReader.ReadInt32(15660);
+                RowCount += PackedDataReader.ReadInt32(15660);
                 RecalculateRows();
             }
 
@@ -489,20 +489,20 @@ namespace App.Imaging
         }
 
         /// <summary>
-        /// Takes the smaller side of a cell times Level. With a height of 600, 20 rows and
-        /// AspectRatio 1.5, the cell is 45 by 30, so the result is 30 times Level, scaled.
+        /// Takes the smaller side of a cell times CellSpacing. With a height of 600, 20 rows and
+        /// AspectRatio 1.5, the cell is 45 by 30, so the result is 30 times CellSpacing, scaled.
         /// </summary>
         public double ComputeCellSize(double width, double height)
         {
-            double cellHeight = height / StartFrame;
+            double cellHeight = height / RowCount;
             double cellWidth = AspectRatio * cellHeight;
-            double size = cellWidth < cellHeight ? cellWidth * Level : cellHeight * Level;
+            double size = cellWidth < cellHeight ? cellWidth * CellSpacing : cellHeight * CellSpacing;
             return size * PackedDataReader.ReadDouble(15668);
         }
 
         public Rect GetCellRect(int row, int column, double spacing, double width, double height, bool snapToPixels)
         {
-            double cellHeight = height / StartFrame;
+            double cellHeight = height / RowCount;
             double cellWidth = AspectRatio * cellHeight;
             double scale = PackedDataReader.ReadDouble(15676);
             if (snapToPixels)
@@ -669,7 +669,7 @@ namespace App.Imaging
             // requiredCount is the number of cells in a radius-by-radius window. A radius of 5
             // asks for 25 pictures.
             int requiredCount = radius * radius;
-            int cellCount = StartFrame * EndFrame;
+            int cellCount = RowCount * ColumnCount;
             DrawingHelper.LogMessage(PackedStringReader.ReadString(24992) + cellCount);
             // On a small grid the window is larger than the grid, so the requirement is capped at
             // the cell count. A 4 by 3 grid with a radius of 5 needs 12 pictures, not 25.
@@ -702,9 +702,9 @@ namespace App.Imaging
                 tooMany[PackedStringReader.ReadString(19056)] = PackedStringReader.ReadString(30172);
                 tooMany[PackedStringReader.ReadString(18989)] = string.Concat(
                     PackedStringReader.ReadString(30251),
-                    StartFrame,
+                    RowCount,
                     PackedStringReader.ReadString(30282),
-                    EndFrame,
+                    ColumnCount,
                     PackedStringReader.ReadString(30303),
                     cellCount,
                     PackedStringReader.ReadString(30330),
@@ -730,7 +730,7 @@ namespace App.Imaging
             // namesByCell only holds cells placed earlier in this run. IsLabelNearby therefore
             // only sees earlier placements, and cells visited later put no limit on cells visited
             // earlier.
-            Dictionary<int, string> namesByCell = new Dictionary<int, string>(StartFrame * EndFrame);
+            Dictionary<int, string> namesByCell = new Dictionary<int, string>(RowCount * ColumnCount);
             List<string> shapeNames = GetShapeNames();
             foreach (int cell in RemovedIds)
             {
@@ -850,7 +850,7 @@ namespace App.Imaging
                 // ElementsById was cleared before the loop and gains one entry per placed cell, so
                 // progress follows placed cells over total cells. 300 of 1200 cells is a quarter
                 // of the span.
-                worker.ReportProgress((int)SelfHolder059.Invoke(PackedDataReader.ReadDouble(15996) + PackedDataReader.ReadDouble(16004) * (PackedDataReader.ReadDouble(16012) * ElementsById.Count / (StartFrame * EndFrame))));
+                worker.ReportProgress((int)SelfHolder059.Invoke(PackedDataReader.ReadDouble(15996) + PackedDataReader.ReadDouble(16004) * (PackedDataReader.ReadDouble(16012) * ElementsById.Count / (RowCount * ColumnCount))));
             }
 
             if (IsCached)
@@ -1068,9 +1068,9 @@ namespace App.Imaging
         /// </summary>
         private void AnalyzeCells(BackgroundWorker worker)
         {
-            RemovedIds = new List<int>(StartFrame * EndFrame);
+            RemovedIds = new List<int>(RowCount * ColumnCount);
             // Indices come from GetCellIndex, whose stride is wider than a row of cells.
-            SelectionFlags = new BitArray(GetCellIndex(StartFrame, 0));
+            SelectionFlags = new BitArray(GetCellIndex(RowCount, 0));
             RenderTargetBitmap thumbnail = RenderThumbnail(PackedDataReader.ReadInt32(16280));
             if (IsLocked)
             {
@@ -1082,9 +1082,9 @@ namespace App.Imaging
                     double upper = PackedDataReader.ReadInt32(16292) - level * PackedDataReader.ReadInt32(16296);
                     double lower = upper - PackedDataReader.ReadDouble(16300);
                     Tile tile = new Tile(thumbnail, (float)upper, (float)lower, PackedDataReader.ReadInt32(16308), PackedDataReader.ReadSingle(16312));
-                    for (int row = PackedDataReader.ReadInt32(16316); row < StartFrame; row += PackedDataReader.ReadInt32(16376))
+                    for (int row = PackedDataReader.ReadInt32(16316); row < RowCount; row += PackedDataReader.ReadInt32(16376))
                     {
-                        for (int column = PackedDataReader.ReadInt32(16320); column < EndFrame; column += PackedDataReader.ReadInt32(16372))
+                        for (int column = PackedDataReader.ReadInt32(16320); column < ColumnCount; column += PackedDataReader.ReadInt32(16372))
                         {
                             int cell = GetCellIndex(row, column);
                             if (SelectionFlags[cell])
@@ -1095,7 +1095,7 @@ namespace App.Imaging
                             // Cell width comes from the cell height and AspectRatio, not from the
                             // tile width. Columns past the tile's right edge are left out by the
                             // bounds test below.
-                            double cellHeight = tile.Height * PackedDataReader.ReadDouble(16324) / StartFrame;
+                            double cellHeight = tile.Height * PackedDataReader.ReadDouble(16324) / RowCount;
                             double cellWidth = AspectRatio * cellHeight;
                             int left = (int)SelfHolder059.Invoke(column * cellWidth);
                             int top = (int)SelfHolder059.Invoke(row * cellHeight);
@@ -1140,15 +1140,15 @@ namespace App.Imaging
             {
                 // Growth needs at least one listed cell. With RemovedIds empty, no neighbour is
                 // ever found and the while loop below would never end.
-                int centerCell = GetCellIndex(StartFrame / PackedDataReader.ReadInt32(16412), EndFrame / PackedDataReader.ReadInt32(16416));
+                int centerCell = GetCellIndex(RowCount / PackedDataReader.ReadInt32(16412), ColumnCount / PackedDataReader.ReadInt32(16416));
                 SelectionFlags[centerCell] = PackedDataReader.ReadInt32(16420) != 0;
                 RemovedIds.Add(centerCell);
             }
 
-            // The loop ends only once RemovedIds holds exactly StartFrame * EndFrame cells.
+            // The loop ends only once RemovedIds holds exactly RowCount * ColumnCount cells.
             // Marking each added cell in SelectionFlags is what stops it from being collected
             // again.
-            while (RemovedIds.Count < StartFrame * EndFrame)
+            while (RemovedIds.Count < RowCount * ColumnCount)
             {
                 // Neighbours go into a separate set and are appended after the foreach. Adding to
                 // RemovedIds while enumerating it would throw, and the set removes a cell that is
@@ -1227,11 +1227,11 @@ namespace App.Imaging
             // Example: a thumbnail 600 pixels high with 20 rows gives rowHeight 30. With
             // AspectRatio 1.5, columnWidth is 45, so cell (2, 3) starts at x 135, y 60. Casts to
             // int truncate.
-            double rowHeight = (double)thumbnail.PixelHeight / StartFrame;
+            double rowHeight = (double)thumbnail.PixelHeight / RowCount;
             double columnWidth = AspectRatio * rowHeight;
-            for (int row = PackedDataReader.ReadInt32(16476); row < StartFrame; row += PackedDataReader.ReadInt32(16516))
+            for (int row = PackedDataReader.ReadInt32(16476); row < RowCount; row += PackedDataReader.ReadInt32(16516))
             {
-                for (int column = PackedDataReader.ReadInt32(16480); column < EndFrame; column += PackedDataReader.ReadInt32(16512))
+                for (int column = PackedDataReader.ReadInt32(16480); column < ColumnCount; column += PackedDataReader.ReadInt32(16512))
                 {
                     FileEntry entry = ComputeEntry(pixels, (int)(column * columnWidth), (int)(row * rowHeight), (int)columnWidth, (int)rowHeight, AspectRatio, PackedDataReader.ReadInt32(16484) != 0, thumbnail.PixelWidth, thumbnail.PixelHeight, null);
                     int cell = GetCellIndex(row, column);
@@ -1246,7 +1246,7 @@ namespace App.Imaging
                         PropertiesById.Remove(cell);
                     }
 
-                    worker.ReportProgress((int)SelfHolder059.Invoke(PackedDataReader.ReadDouble(16488) + PackedDataReader.ReadDouble(16496) * (PackedDataReader.ReadDouble(16504) * PropertiesById.Count / (StartFrame * EndFrame))));
+                    worker.ReportProgress((int)SelfHolder059.Invoke(PackedDataReader.ReadDouble(16488) + PackedDataReader.ReadDouble(16496) * (PackedDataReader.ReadDouble(16504) * PropertiesById.Count / (RowCount * ColumnCount))));
                 }
             }
         }
@@ -1709,7 +1709,7 @@ namespace App.Imaging
 
         public override int GetElementCount()
         {
-            return StartFrame * EndFrame;
+            return RowCount * ColumnCount;
         }
 
         public override void OnMouseDown(DrawingCanvas canvas, Point point, double width, double height, MouseButtonEventArgs e)
